@@ -1,0 +1,27 @@
+using System.Runtime.ExceptionServices;
+
+namespace xClientAPI;
+
+/// <summary>
+/// Adds no fields; Dispose only passes the disposing flag to the base.
+/// </summary>
+public class eEventNtfResourceDestroy : eEventResourceBase
+{
+	public override eEventType Type()
+	{
+		return eEventType.E_NTF_RESOURCE_DESTROY;
+	}
+
+	[HandleProcessCorruptedStateExceptions]
+	protected override void Dispose(bool disposing)
+	{
+		if (disposing)
+		{
+			base.Dispose(true);
+		}
+		else
+		{
+			base.Dispose(false);
+		}
+	}
+}

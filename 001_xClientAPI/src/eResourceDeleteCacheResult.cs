@@ -1,0 +1,12 @@
+namespace xClientAPI
+{
+	/// <summary>
+	/// The only failure is -1, for an unknown resource; zero is success.
+	/// </summary>
+	public enum eResourceDeleteCacheResult
+	{
+		FAIL_BY_RESOURCE_NOT_FOUND = -1,
+
+		SUCCESS = 0
+	}
+}

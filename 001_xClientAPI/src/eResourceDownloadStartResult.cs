@@ -1,0 +1,24 @@
+namespace xClientAPI
+{
+	/// <summary>
+	/// Each value here has the same meaning in eResourceDownloadResult.
+	/// </summary>
+	public enum eResourceDownloadStartResult
+	{
+		FAIL_BY_SERVICE_LINK_NOT_VALID = -12,
+		FAIL_BY_SERVICE_RESOURCE_LOST = -11,
+		FAIL_BY_CACHE_IS_DELETING = -10,
+		FAIL_BY_SERVICE_TEMPORARY_INVALID = -9,
+		FAIL_BY_SERVICE_RESOURCE_NOT_FOUND = -8,
+		FAIL_BY_SERVICE_RESOURCE_NOT_UPLOADED = -7,
+		FAIL_BY_SERVICE_SENDER_MISMATCH = -6,
+		FAIL_BY_SERVICE_HAS_NO_RIGHTS = -5,
+		FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER = -4,
+
+		FAIL_BY_RESOURCE_STATUS = -3,
+		FAIL_TO_CREATE_LOCAL_RESOURCE = -2,
+		FAIL_BY_ALREADY_STARTED = -1,
+
+		SUCCESS = 0
+	}
+}

@@ -1,0 +1,4 @@
+namespace xClientAPI {
+  using System.Diagnostics.CodeAnalysis;
+  using System.Runtime.CompilerServices;
+}

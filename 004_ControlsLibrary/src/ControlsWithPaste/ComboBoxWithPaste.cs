@@ -1,0 +1,23 @@
+using System;
+using System.Windows.Forms;
+
+namespace ControlsLibrary.ControlsWithPaste
+{
+    /// <summary>
+    /// A combo box that hands WM_PASTE to PasteEvent subscribers instead of pasting itself.
+    /// </summary>
+    public class ComboBoxWithPaste : ComboBox, IControlWithPaste
+    {
+        public event EventHandler<ClipboardEventArgs> PasteEvent;
+
+        protected override void WndProc(ref Message m)
+        {
+            // When the message was handled as a paste, the base procedure is skipped, so the text
+            // is not inserted.
+            if (this.TryPaste(PasteEvent, m))
+                return;
+
+            base.WndProc(ref m);
+        }
+    }
+}

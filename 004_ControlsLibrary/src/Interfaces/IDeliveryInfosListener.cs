@@ -1,0 +1,16 @@
+using ClientTypes;
+
+namespace ControlsLibrary.Interfaces
+{
+    /// <summary>
+    /// Receives delivery information results and updates for the client key it reports.
+    /// </summary>
+    public interface IDeliveryInfosListener
+    {
+        IClientKey ClientKey { get; }
+
+        void GetDeliveryInfosResult(StealthLink link, IResult<DeliveryInfos> infos);
+
+        void DeliveryInfoUpdate(StealthLink link, DeliveryInfo info);
+    }
+}

@@ -1,0 +1,10 @@
+namespace ControlsLibrary.Interfaces
+{
+    /// <summary>
+    /// Pane that applies its own designer setup.
+    /// </summary>
+    public interface IPane
+    {
+        void CustomDesigner();
+    }
+}

@@ -1,0 +1,7 @@
+namespace Outlook2016AddIn.Interfaces
+{
+    interface IRegistrationAccessor
+    {
+        string ApproveCode { set; }
+    }
+}

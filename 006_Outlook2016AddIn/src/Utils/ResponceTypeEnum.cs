@@ -1,0 +1,12 @@
+namespace Outlook2016AddIn.Utils
+{
+    /// <summary>
+    /// Kinds of reply that create a new mail.
+    /// </summary>
+    enum ResponceTypeEnum
+    {
+        Reply,
+        ReplyAll,
+        Forward
+    }
+}
