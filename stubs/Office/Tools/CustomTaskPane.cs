@@ -1,7 +1,6 @@
 // Stand-in for Microsoft.Office.Tools.CustomTaskPane / CustomTaskPaneCollection (VSTO runtime): the members the project calls.
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Windows.Forms;
 using Microsoft.Office.Core;
 
@@ -19,7 +18,7 @@ namespace Microsoft.Office.Tools
         event EventHandler VisibleChanged;
     }
 
-    public interface CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, ISupportInitialize, IDisposable
+    public interface CustomTaskPaneCollection : IEnumerable<CustomTaskPane>, IDisposable
     {
         int Count { get; }
         CustomTaskPane this[int index] { get; }
@@ -27,5 +26,7 @@ namespace Microsoft.Office.Tools
         CustomTaskPane Add(UserControl control, string title, object window);
         bool Remove(CustomTaskPane customTaskPane);
         void RemoveAt(int index);
+        void BeginInit();
+        void EndInit();
     }
 }
