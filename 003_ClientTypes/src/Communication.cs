@@ -152,6 +152,14 @@ namespace ClientTypes
 	public delegate IResult StartCheckPasswordHandler(ApplyPasswordHandler checkPassword, IResult prev = null);
 	public delegate IResult StartSetPasswordHandler(ApplyPasswordHandler setPasswordHandler);
 
+	/// <summary>
+	/// Hands the code or password the user entered to the running flow; the result tells
+	/// whether it was taken.
+	/// </summary>
+	public delegate IResult ApplyApproveCodeHandler(IResult<string> approveCode);
+	public delegate IResult ApplyPasswordHandler(IResult<string> password);
+	public delegate void DownloadingHandler(DownloadProcessing processing);
+
 	public delegate void UploadLinkObtained(int requestId, IResult<StealthLink> result);
 	public delegate void UploadProcessingHandler(int requestId, UploadProcessing processing);
 	public delegate void UploadCompleteHandler(int requestId, IResult result = null);
@@ -190,4 +198,43 @@ namespace ClientTypes
 		Success
 	}
 	public enum ServiceIdResultEnum { Undefined, Success, ServiceNotFound }
+	public enum GetUserServicesResultEnum { NoThisUser = -1, Success = 0 }
+
+	/// <summary>
+	/// Kinds of client programs; the values are those of the client core.
+	/// </summary>
+	public enum AppTypeEnum
+	{
+		Unknown = -1,
+		Outlook = 0,
+		Windows = 1,
+		MacOS = 2,
+		iOS = 3,
+		Android = 4,
+		Thunderbird,
+		Web
+	}
+
+	/// <summary>
+	/// Client states in the order a session runs, so callers may compare them: Connecting covers
+	/// every request in flight, Disconnected is a registered account ready to log in, and the
+	/// states after Connected lead out of the session.
+	/// </summary>
+	public enum ClientStateEnum
+	{
+		None = 0,
+		Initializing,
+		Error,
+		Unregistered,
+		Disconnected,
+		Connecting,
+		Reconnecting,
+		csApproveCode,
+		esPasswordChange,
+		csCheckPassword,
+		Connected,
+		ConnectFail,
+		LoggedOut,
+		cseClosed
+	}
 }
