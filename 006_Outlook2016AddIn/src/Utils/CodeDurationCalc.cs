@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Runtime.CompilerServices;
 
 namespace Outlook2016AddIn.Utils
 {
@@ -27,7 +28,7 @@ namespace Outlook2016AddIn.Utils
         static string parentKey;
 
         #region Public
-        internal static IDisposable CreateOperationCalc(string name)
+        internal static IDisposable CreateOperationCalc([CallerMemberName] string name = null)
         {
             OperationsStatistic newCalc = null;
             if (!operationsStatistics.ContainsKey(name))

@@ -27,7 +27,7 @@ namespace Outlook2016AddIn.Utils
 
             if (useControlTheme)
             {
-                radioButton.BorderColor = SettingsManager.CurrentOfficeTheme == OfficeThemesEnum.Dark 
+                radioButton.BorderColor = SettingsManager.CurrentOfficeTheme == OfficeThemesEnum.Office16_Black 
                     ? SettingsManager.Clr_Theme_ControlBackground 
                     : SettingsManager.Clr_Frame_Btn_Enabled;
 
