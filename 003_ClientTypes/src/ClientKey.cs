@@ -62,6 +62,14 @@ namespace ClientTypes
 			return key is ClientKey clientKey ? clientKey : new ClientKey(key.Account, key.ServiceId);
 		}
 
+		/// <summary>
+		/// No key, or a key without an account.
+		/// </summary>
+		public static bool CheckIsEmpty(this IClientKey key)
+		{
+			return key == null || key.Account.IsEmpty;
+		}
+
 		public static bool EqualTo(this IClientKey key, object obj)
 		{
 			return obj is IClientKey other && key.GetKey().Equals(other.GetKey());

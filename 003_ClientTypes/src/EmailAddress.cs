@@ -8,6 +8,7 @@ namespace ClientTypes
 {
 	/// <summary>
 	/// An e-mail address compared without regard to case; null and empty text both give Empty.
+	/// It converts to a string implicitly.
 	/// </summary>
 	[Serializable]
 	public struct EmailAddress : IEquatable<EmailAddress>, IXmlSerializable
@@ -63,7 +64,7 @@ namespace ClientTypes
 		public static bool operator !=(EmailAddress left, EmailAddress right) { return !left.Equals(right); }
 
 		public static explicit operator EmailAddress(string value) { return new EmailAddress(value); }
-		public static explicit operator string(EmailAddress address) { return address.Value; }
+		public static implicit operator string(EmailAddress address) { return address.Value; }
 
 		XmlSchema IXmlSerializable.GetSchema() { return null; }
 		void IXmlSerializable.ReadXml(XmlReader reader) { this = new EmailAddress(reader.ReadElementContentAsString()); }

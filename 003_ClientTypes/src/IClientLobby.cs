@@ -13,6 +13,6 @@ namespace ClientTypes
 		IResult Restore(StartCheckApproveCodeHandler startCheckApproveCode, StartSetPasswordHandler startSetPassword, OperationResultHandler operationResult);
 
 		IResult ChangePassword(StartCheckPasswordHandler startCheckPassword, StartSetPasswordHandler startPassword, OperationResultHandler operationResult);
-		IResult Logout(OperationResultHandler operationResult);
+		IResult Logout(OperationResultHandler operationResult = null);
 	}
 }

@@ -43,7 +43,7 @@ namespace ClientTypes
 			return new Result<T>(value, null, null);
 		}
 
-		public static IResult<T1, T2> CreateResult<T1, T2>(T1 value, T2 secondValue)
+		public static IResult<T1, T2> CreateResult<T1, T2>(this T1 value, T2 secondValue)
 		{
 			return new Result<T1, T2>(value, secondValue);
 		}
