@@ -259,7 +259,7 @@ namespace ControlsLibrary
             }
             return crc & 0xffff;
         }
-        internal static int CalculateCRC(string device) {
+        internal static int CalculateCRC(this string device) {
             // The text is hashed as UTF-8 bytes.
             return CalculateCRC(Encoding.UTF8.GetBytes(device));
         }

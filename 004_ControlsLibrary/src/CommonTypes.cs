@@ -76,7 +76,7 @@ namespace ControlsLibrary
             return (original.X + original.Y) / 2;
         }
 
-        public static float Scaled(float original, float scale)
+        public static float Scaled(this float original, float scale)
         {
             return original*scale;
         }
@@ -477,7 +477,7 @@ namespace ControlsLibrary
             return result;
         }
 
-        public static string DefinePreferredText(Graphics graphics, Font font, string sourceText, Rectangle destRect)
+        public static string DefinePreferredText(this Graphics graphics, Font font, string sourceText, Rectangle destRect)
         {
             string result = sourceText;
             var strSize = graphics.MeasureString(result, font);
@@ -559,7 +559,7 @@ namespace ControlsLibrary
             return new FontConverter().ConvertFromInvariantString(src) as Font;
         }
 
-        internal static Padding ParsePadding(string src)
+        internal static Padding ParsePadding(this string src)
         {
             // PaddingConverter splits on the current culture's list separator, so invariant commas
             // are swapped for it first, e.g. ";" in many European cultures.

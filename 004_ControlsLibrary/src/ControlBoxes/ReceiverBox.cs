@@ -87,7 +87,7 @@ namespace ControlsLibrary.ControlBoxes
 
         internal void AddTimelineInfo(TimelineInfo timeline)
         {
-            if (timeline.Status == DeliveryStatusEnum.Invalid) throw new ArgumentException("timeline info can not be empty");
+            if (timeline.Status == DeliveryStatusEnum.None) throw new ArgumentException("timeline info can not be empty");
 
             // Finds the first entry that should follow the new one: older date, or same date with
             // lower or equal Type, or same date and Type with a greater ResourceName. Inserting

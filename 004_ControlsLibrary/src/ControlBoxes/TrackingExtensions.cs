@@ -50,7 +50,7 @@ namespace ControlsLibrary.ControlBoxes
                 case DeliveryStatusEnum.Sent:
                     resKey = type == ResourceTypeEnum.Email ? "DvryStatus_EmailSent" : "DvryStatus_AttachSent";
                     break;
-                case DeliveryStatusEnum.Denied:
+                case DeliveryStatusEnum.RequestDenied:
                     resKey = type == ResourceTypeEnum.Email ? "DvryStatus_EmailDenied" : "DvryStatus_AttachDenied";
                     break;
                 case DeliveryStatusEnum.Downloading:
@@ -59,7 +59,7 @@ namespace ControlsLibrary.ControlBoxes
                 case DeliveryStatusEnum.Downloaded:
                     resKey = type == ResourceTypeEnum.Email ? "DvryStatus_EmailDownloaded" : "DvryStatus_AttachDownloaded";
                     break;
-                case DeliveryStatusEnum.Seen:
+                case DeliveryStatusEnum.Read:
                     resKey = type == ResourceTypeEnum.Email ? "DvryStatus_EmailSeen" : "DvryStatus_AttachSeen";
                     break;
                 case DeliveryStatusEnum.Screenshot:
@@ -87,22 +87,22 @@ namespace ControlsLibrary.ControlBoxes
             return $"|{res.Value.Index}_{res.Value.Name}";
         }
 
-        internal static string GetTitleLabel(string address)
+        internal static string GetTitleLabel(this string address)
         {
             return $"l_{address}_Title";
         }
 
-        internal static string GetSubtitleLabel(string address)
+        internal static string GetSubtitleLabel(this string address)
         {
             return $"l_{address}_Subtitle";
         }
 
-        internal static string GetTimelineLabel(string address)
+        internal static string GetTimelineLabel(this string address)
         {
             return $"l_{address}_Timeline";
         }
 
-        internal static string GetLoadMoreBtn(string address)
+        internal static string GetLoadMoreBtn(this string address)
         {
             return $"b_{address}_LoadMore";
         }
@@ -158,51 +158,51 @@ namespace ControlsLibrary.ControlBoxes
             return $"{info.AppType.GetDescription()}, Device #{ctc}";
         }
 
-        internal static string GetNameLabel(string address, Resource res)
+        internal static string GetNameLabel(this string address, Resource res)
         {
             return $"l_{address}{GetKey(res)}_Name";
         }
 
-        internal static string GetStatusLabel(string address, Resource res)
+        internal static string GetStatusLabel(this string address, Resource res)
         {
             return $"l_{address}{GetKey(res)}|Status";
         }
-        private static string GetStatusLabel(string address, Resource res, ResourceStatusEnum status)
+        private static string GetStatusLabel(this string address, Resource res, ResourceStatusEnum status)
         {
             return $"{GetStatusLabel(address, res)}:{status}";
         }
-        internal static string GetDateLabel(string address)
+        internal static string GetDateLabel(this string address)
         {
             return $"l_{address}|Date";
         }
 
-        internal static string GetDateLabel(string address, Resource res)
+        internal static string GetDateLabel(this string address, Resource res)
         {
             return $"l_{address}{GetKey(res)}|Date";
         }
 
-        private static string GetDateLabel(string address, DateTime date)
+        private static string GetDateLabel(this string address, DateTime date)
         {
             return $"{GetDateLabel(address)}:{date}";
         }
-        private static string GetDateLabel(string address, Resource res, DateTime date)
+        private static string GetDateLabel(this string address, Resource res, DateTime date)
         {
             return $"{GetDateLabel(address, res)}:{date}";
         }
 
-        internal static string GetStatusKey(string address)
+        internal static string GetStatusKey(this string address)
         {
             return $"p_{address}|Status";
         }
-        internal static string GetStatusKey(string address, Resource res)
+        internal static string GetStatusKey(this string address, Resource res)
         {
             return $"p_{address}{GetKey(res)}|Status";
         }
-        internal static string GetStatusKey(string address, ResourceStatusEnum status)
+        internal static string GetStatusKey(this string address, ResourceStatusEnum status)
         {
             return $"{GetStatusKey(address)}:{status}";
         }
-        internal static string GetStatusKey(string address, Resource res, ResourceStatusEnum status)
+        internal static string GetStatusKey(this string address, Resource res, ResourceStatusEnum status)
         {
             return $"{GetStatusKey(address, res)}:{status}";
         }

@@ -127,7 +127,7 @@ namespace ControlsLibrary.Controls
         {
             switch (cryptocontent.Type)
             {
-                case CryptocontentTypeEnum.Bytes:
+                case CryptocontentTypeEnum.Buffer:
                     return Preview(cryptocontent.Content, ext);
                 case CryptocontentTypeEnum.File:
                     return Preview(cryptocontent.FilePath);
@@ -291,7 +291,8 @@ namespace ControlsLibrary.Controls
                 {
                     // Random name plus the real extension, since file-based handlers may rely on
                     // the extension to parse content.
-                    if (!FilesHelper.ContentToTempFile($"{Path.GetFileNameWithoutExtension(Path.GetRandomFileName())}{typeExtension}", content, out temporaryFilePath)
+                    temporaryFilePath = Path.Combine(FilesHelper.GenerateTempFolder(), $"{Path.GetFileNameWithoutExtension(Path.GetRandomFileName())}{typeExtension}");
+                    if (!FilesHelper.ContentToTempFile(content, temporaryFilePath, 1f)
                         || !temporaryFilePath.FileExistsFast())
                     {
                         ErrorState = nameof(MsgPreviewCancelled);
@@ -421,7 +422,7 @@ namespace ControlsLibrary.Controls
 
             Control control;
 
-            if (typeExtension.IsImageType() && LoadCustomImagePreview(filePath, out control))
+            if (FilesHelper.IsPictureType(typeExtension) && LoadCustomImagePreview(filePath, out control))
             {
                 // Storing the PictureBox as the current handler lets FinalReleasePreviewHandler
                 // remove and dispose it like a COM handler.
@@ -439,7 +440,7 @@ namespace ControlsLibrary.Controls
             FinalReleasePreviewHandler();
 
             Control control;
-            if (typeExtension.IsImageType() &&
+            if (FilesHelper.IsPictureType(typeExtension) &&
                 LoadCustomImagePreview(content, out control))
             {
                 currentPreviewHandler = control;

@@ -8,6 +8,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Linq;
 using System.Windows.Forms;
+using ResourceStatusEnum = ControlsLibrary.ControlBoxes.ResourceStatusEnum;
 
 namespace ControlsLibrary.Controls
 {
@@ -455,7 +456,7 @@ namespace ControlsLibrary.Controls
                 }
                 if (!box.IsExpanded)
                 {
-                    if (box.Status != DeliveryStatusEnum.None) height += IMAGE_SIZE + addressOffset.Height;
+                    if (box.Status != ResourceStatusEnum.Invalid) height += IMAGE_SIZE + addressOffset.Height;
                 }
                 else
                 {
@@ -650,22 +651,22 @@ namespace ControlsLibrary.Controls
                 case DeliveryStatusEnum.Sent:
                     t = Tuple.Create(ScaleFactor == 1.0F, "status_sent");
                     break;
-                case DeliveryStatusEnum.Failed:
+                case DeliveryStatusEnum.RequestDenied:
                     t = Tuple.Create(ScaleFactor == 1.0F, "status_denied");
                     break;
-                // Queued and Pending share the delivered icon. Statuses not listed, None among
-                // them, get no icon.
-                case DeliveryStatusEnum.Queued:
-                case DeliveryStatusEnum.Pending:
+                // Downloading and Downloaded share the delivered icon. Statuses not listed, None
+                // among them, get no icon.
+                case DeliveryStatusEnum.Downloading:
+                case DeliveryStatusEnum.Downloaded:
                     t = Tuple.Create(ScaleFactor == 1.0F, "status_delivered");
                     break;
-                case DeliveryStatusEnum.Seen:
+                case DeliveryStatusEnum.Read:
                     t = Tuple.Create(ScaleFactor == 1.0F, "status_seen");
                     break;
                 case DeliveryStatusEnum.Screenshot:
                     t = Tuple.Create(ScaleFactor == 1.0F, "screenshot");
                     break;
-                case DeliveryStatusEnum.ScreenshotDenied:
+                case DeliveryStatusEnum.ScreenshotPrevented:
                     t = Tuple.Create(ScaleFactor == 1.0F, "screenshot_blocked");
                     break;
                 default:
@@ -765,7 +766,7 @@ namespace ControlsLibrary.Controls
         private int DrawIconStatus(Graphics gs, ReceiverBox box, int top)
         {
             var start = new Point((int)Math.Ceiling(box.Left + ReceiverPadding.Left + addressOffset.Width), top);
-            if (box.Status == DeliveryStatusEnum.None) return start.X;
+            if (box.Status == ResourceStatusEnum.Invalid) return start.X;
             var image = GetStatusImage(box.Status);
             if (image == null) return box.Left + ReceiverPadding.Left;
             var key = ((string)box.Address).GetStatusKey();
@@ -795,7 +796,7 @@ namespace ControlsLibrary.Controls
         }
         private void DrawStatusDate(Graphics gs, ReceiverBox box, RectangleF srect)
         {
-            if (box.Status == DeliveryStatusEnum.None) return;
+            if (box.Status == ResourceStatusEnum.Invalid) return;
             var text = TrackingExtensions.ToString(box.StatusDate);
             var rect = new RectangleF(srect.Location + statusOffset, srect.Size - statusOffset);
             var name = ((string)box.Address).GetDateLabel();
@@ -985,7 +986,7 @@ namespace ControlsLibrary.Controls
         /// </summary>
         private void DrawHorizontalRule(Graphics g, int x1, int x2, int y, int step)
         {
-            using (var pen = new Pen(Scalables.SettingsManager.Clr_Theme_Text_Primary))
+            using (var pen = new Pen(SettingsManager.Clr_Theme_Text_Primary))
             {
                 var d = ScaledD(step);
                 var f = FifthScaledF(step);
@@ -999,7 +1000,7 @@ namespace ControlsLibrary.Controls
         }
         private void DrawVerticalRule(Graphics g, int x, int y1, int y2, int step)
         {
-            using (var pen = new Pen(Scalables.SettingsManager.Clr_Theme_Text_Primary))
+            using (var pen = new Pen(SettingsManager.Clr_Theme_Text_Primary))
             {
                 var d = ScaledD(step);
                 var f = FifthScaledF(step);
@@ -1404,12 +1405,12 @@ namespace ControlsLibrary.Controls
                         boxes.Add(io.Account, box);
                     }
 
-                    // Everything other than Sent, Seen and None counts as Delivered for the
-                    // resource. That includes Queued, Pending, Failed, Screenshot and
-                    // ScreenshotDenied.
+                    // Everything other than Sent, Read and None counts as Delivered for the
+                    // resource. That includes Downloading, Downloaded, RequestDenied, Screenshot
+                    // and ScreenshotPrevented.
                     var status = io.Status == DeliveryStatusEnum.Sent ? ResourceStatusEnum.Sent
-                        : io.Status == DeliveryStatusEnum.Seen ? ResourceStatusEnum.Seen
-                        : io.Status == DeliveryStatusEnum.None ? ResourceStatusEnum.None
+                        : io.Status == DeliveryStatusEnum.Read ? ResourceStatusEnum.Seen
+                        : io.Status == DeliveryStatusEnum.None ? ResourceStatusEnum.Invalid
                         : ResourceStatusEnum.Delivered;
                     // The static counters grow across every rebuild and every control instance, so
                     // Index values are unique but not dense.
@@ -1456,7 +1457,7 @@ namespace ControlsLibrary.Controls
                     // state is still unknown, so true is never overwritten by false.
                     if (io.Status == DeliveryStatusEnum.Screenshot)
                         box.Screenshot = true;
-                    if (io.Status == DeliveryStatusEnum.ScreenshotDenied && box.Screenshot == null)
+                    if (io.Status == DeliveryStatusEnum.ScreenshotPrevented && box.Screenshot == null)
                         box.Screenshot = false;
 
                     var timeline = new TimelineInfo

@@ -423,9 +423,9 @@ namespace ControlsLibrary.Helpers
         {
             switch (content.Type)
             {
-                case CryptocontentTypeEnum.InMemory:
+                case CryptocontentTypeEnum.Buffer:
                     return new StringReader(content.Content.EncodeString());
-                case CryptocontentTypeEnum.OnFileSystem:
+                case CryptocontentTypeEnum.File:
                     return File.OpenText(content.FilePath);
                 default:
                     throw new ArgumentException($"Cryptocontent Type {content.Type} failed");
@@ -439,10 +439,10 @@ namespace ControlsLibrary.Helpers
         {
             switch (content.Type)
             {
-                case CryptocontentTypeEnum.InMemory:
+                case CryptocontentTypeEnum.Buffer:
                     File.WriteAllBytes(filePath, content.Content);
                     break;
-                case CryptocontentTypeEnum.OnFileSystem:
+                case CryptocontentTypeEnum.File:
                     File.Copy(content.FilePath, filePath, true);
                     break;
                 default:
@@ -497,7 +497,7 @@ namespace ControlsLibrary.Helpers
             return dataPath;
         }
 
-        public static bool FileExistsFast(string filePath)
+        public static bool FileExistsFast(this string filePath)
         {
             return PathFileExists(new System.Text.StringBuilder(filePath));
         }
@@ -547,7 +547,7 @@ namespace ControlsLibrary.Helpers
         /// <summary>
         /// Each call makes a fresh random folder and puts a random file name inside it.
         /// </summary>
-        public static string GenerateTempFilePath(string ext)
+        public static string GenerateTempFilePath(this string ext)
         {
             var tempFolder = GenerateTempFolder();
             var tempFile = Path.GetFileNameWithoutExtension(Path.GetRandomFileName()) + ext;
@@ -635,7 +635,7 @@ namespace ControlsLibrary.Helpers
             }
         }
 
-        public static Image ReducePictureAsImage(Image inputImage, long limit)
+        public static Image ReducePictureAsImage(this Image inputImage, long limit)
         {
             Image outputImage = inputImage;
             byte[] outputContent = (byte[])new ImageConverter().ConvertTo(outputImage, typeof(byte[]));

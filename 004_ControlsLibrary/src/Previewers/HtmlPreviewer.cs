@@ -3,10 +3,6 @@ using System.IO;
 using ClientTypes;
 using ControlsLibrary.Converters;
 using ControlsLibrary.Helpers;
-
-using Microsoft.Office.Interop.Excel;
-using Microsoft.Office.Interop.PowerPoint;
-using Microsoft.Office.Interop.Word;
 using ControlsLibrary.Controls;
 
 namespace ControlsLibrary.Previewers
@@ -42,13 +38,13 @@ namespace ControlsLibrary.Previewers
 
             switch (cryptocontent.Type)
             {
-                case CryptocontentTypeEnum.CTET_Bytes:
+                case CryptocontentTypeEnum.Buffer:
                     using (var reader = FilesHelper.GetTextReader(cryptocontent))
                     {
                         SetBrowserContent(reader.ReadToEnd());
                         return true;
                     }
-                case CryptocontentTypeEnum.CTET_File:
+                case CryptocontentTypeEnum.File:
                     Navigate(cryptocontent.FilePath);
                     return true;
                 default: throw new ArgumentException($"cryptocontent.Type equal to ({cryptocontent.Type}) - unknown type");

@@ -31,7 +31,7 @@ namespace ControlsLibrary.Previewers
 
         bool IPreviewer.Preview(ICryptocontent cryptocontent)
         {
-            return cryptocontent.Type != CryptocontentTypeEnum.CTET_Bytes ? LoadFrom(cryptocontent.FilePath) : LoadFrom(cryptocontent.Content);
+            return cryptocontent.Type != CryptocontentTypeEnum.Buffer ? LoadFrom(cryptocontent.FilePath) : LoadFrom(cryptocontent.Content);
         }
 
         #endregion

@@ -43,6 +43,7 @@ namespace mshtml
     [TypeIdentifier("3050f1c5-98b5-11cf-bb82-00aa00bdce0b", "mshtml.HTMLDocumentEvents2_Event")]
     [ComEventInterface(typeof(HTMLDocumentEvents2), typeof(HTMLDocumentEvents2))]
     [ComImport]
+    [Guid("3050F613-98B5-11CF-BB82-00AA00BDCE0B")]
     public interface HTMLDocumentEvents2_Event
     {
         /// <summary>
