@@ -95,7 +95,7 @@ namespace Outlook2016AddIn.Utils
         /// </summary>
         private T Show<T>(object window, Action<T> init) where T : UserControl, IBasePane, new()
         {
-            var existing = SearchTaskPane<T>(window ?? Globals.ThisAddIn.Application.ActiveWindow());
+            var existing = SearchTaskPane<T>(window ?? (object)Globals.ThisAddIn.Application.ActiveWindow());
             if (existing != null)
             {
                 ReleaseChain(existing);
