@@ -44,7 +44,7 @@ namespace ClientTypes
 
 		public bool IsEmpty { get { return !isSet; } }
 
-		public static AppVersion Parse(string version)
+		private static AppVersion Parse(string version)
 		{
 			if (string.IsNullOrWhiteSpace(version))
 			{

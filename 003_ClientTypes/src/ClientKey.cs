@@ -45,9 +45,6 @@ namespace ClientTypes
 		{
 			return $"{Account}:{ServiceId}";
 		}
-
-		public static bool operator ==(ClientKey left, ClientKey right) { return left.Equals(right); }
-		public static bool operator !=(ClientKey left, ClientKey right) { return !left.Equals(right); }
 	}
 
 	public static class ClientKeyExt

@@ -2,7 +2,7 @@ using System;
 
 namespace ClientTypes
 {
-	public struct DownloadProcessing : IDownloadProcessing, IEquatable<DownloadProcessing>
+	public struct DownloadProcessing : IDownloadProcessing
 	{
 		public DownloadProcessing(DownloadStateEnum state, float rate)
 		{
@@ -13,9 +13,6 @@ namespace ClientTypes
 		public DownloadStateEnum State { get; }
 		public float Rate { get; }
 
-		public bool Equals(DownloadProcessing other) { return State == other.State && Rate == other.Rate; }
-		public override bool Equals(object obj) { return obj is DownloadProcessing other && Equals(other); }
-		public override int GetHashCode() { return State.GetHashCode() * 31 + Rate.GetHashCode(); }
 		public override string ToString() { return $"{State}:{Rate:0.##}"; }
 	}
 

@@ -98,12 +98,12 @@ namespace ClientTypes
 		#endregion
 
 		#region content
-		public static ICryptocontent CreateCryptocontent(this byte[] content, RestrictionsEnum restrictions = RestrictionsEnum.FullAccess)
+		public static ICryptocontent CreateCryptocontent(this byte[] content, RestrictionsEnum restrictions = RestrictionsEnum.Undeined)
 		{
 			return new Cryptocontent(content, null, restrictions);
 		}
 
-		public static ICryptocontent CreateCryptocontent(this string filePath, RestrictionsEnum restrictions = RestrictionsEnum.FullAccess)
+		public static ICryptocontent CreateCryptocontent(this string filePath, RestrictionsEnum restrictions = RestrictionsEnum.Undeined)
 		{
 			return new Cryptocontent(null, filePath, restrictions);
 		}

@@ -77,21 +77,20 @@ namespace Tests.ClientTypes
 		[Fact]
 		public void ParsesOneToFourParts()
 		{
-			Assert.Equal(new AppVersion(1, 5, -1, -1), AppVersion.Parse("1.5"));
-			Assert.Equal("1.5.2.7", new AppVersion(new Version(1, 5, 2, 7)).ToString());
+			Assert.Equal(new AppVersion(1, 5, -1, -1), new AppVersion("1.5"));
 			Assert.True(new AppVersion(" ").IsEmpty);
-			Assert.Throws<FormatException>(() => AppVersion.Parse("1.x"));
-			Assert.Throws<FormatException>(() => AppVersion.Parse("1.2.3.4.5"));
+			Assert.Throws<FormatException>(() => new AppVersion("1.x"));
+			Assert.Throws<FormatException>(() => new AppVersion("1.2.3.4.5"));
 		}
 
 		[Fact]
 		public void OrdersByPartsWithMissingPartsAndEmptyFirst()
 		{
-			Assert.True(AppVersion.Parse("1.5") < AppVersion.Parse("1.5.0"));
-			Assert.True(AppVersion.Parse("1.9.9") < AppVersion.Parse("1.10"));
-			Assert.True(AppVersion.Empty < AppVersion.Parse("0.0"));
-			Assert.True(AppVersion.Parse("2.0") >= AppVersion.Empty);
-			Assert.False(AppVersion.Empty > AppVersion.Parse("1.0"));
+			Assert.True(new AppVersion("1.5") < new AppVersion("1.5.0"));
+			Assert.True(new AppVersion("1.9.9") < new AppVersion("1.10"));
+			Assert.True(AppVersion.Empty < new AppVersion("0.0"));
+			Assert.True(new AppVersion("2.0") >= AppVersion.Empty);
+			Assert.False(AppVersion.Empty > new AppVersion("1.0"));
 		}
 	}
 

@@ -17,7 +17,7 @@ namespace Tests.ClientTypes
 		[Fact]
 		public void ValuesSurviveARoundTrip()
 		{
-			var saved = new List<Saved> { new Saved { Account = (EmailAddress)"john@example.com", ServiceId = "svc", VersionRequired = AppVersion.Parse("1.5.2"), Link = (StealthLink)"svc/1" } };
+			var saved = new List<Saved> { new Saved { Account = (EmailAddress)"john@example.com", ServiceId = "svc", VersionRequired = new AppVersion("1.5.2"), Link = (StealthLink)"svc/1" } };
 
 			var loaded = saved.XmlSerialize().XmlDeserialize<List<Saved>>();
 
