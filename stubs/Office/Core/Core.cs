@@ -40,6 +40,7 @@ namespace Microsoft.Office.Core
 
     public sealed class LanguageIDs
     {
-        public int this[MsoAppLanguageID id] => CultureInfo.CurrentUICulture.LCID;
+        /// <summary>The host's UI culture; English (1033) when that is the invariant culture.</summary>
+        public int this[MsoAppLanguageID id] => CultureInfo.CurrentUICulture.LCID == CultureInfo.InvariantCulture.LCID ? 1033 : CultureInfo.CurrentUICulture.LCID;
     }
 }

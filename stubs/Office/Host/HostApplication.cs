@@ -23,6 +23,8 @@ namespace OutlookHost
         {
             DataDir = Path.GetFullPath(dataDir);
             Session = new HostNameSpace(this, profileName, accounts);
+            foreach (var folder in HostSession.AllFolders)
+                folder.Load();
             WriteProfileToRegistry();
             HostExplorers = new HostWindows<Explorer>();
             HostInspectors = new HostWindows<Inspector>();

@@ -23,8 +23,6 @@ namespace OutlookHost
             using (var md5 = System.Security.Cryptography.MD5.Create())
                 EntryID = BitConverter.ToString(md5.ComputeHash(System.Text.Encoding.UTF8.GetBytes(FolderPath.ToLowerInvariant()))).Replace("-", "");
             View = new HostView(this);
-            if (kind != null)
-                Load();
         }
 
         public HostApplication Application { get; }
@@ -65,7 +63,7 @@ namespace OutlookHost
             ItemsChanged?.Invoke(this, EventArgs.Empty);
         }
 
-        private void Load()
+        internal void Load()
         {
             System.IO.Directory.CreateDirectory(Directory);
             foreach (var file in System.IO.Directory.GetFiles(Directory, "*.xml"))

@@ -267,7 +267,7 @@ namespace OutlookHost
             else
             {
                 foreach (var a in attachments.List)
-                    response.attachments.AddFile(a.PathName, a.DisplayName, a.Properties);
+                    response.attachments.AddFile(a.PathName, a.FileName, a.DisplayName, a.Properties);
             }
 
             response.subject = prefix + Regex.Replace(subject, "^(RE|FW): ", "", RegexOptions.IgnoreCase);
@@ -290,7 +290,7 @@ namespace OutlookHost
             foreach (var r in recipients.List)
                 copy.recipients.Add(r.Address, (OlMailRecipientType)r.Type);
             foreach (var a in attachments.List)
-                copy.attachments.AddFile(a.PathName, a.DisplayName, a.Properties);
+                copy.attachments.AddFile(a.PathName, a.FileName, a.DisplayName, a.Properties);
             copy.Properties.CopyFrom(Properties);
             return copy;
         }
@@ -471,18 +471,19 @@ namespace OutlookHost
             item.RaiseAttachmentAdding(attachment, ref cancel);
             if (cancel)
                 throw new COMException("The attachment was not added.", unchecked((int)0x80004004));
-            AddFile(path, name, null);
+            AddFile(path, Path.GetFileName(path), name, null);
             item.Changed("Attachments");
             item.RaiseAttachmentAdded(List.Last());
             return List.Last();
         }
 
-        internal void AddFile(string path, string displayName, HostPropertyAccessor properties)
+        /// <summary>Copies the file into the item's folder as "NNN_fileName" (FileName drops the 4-character prefix).</summary>
+        internal void AddFile(string path, string fileName, string displayName, HostPropertyAccessor properties)
         {
             Directory.CreateDirectory(item.FilesDir);
-            var stored = Path.Combine(item.FilesDir, $"{List.Count + 1:D3}_{Path.GetFileName(path)}");
+            var stored = Path.Combine(item.FilesDir, $"{List.Count + 1:D3}_{fileName}");
             while (File.Exists(stored))
-                stored = Path.Combine(item.FilesDir, Guid.NewGuid().ToString("N").Substring(0, 3) + "_" + Path.GetFileName(path));
+                stored = Path.Combine(item.FilesDir, Guid.NewGuid().ToString("N").Substring(0, 3) + "_" + fileName);
             File.Copy(path, stored);
             var attachment = new HostAttachment(item, stored, displayName);
             if (properties != null)

@@ -178,9 +178,20 @@ namespace OutlookHost
 
         public string Filter { get; set; } = "";
 
+        /// <summary>An unreadable filter throws here, as in Outlook, and the previous one stays.</summary>
         public void Apply()
         {
+            var previous = applied;
             applied = Filter ?? "";
+            try
+            {
+                Matches(new HostMailItem(folder.Application));
+            }
+            catch
+            {
+                applied = previous;
+                throw;
+            }
             foreach (HostExplorer explorer in folder.Application.Explorers)
                 if (explorer.Folder == folder)
                     explorer.RaiseViewSwitch();
