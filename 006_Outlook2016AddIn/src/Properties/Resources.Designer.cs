@@ -203,6 +203,10 @@ namespace Outlook2016AddIn.Properties
         internal static string rseRecalledAlready => ResourceManager.GetString("rseRecalledAlready", resourceCulture);
         internal static string rseRecalling => ResourceManager.GetString("rseRecalling", resourceCulture);
         internal static string S_OperationProcessing => ResourceManager.GetString("S_OperationProcessing", resourceCulture);
+        internal static string SecureMode_Connecting => ResourceManager.GetString("SecureMode_Connecting", resourceCulture);
+        internal static string SecureMode_Decrypting => ResourceManager.GetString("SecureMode_Decrypting", resourceCulture);
+        internal static string SecureMode_Encrypting => ResourceManager.GetString("SecureMode_Encrypting", resourceCulture);
+        internal static string SecureMode_Sending => ResourceManager.GetString("SecureMode_Sending", resourceCulture);
         internal static string smsAccessDenied => ResourceManager.GetString("smsAccessDenied", resourceCulture);
         internal static string smsBlocked => ResourceManager.GetString("smsBlocked", resourceCulture);
         internal static string smsConnecting => ResourceManager.GetString("smsConnecting", resourceCulture);

@@ -27,4 +27,23 @@ namespace Outlook2016AddIn.Utils
         WaitingToSetUsers,
         WaitingToUpload
     }
+
+    static class ComposingSendStageExt
+    {
+        /// <summary>
+        /// A send stage is running: from Starting to Sending.
+        /// </summary>
+        internal static bool IsSending(this ComposingSendStageEnum stage)
+        {
+            return stage >= ComposingSendStageEnum.Starting && stage <= ComposingSendStageEnum.Sending;
+        }
+
+        /// <summary>
+        /// The send waits for the login or the service (the WaitingTo stages).
+        /// </summary>
+        internal static bool IsWaiting(this ComposingSendStageEnum stage)
+        {
+            return stage >= ComposingSendStageEnum.WaitingToLogin;
+        }
+    }
 }

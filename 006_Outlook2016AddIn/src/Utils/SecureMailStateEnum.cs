@@ -24,4 +24,16 @@ namespace Outlook2016AddIn.Utils
         smsInfo,
         smsDisconnecting
     }
+
+    public static class SecureMailStateExt
+    {
+        /// <summary>
+        /// The text of the state, resource named as the state, with the account as {0} and the
+        /// action as {1}.
+        /// </summary>
+        public static string ToDescription(this SecureMailStateEnum state, string account, string action)
+        {
+            return Helpers.MessageHelper.GetResource(state.ToString(), account, action);
+        }
+    }
 }

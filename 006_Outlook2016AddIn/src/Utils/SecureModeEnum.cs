@@ -15,4 +15,15 @@ namespace Outlook2016AddIn.Utils
         Encrypting = 4,
         Decrypting = 5
     }
+
+    public static class SecureModeExt
+    {
+        /// <summary>
+        /// The text of the mode, resource "SecureMode_" plus the mode name.
+        /// </summary>
+        public static string AsString(this SecureModeEnum mode)
+        {
+            return Helpers.MessageHelper.GetResource("SecureMode_" + mode);
+        }
+    }
 }
