@@ -95,7 +95,7 @@ namespace ControlsLibrary.Controls
         /// Releases the previous preview first, then paints the preparing text synchronously with
         /// Refresh so it shows before the potentially slow load.
         /// </summary>
-        internal void Prepare()
+        public void Prepare()
         {
             FinalReleasePreviewHandler();
 
@@ -121,20 +121,26 @@ namespace ControlsLibrary.Controls
 
         /// <summary>
         /// Bytes content needs ext because there is no file name to take the extension from; any
-        /// other content type throws.
+        /// other content type throws. A failure's exception goes to the logger.
         /// </summary>
-        public bool Preview(ICryptocontent cryptocontent, string ext)
+        public bool Preview(ICryptocontent cryptocontent, string ext, ILogger logger)
         {
+            bool result;
             switch (cryptocontent.Type)
             {
                 case CryptocontentTypeEnum.Buffer:
-                    return Preview(cryptocontent.Content, ext);
+                    result = Preview(cryptocontent.Content, ext);
+                    break;
                 case CryptocontentTypeEnum.File:
-                    return Preview(cryptocontent.FilePath);
+                    result = Preview(cryptocontent.FilePath);
+                    break;
                 default:
                     throw new ArgumentException(
                         string.Format("Cryptocontent type {0} failed", cryptocontent.Type));
             }
+            if (Error != null)
+                logger?.Error(Error, $"Preview of '{ext}' failed");
+            return result;
         }
 
         public bool Preview(string filePath)

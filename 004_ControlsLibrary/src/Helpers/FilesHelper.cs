@@ -366,6 +366,12 @@ namespace ControlsLibrary.Helpers
                 var hFactor = dpiY / DPI_PER_IN;
                 return new PointF((float)wFactor, (float)hFactor);
             }
+            catch (EntryPointNotFoundException)
+            {
+                // Without the Windows device-context calls (e.g. under Mono) GDI+ gives the DPI.
+                using (var graphics = Graphics.FromHwnd(IntPtr.Zero))
+                    return new PointF(graphics.DpiX / DPI_PER_IN, graphics.DpiY / DPI_PER_IN);
+            }
             finally
             {
                 if (hScreen != IntPtr.Zero)
@@ -390,6 +396,12 @@ namespace ControlsLibrary.Helpers
                 dpi.X = GetDeviceCaps(hScreen, DeviceCap.LOGPIXELSX);
                 dpi.Y = GetDeviceCaps(hScreen, DeviceCap.LOGPIXELSY);
                 return dpi;
+            }
+            catch (EntryPointNotFoundException)
+            {
+                // Without the Windows device-context calls (e.g. under Mono) GDI+ gives the DPI.
+                using (var graphics = Graphics.FromHwnd(IntPtr.Zero))
+                    return System.Drawing.Point.Round(new PointF(graphics.DpiX, graphics.DpiY));
             }
             finally
             {
@@ -499,7 +511,15 @@ namespace ControlsLibrary.Helpers
 
         public static bool FileExistsFast(this string filePath)
         {
-            return PathFileExists(new System.Text.StringBuilder(filePath));
+            try
+            {
+                return PathFileExists(new System.Text.StringBuilder(filePath));
+            }
+            catch (DllNotFoundException)
+            {
+                // Without shlwapi (e.g. under Mono) the managed check answers for a file.
+                return File.Exists(filePath);
+            }
         }
 
         public static string GetSystemTempPath()

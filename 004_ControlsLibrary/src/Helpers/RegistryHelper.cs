@@ -257,6 +257,9 @@ namespace ControlsLibrary.Helpers
         {
             using (var ieRegKey = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Internet Explorer"))
             {
+                // No key means no Internet Explorer (e.g. under Mono), so no older one either.
+                if (ieRegKey == null)
+                    return false;
                 var strIeVersion = ieRegKey.GetValue("svcVersion")?.ToString();
                 if (string.IsNullOrEmpty(strIeVersion))
                     strIeVersion = ieRegKey.GetValue("Version")?.ToString();
