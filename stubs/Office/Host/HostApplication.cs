@@ -211,9 +211,9 @@ namespace OutlookHost
         public IEnumerator GetEnumerator() => HostAccounts.GetEnumerator();
 
         /// <summary>By 1-based index, or by e-mail address / display name as Outlook allows.</summary>
-        Account _Accounts.this[object Index] => Index is string name
-            ? HostAccounts.FirstOrDefault(a => string.Equals(a.SmtpAddress, name, StringComparison.OrdinalIgnoreCase))
-            : HostAccounts[Convert.ToInt32(Index) - 1];
+        Account _Accounts.this[object Index] => Index is int || Index is short || Index is long
+            ? HostAccounts[Convert.ToInt32(Index) - 1]
+            : FindAccount(Index?.ToString());
 
         public HostAccount FindAccount(string address) =>
             HostAccounts.FirstOrDefault(a => string.Equals(a.SmtpAddress, address?.Trim(), StringComparison.OrdinalIgnoreCase));

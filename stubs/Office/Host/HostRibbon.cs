@@ -111,7 +111,9 @@ namespace OutlookHost
         {
             UI = ui;
             Window = window;
-            Groups = ui.Root.Descendants().Where(e => e.Name.LocalName == "group").Select(g => new RibbonItem(this, g)).ToList();
+            // The host has no search, so the contextual Search Tools tabs never show.
+            Groups = ui.Root.Descendants().Where(e => e.Name.LocalName == "group" && !e.Ancestors().Any(a => a.Name.LocalName == "contextualTabs"))
+                .Select(g => new RibbonItem(this, g)).ToList();
         }
 
         internal RibbonUI UI { get; }
