@@ -264,8 +264,5 @@ namespace Outlook2016AddIn
             }
         }
         #endregion
-
-        internal Controls.ScMailViewer mailViewer;
-        internal EmailDetails.ScReadingSecurityBar securityBar;
     }
 }

@@ -93,8 +93,6 @@ namespace Outlook2016AddIn
                 mailViewer.Top = securityBar.PreferredHeight;
         }
 
-        private EmailViewController mailViewController;
-
         private void InitViewController()
         {
             // Showing twice without an intervening ReleaseControls would leak the first
@@ -227,10 +225,7 @@ namespace Outlook2016AddIn
         [FormRegionName("Outlook2016AddIn.InspectorReadFormRegion")]
         public class SMReadInspectorFactory : Microsoft.Office.Tools.Outlook.IFormRegionFactory
         {
-            NLog.ILogger logger;
             NLog.ILogger Logger => logger ?? (logger = NLog.LogManager.GetLogger($"ReadInsp_Factory_{counter++}"));
-
-            private Microsoft.Office.Tools.Outlook.FormRegionManifest _Manifest;
 
             public event Microsoft.Office.Tools.Outlook.FormRegionInitializingEventHandler FormRegionInitializing;
 

@@ -103,6 +103,9 @@ namespace Outlook2016AddIn
             public event Microsoft.Office.Tools.Outlook.FormRegionInitializingEventHandler FormRegionInitializing;
 #pragma warning restore
 
+            NLog.ILogger logger;
+            private Microsoft.Office.Tools.Outlook.FormRegionManifest _Manifest;
+
             private NLog.ILogger Logger
             {
                 get { return logger ?? (logger = LogManager.GetLogger(String.Format("ReadInsp_Factory_{0}", SMReadInspector.counter++))); }
@@ -195,6 +198,9 @@ namespace Outlook2016AddIn
         }
 
         #endregion
+
+        internal Controls.ScMailViewer mailViewer;
+        internal EmailDetails.ScReadingSecurityBar securityBar;
 
         /// <summary>
         /// The COM registered factory for SMReadInspector.

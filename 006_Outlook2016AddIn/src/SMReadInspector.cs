@@ -11,6 +11,10 @@ namespace Outlook2016AddIn
     [ToolboxItem(false)]
     partial class SMReadInspector : FormRegionBase
     {
+        private static int counter;
+        private ClientTypes.ILogger logger;
+        private EmailViewController mailViewController;
+
         /// <summary>
         /// Each instance takes the next value of the static counter, which the factory's logger
         /// also draws from, so log names from different regions never collide.

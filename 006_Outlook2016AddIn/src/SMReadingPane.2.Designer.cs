@@ -280,8 +280,5 @@ namespace Outlook2016AddIn
             return mailViewController.Window.Equals(explorer);
         }
         #endregion
-
-        internal Controls.ScMailViewer mailViewer;
-        internal EmailDetails.ScReadingSecurityBar securityBar;
     }
 }

@@ -104,6 +104,9 @@ namespace Outlook2016AddIn
             public event Microsoft.Office.Tools.Outlook.FormRegionInitializingEventHandler FormRegionInitializing;
 #pragma warning restore
 
+            NLog.ILogger logger;
+            private Microsoft.Office.Tools.Outlook.FormRegionManifest _Manifest;
+
             private NLog.ILogger Logger
             {
                 get { return logger ?? (logger = LogManager.GetLogger(String.Format("ReadPane_Factory_{0}", SMReadingPane.counter++))); }
@@ -196,6 +199,9 @@ namespace Outlook2016AddIn
         }
 
         #endregion
+
+        internal Controls.ScMailViewer mailViewer;
+        internal EmailDetails.ScReadingSecurityBar securityBar;
 
         /// <summary>
         /// The COM registered factory for SMReadingPane.

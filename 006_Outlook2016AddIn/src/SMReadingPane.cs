@@ -12,6 +12,10 @@ namespace Outlook2016AddIn
     [ToolboxItem(false)]
     partial class SMReadingPane : FormRegionBase
     {
+        private static int counter;
+        private ClientTypes.ILogger logger;
+        private EmailViewController mailViewController;
+
         /// <summary>
         /// Shares the static counter with the pane factory's logger, so each instance gets a
         /// distinct log name.

@@ -49,16 +49,12 @@ namespace Outlook2016AddIn
     {
         #region fields
 
-        private static ILogger logger = null;
-
         private static ILogger Logger
         {
             // Created on first use. Creating the logger also rewrites the NLog file targets and
             // writes a session header, so the header appears once per process.
             get { return ThisAddIn.logger ?? (ThisAddIn.logger = ThisAddIn.CreateLogger(nameof(ThisAddIn))); }
         }
-
-        private static AppVersion? version;
 
         internal static AppVersion Version
         {
@@ -68,8 +64,6 @@ namespace Outlook2016AddIn
                 return ThisAddIn.version ?? (ThisAddIn.version = new AppVersion(Assembly.GetExecutingAssembly().GetName().Version)).Value;
             }
         }
-
-        private PointF? scalingFactor;
 
         internal PointF ScaleFactor
         {
@@ -81,25 +75,15 @@ namespace Outlook2016AddIn
             }
         }
 
-        private readonly List<IDisposable> UpdatableList = new List<IDisposable>();
-
-        private readonly List<IDisposable> ItemWrappers = new List<IDisposable>();
-
         internal static string ProductName
         {
             get { return Assembly.GetExecutingAssembly().GetName().Name; }
         }
 
-        private PaneManager paneManager;
-
         internal PaneManager PaneManager
         {
             get { return this.paneManager ?? (this.paneManager = new PaneManager()); }
         }
-
-        private readonly object lockOutlookAccounts = new object();
-
-        private volatile List<EmailAddress> outlookAccounts;
 
         /// <summary>
         /// Outlook's configured accounts for the current profile, read from the registry on first
@@ -148,10 +132,6 @@ namespace Outlook2016AddIn
             }
         }
 
-        private readonly object lockClients = new object();
-
-        private Dictionary<ClientKey, KeyValuePair<IAccountInfo, IRdClient>> clients;
-
         /// <summary>
         /// The client dictionary stays null until the client manager is ready. After that it is
         /// built once from the serialized accounts in the settings. The readiness check sits inside
@@ -176,8 +156,6 @@ namespace Outlook2016AddIn
                 return this.clients;
             }
         }
-
-        private CultureInfo defCulture;
 
         /// <summary>
         /// Derived from Outlook's UI language LCID. It stays null while there is no Application,
@@ -229,8 +207,6 @@ namespace Outlook2016AddIn
             }
         }
 
-        private IAccountInfo currentAccountInfo;
-
         /// <summary>
         /// Resolved lazily from the account owning the folder shown in the active explorer. It
         /// remains null when there is no explorer, no folder, or the folder address is not valid,
@@ -270,8 +246,6 @@ namespace Outlook2016AddIn
                 return this.currentAccountInfo;
             }
         }
-
-        private bool? isSettingsValid = null;
 
         /// <summary>
         /// CheckSettings runs once. Its result, including false, is cached for the life of the
@@ -325,8 +299,6 @@ namespace Outlook2016AddIn
                 return false;
             }
         }
-
-        private bool localizationInited = false;
 
         /// <summary>
         /// Applies the culture once per reset. A saved localization wins, and the Office UI
@@ -442,8 +414,6 @@ namespace Outlook2016AddIn
             ReleaseThisAddIn();
         }
 
-        private RegistryMonitor themeWatcher;
-
         /// <summary>
         /// Any previous watcher is released first, so repeated calls never leave two monitors
         /// raising the same events.
@@ -475,8 +445,6 @@ namespace Outlook2016AddIn
                 this.themeWatcher = null;
             }
         }
-
-        private RegistryMonitor outlookAccountsWatcher;
 
         /// <summary>
         /// This watcher is keyed by the Outlook major version and the profile name, the same keys
@@ -819,11 +787,6 @@ namespace Outlook2016AddIn
 
         #region updatables
 
-        /// <summary>
-        /// Entry IDs of messages whose content the user has hidden. GetMailSecureState reports
-        /// smsHidden for these while the account is opened.
-        /// </summary>
-        private HashSet<string> emailHiddenStates = new HashSet<string>();
 
         internal void SetHiddenState(string entryId, bool hidden)
         {
@@ -1379,8 +1342,6 @@ namespace Outlook2016AddIn
             Logger.Error(e.GetException());
         }
 
-        private int isThemeChanged;
-
         /// <summary>
         /// Raised on the registry monitor's thread. It only bumps a counter, and the UI thread
         /// applies the theme on its next timer tick.
@@ -1408,8 +1369,6 @@ namespace Outlook2016AddIn
                 ExplorerWrapper.Create(explorer);
             }
         }
-
-        private static readonly object lockCurrentAccountInfo = new object();
 
         /// <summary>
         /// Every loaded mail item gets a wrapper. Failures are logged so that Outlook's item
@@ -2300,8 +2259,6 @@ namespace Outlook2016AddIn
             EmailViewController.StartAsync(this.GetActiveViewController(), () => {Globals.ThisAddIn.PaneManager.ClosePane(basePane);}, delay);
         }
 
-        private bool eventTimerStarted = false;
-
         /// <summary>
         /// Starts the polling timer the first time anything asks whether the client manager is
         /// ready. The check is repeated inside the lock so that two callers cannot both call
@@ -2571,8 +2528,6 @@ namespace Outlook2016AddIn
         }
 
 
-        private static readonly object clientAttaching = new object();
-
         /// <summary>
         /// Adding a key that already exists releases the old client and unsubscribes it before the
         /// new one takes the slot. The handlers are attached exactly once per attach.
@@ -2742,8 +2697,6 @@ namespace Outlook2016AddIn
             this.ApplyOnlyForTypes<IResourceDestroyListener>(u => u.Destroy(key, destroyDate));
         }
 
-        private System.Windows.Forms.Timer eventHandleTimer = new System.Windows.Forms.Timer();
-        private bool isTimerDisposed = false;
 
         /// <summary>
         /// Arms the timer with the delayed-init interval. Initialization therefore runs after
@@ -2779,8 +2732,6 @@ namespace Outlook2016AddIn
             this.eventHandleTimer.Dispose();
             this.eventHandleTimer.Tick -= this.EventHandleTimer_Tick;
         }
-
-        private int initialization = 1;
 
         /// <summary>
         /// Runs on the UI thread from the Windows Forms timer. Each tick does exactly one kind of

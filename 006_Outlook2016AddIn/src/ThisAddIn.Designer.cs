@@ -151,4 +151,30 @@ namespace Outlook2016AddIn
             base.OnShutdown();
         }
     }
+
+    internal sealed partial class Globals
+    {
+        private Globals()
+        {
+        }
+
+        internal static ThisAddIn ThisAddIn { get; set; }
+
+        internal static Microsoft.Office.Tools.Outlook.Factory Factory { get; set; }
+
+        internal static ThisRibbonCollection Ribbons { get; } = new ThisRibbonCollection();
+    }
+
+    /// <summary>
+    /// The designer ribbons (Microsoft.Office.Tools.Ribbon) of each Outlook window. The add-in declares its
+    /// ribbon in customUI XML (UI/Ribbon.cs) and has no designer ribbon, so every window's list is empty.
+    /// </summary>
+    internal sealed class ThisRibbonCollection
+    {
+        internal System.Collections.Generic.IEnumerable<Microsoft.Office.Tools.Ribbon.IRibbonExtension> this[Microsoft.Office.Interop.Outlook.Explorer explorer] =>
+            System.Linq.Enumerable.Empty<Microsoft.Office.Tools.Ribbon.IRibbonExtension>();
+
+        internal System.Collections.Generic.IEnumerable<Microsoft.Office.Tools.Ribbon.IRibbonExtension> this[Microsoft.Office.Interop.Outlook.Inspector inspector] =>
+            System.Linq.Enumerable.Empty<Microsoft.Office.Tools.Ribbon.IRibbonExtension>();
+    }
 }

@@ -12,7 +12,7 @@ using Outlook2016AddIn.Interfaces;
 using Outlook2016AddIn.PaneControls;
 using Outlook2016AddIn.UI;
 using Outlook2016AddIn.Utils;
-using RegistryWatcherLibrary;
+using RegistryUtils;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -1446,7 +1446,7 @@ namespace Outlook2016AddIn
                 {
                     // The call starts the manager. The empty link is only used to trigger that.
                     ClientsManager.ParseServiceId(StealthLink.Empty);
-                    while (!isClosing && ClientsManager.State != ManagerStateEnum.Ready)
+                    while (!isClosing && ClientsManager.State != ManagerStateEnum.INITIALIZED)
                     {
                         ClientsManager.DispatchClientsEvents();
                         Thread.Sleep(50);
@@ -1687,20 +1687,6 @@ namespace Outlook2016AddIn
                     case RibbonControlEnum.btnSecureBar:
                         var compose = EmailControllersManager.FindComposeController(e.ContextWindow);
                         e.Enabled = (compose != null);
-                        break;
-                    case RibbonControlEnum.btnSecureState:
-                    case RibbonControlEnum.btnContact:
-                        using (var mailItem = GetCurrentEmail(e.ContextWindow))
-                        {
-                            if ((mailItem?.Resource != null) && mailItem.Resource.CheckSecure())
-                            {
-                                e.Enabled = false;
-                            }
-                            else
-                            {
-                                e.Enabled = true;
-                            }
-                        }
                         break;
                     case RibbonControlEnum.btnDetails:
                         using (var mailItem = GetCurrentEmail(e.ContextWindow))
@@ -2611,7 +2597,7 @@ namespace Outlook2016AddIn
         {
             var connectPane = sentIndex == null 
                 ? PaneManager.SearchTaskPane<SpAccountConnect>()
-                : PaneManager.SearchTaskPane<SpAccountConnect>(p => p.PrevIndex == sentIndex);
+                : PaneManager.SearchTaskPane<SpAccountConnect>(p => ((IChainedPane)p).PrevIndex == sentIndex);
             if (connectPane == null)
             {
                 connectPane = sentIndex == null

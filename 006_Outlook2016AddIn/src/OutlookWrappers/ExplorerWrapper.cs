@@ -3,7 +3,6 @@ using System.Linq;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using System.Runtime.InteropServices;
 using Outlook2016AddIn.Helpers;
-using Outlook2016AddIn.OutlookWrappers.Utils;
 using Outlook2016AddIn.Utils;
 using Outlook2016AddIn.ComExtensions;
 using Outlook2016AddIn.EmailDetails;
