@@ -17,10 +17,16 @@ namespace Outlook2016AddIn.Properties
             set { resourceCulture = value; }
         }
 
+        internal static string AccountType_External => ResourceManager.GetString("AccountType_External", resourceCulture);
+        internal static string AccountType_Internal => ResourceManager.GetString("AccountType_Internal", resourceCulture);
+        internal static string AccountType_Undefined => ResourceManager.GetString("AccountType_Undefined", resourceCulture);
         internal static string AccState00_Initializing => ResourceManager.GetString("AccState00_Initializing", resourceCulture);
         internal static string AccState01_Deleted => ResourceManager.GetString("AccState01_Deleted", resourceCulture);
         internal static string AccState03_Unregistered => ResourceManager.GetString("AccState03_Unregistered", resourceCulture);
+        internal static string AccState04_Disconnected => ResourceManager.GetString("AccState04_Disconnected", resourceCulture);
         internal static string AccState05_Connecting => ResourceManager.GetString("AccState05_Connecting", resourceCulture);
+        internal static string AccState06_Connected => ResourceManager.GetString("AccState06_Connected", resourceCulture);
+        internal static string AccState07_ConnectFail => ResourceManager.GetString("AccState07_ConnectFail", resourceCulture);
         internal static string AccState08_Disconnecting => ResourceManager.GetString("AccState08_Disconnecting", resourceCulture);
         internal static string ActCancel_Text => ResourceManager.GetString("ActCancel_Text", resourceCulture);
         internal static string ActDisconnect_Text => ResourceManager.GetString("ActDisconnect_Text", resourceCulture);
@@ -219,6 +225,9 @@ namespace Outlook2016AddIn.Properties
         internal static string smsNotSupported => ResourceManager.GetString("smsNotSupported", resourceCulture);
         internal static string smsUnregistered => ResourceManager.GetString("smsUnregistered", resourceCulture);
         internal static string SpRestorePassword_Description => ResourceManager.GetString("SpRestorePassword_Description", resourceCulture);
+        internal static string UserCheck_CountryNotSupport => ResourceManager.GetString("UserCheck_CountryNotSupport", resourceCulture);
+        internal static string UserCheck_PhoneInvalid => ResourceManager.GetString("UserCheck_PhoneInvalid", resourceCulture);
+        internal static string UserCheck_PhoneRequired => ResourceManager.GetString("UserCheck_PhoneRequired", resourceCulture);
         internal static string Web_About => ResourceManager.GetString("Web_About", resourceCulture);
         internal static string Web_DecryptInfo => ResourceManager.GetString("Web_DecryptInfo", resourceCulture);
         internal static string Web_Feedback => ResourceManager.GetString("Web_Feedback", resourceCulture);

@@ -43,7 +43,7 @@ namespace Outlook2016AddIn.Utils {
 		}
 
 		/// <summary> Готов к операциям. </summary>
-		public static bool IsClientManagerReady => ManagerInstance != null && ManagerInstance.State == ManagerStateEnum.msReady;
+		public static bool IsClientManagerReady => ManagerInstance != null && ManagerInstance.State == ManagerStateEnum.INITIALIZED;
 
 		private static readonly object managerResultLock = new object();
 

@@ -158,13 +158,13 @@ namespace Outlook2016AddIn.Utils
 
             switch (processing.State)
             {
-                case DownloadStateEnum.dreInitialize:
+                case DownloadStateEnum.Initializing:
                     return MessageHelper.GetResource("CmeInitializing", text);
 
-                case DownloadStateEnum.dreDownloading:
+                case DownloadStateEnum.Downloading:
                     return MessageHelper.GetResource("CmeDownloading", text, processing.Rate * 100F);
 
-                case DownloadStateEnum.dreDecrypting:
+                case DownloadStateEnum.Extracting:
                     return MessageHelper.GetResource("CmeDecrypting", text);
             }
 
@@ -177,13 +177,13 @@ namespace Outlook2016AddIn.Utils
 
             switch (resource.State)
             {
-                case ResourceStatusEnum.rssDownload:
+                case ResourceStatusEnum.rseStored:
                     return MessageHelper.GetResource("CmeNotDownloaded") + " (" + text + ")";
 
-                case ResourceStatusEnum.rssDownloading:
+                case ResourceStatusEnum.rseDownloading:
                     return MessageHelper.GetResource("CmeDownloading", text, resource.ProcessingRate * 100D);
 
-                case ResourceStatusEnum.rssUploading:
+                case ResourceStatusEnum.rseUploading:
                     return MessageHelper.GetResource("CmeUploading", text, resource.ProcessingRate * 100D);
             }
 
@@ -194,11 +194,11 @@ namespace Outlook2016AddIn.Utils
         {
             switch (processing.State)
             {
-                case UploadStateEnum.urePreparing:
+                case UploadStateEnum.Initializing:
                     return MessageHelper.GetResource("CmeInitializing", "");
-                case UploadStateEnum.ureStoring:
+                case UploadStateEnum.Storing:
                     return MessageHelper.GetResource("CmeStoring", "");
-                case UploadStateEnum.ureUploading:
+                case UploadStateEnum.Uploading:
                     return MessageHelper.GetResource("CmeUploading", "", processing.Rate * 100F);
             }
                 
@@ -254,13 +254,13 @@ namespace Outlook2016AddIn.Utils
         {
             switch (processing.State)
             {
-                case DownloadStateEnum.dreInitialize:
+                case DownloadStateEnum.Initializing:
                     return MessageHelper.GetResource("CmeInitializing", "");
-                case DownloadStateEnum.dreDownloading:
+                case DownloadStateEnum.Downloading:
                     return MessageHelper.GetResource("CmeDownloading", "", processing.Rate * 100F);
-                case DownloadStateEnum.dreDecrypting:
+                case DownloadStateEnum.Extracting:
                     return MessageHelper.GetResource("CmeDecrypting");
-                case DownloadStateEnum.dreCompleted:
+                case DownloadStateEnum.Attachments:
                     return MessageHelper.GetResource("CmeDownloadAttachments", (float.IsNaN(processing.Rate) ? 0F : processing.Rate) * 100F);
             }
 
@@ -283,18 +283,18 @@ namespace Outlook2016AddIn.Utils
 
             switch (processing.State)
             {
-                case DownloadStateEnum.dreInitialize:
+                case DownloadStateEnum.Initializing:
                     return 0.05D;
 
-                case DownloadStateEnum.dreDownloading:
+                case DownloadStateEnum.Downloading:
                     // Downloading maps rate 0..1 onto 0.1..0.9; for example rate 0.5 gives 0.1 +
                     // 0.4 = 0.5.
                     return 0.1D + 0.8D * rate;
 
-                case DownloadStateEnum.dreDecrypting:
+                case DownloadStateEnum.Extracting:
                     return 0.93D;
 
-                case DownloadStateEnum.dreCompleted:
+                case DownloadStateEnum.Attachments:
                     return 1D + rate;
             }
 
@@ -315,13 +315,13 @@ namespace Outlook2016AddIn.Utils
 
             switch (processing.State)
             {
-                case UploadStateEnum.urePreparing:
+                case UploadStateEnum.Initializing:
                     return 0.05D;
 
-                case UploadStateEnum.ureStoring:
+                case UploadStateEnum.Storing:
                     return 0.25D;
 
-                case UploadStateEnum.ureUploading:
+                case UploadStateEnum.Uploading:
                     // Uploading maps rate 0..1 onto 0.30..1.00; for example rate 0.5 gives 0.30 +
                     // 0.35 = 0.65.
                     return 0.30D + 0.70D * rate;
@@ -361,7 +361,7 @@ namespace Outlook2016AddIn.Utils
             /// <summary>
             /// Only atInternal counts as internal; undefined accounts report false.
             /// </summary>
-            bool IClientInfo.IsInternal { get { return info.AccountType == (AccountTypeEnum.atInternal); } }
+            bool IClientInfo.IsInternal { get { return info.AccountType == (AccountTypeEnum.Internal); } }
 
             IEnumerable<UserServiceDomain> IClientInfo.UserServiceDomains { get { return info.UserServiceDomains; } }
 
@@ -407,7 +407,7 @@ namespace Outlook2016AddIn.Utils
 
             if (info.IsDeleted)
                 resKey = "AccState01_Deleted";
-            else if (info.RegisterState != RegistrationStatusEnum.rssRegistered)
+            else if (info.RegisterState != RegistrationStatusEnum.On)
                 resKey = "AccState03_Unregistered";
             else
                 return info.ClientState.AsString();
@@ -416,18 +416,57 @@ namespace Outlook2016AddIn.Utils
             return MessageHelper.GetResource(resKey);
         }
 
+        /// <summary>
+        /// The text of a client state, from the AccState resources.
+        /// </summary>
+        public static String AsString(this ClientStateEnum state)
+        {
+            switch (state)
+            {
+                case ClientStateEnum.Unregistered:
+                    return MessageHelper.GetResource("AccState03_Unregistered");
+                case ClientStateEnum.Disconnected:
+                case ClientStateEnum.LoggedOut:
+                case ClientStateEnum.cseClosed:
+                    return MessageHelper.GetResource("AccState04_Disconnected");
+                case ClientStateEnum.Connecting:
+                case ClientStateEnum.Reconnecting:
+                case ClientStateEnum.csApproveCode:
+                case ClientStateEnum.esPasswordChange:
+                case ClientStateEnum.csCheckPassword:
+                    return MessageHelper.GetResource("AccState05_Connecting");
+                case ClientStateEnum.Connected:
+                    return MessageHelper.GetResource("AccState06_Connected");
+                case ClientStateEnum.Error:
+                case ClientStateEnum.ConnectFail:
+                    return MessageHelper.GetResource("AccState07_ConnectFail");
+                default:
+                    return MessageHelper.GetResource("AccState00_Initializing");
+            }
+        }
+
+        public static String AsString(this AccountTypeEnum type)
+        {
+            return MessageHelper.GetResource("AccountType_" + type);
+        }
+
+        internal static String AsString(this UserCheckResultEnum result)
+        {
+            return MessageHelper.GetResource("UserCheck_" + result);
+        }
+
         public static Color GetConnectStateColor(this IAccountInfo info)
         {
             // Only deleted or explicitly rssUnregistered accounts get the error colour; other
             // non-registered states fall through to the client state.
-            if (info.IsDeleted || info.RegisterState == RegistrationStatusEnum.rssUnregistered)
+            if (info.IsDeleted || info.RegisterState == RegistrationStatusEnum.Off)
                 return SettingsManager.Clr_Theme_Text_Error;
 
             switch (info.ClientState)
             {
-                case ClientStateEnum.cseNotConnect:
+                case ClientStateEnum.Disconnected:
                     return SettingsManager.Clr_Text_Secondary;
-                case ClientStateEnum.cseEnabled:
+                case ClientStateEnum.Connected:
                     return SettingsManager.Clr_Secured_Background;
                 default:
                     return SettingsManager.Clr_Text_Primary;
@@ -438,11 +477,11 @@ namespace Outlook2016AddIn.Utils
         {
             string resourceKey = null;
             // A null account is treated as unregistered, so the register action is offered.
-            if (accountInfo == null || accountInfo.RegisterState != RegistrationStatusEnum.rssRegistered)
+            if (accountInfo == null || accountInfo.RegisterState != RegistrationStatusEnum.On)
                 resourceKey = "ActRegister_Text";
-            else if (accountInfo != null && accountInfo.ClientState == ClientStateEnum.cseEnabled)
+            else if (accountInfo != null && accountInfo.ClientState == ClientStateEnum.Connected)
                 resourceKey = "ActDisconnect_Text";
-            else if (accountInfo.ClientState == ClientStateEnum.cseNotConnect)
+            else if (accountInfo.ClientState == ClientStateEnum.Disconnected)
                 resourceKey = "ActLogin_Text";
             else
                 resourceKey = "ActCancel_Text";
@@ -455,13 +494,13 @@ namespace Outlook2016AddIn.Utils
         {
             SecureMailStateEnum result = SecureMailStateEnum.smsUndefined;
 
-            if (info.IsDeleted || info.RegisterState != RegistrationStatusEnum.rssRegistered)
+            if (info.IsDeleted || info.RegisterState != RegistrationStatusEnum.On)
                 result = SecureMailStateEnum.smsUnregistered;
-            else if (info.ClientState <= ClientStateEnum.cseNotConnect)
+            else if (info.ClientState <= ClientStateEnum.Disconnected)
                 result = SecureMailStateEnum.smsDisconnected;
-            else if (info.ClientState < ClientStateEnum.cseEnabled)
+            else if (info.ClientState < ClientStateEnum.Connected)
                 result = SecureMailStateEnum.smsConnecting;
-            else if (info.ClientState == ClientStateEnum.cseEnabled)
+            else if (info.ClientState == ClientStateEnum.Connected)
                 result = SecureMailStateEnum.smsNotLoaded;
             else if (info.ClientState == ClientStateEnum.cseClosed)
                 result = SecureMailStateEnum.smsUnregistered;
@@ -488,9 +527,9 @@ namespace Outlook2016AddIn.Utils
         {
             switch (cryptocontent.Type)
             {
-                case CryptocontentTypeEnum.ctFromMemory:
+                case CryptocontentTypeEnum.Buffer:
                     return cryptocontent.Content.EncodeString();
-                case CryptocontentTypeEnum.ctFromFile:
+                case CryptocontentTypeEnum.File:
                     return File.ReadAllText(cryptocontent.FilePath);
             }
 
@@ -505,7 +544,7 @@ namespace Outlook2016AddIn.Utils
 
             switch (bodyResource.Type)
             {
-                case ResourceTypeEnum.rrteBody:
+                case ResourceTypeEnum.rrteBodyPlain:
                     // Plain bodies are escaped before use as HTML; HTML bodies pass through
                     // unchanged.
                     return content.AddEscapeChars();
@@ -553,12 +592,12 @@ namespace Outlook2016AddIn.Utils
             helper.ClientState = state != default(ClientStateEnum) ? state : value.Value?.State ?? state;
             // With no client the register state falls back to rssUndefined, which GetConnectState
             // and GetSecureState treat as unregistered.
-            var regState = value.Value?.RegisterState ?? RegistrationStatusEnum.rssUndefined;
+            var regState = value.Value?.RegisterState ?? RegistrationStatusEnum.Undefined;
             helper.RegisterState = regState;
 
             // Account type is filled in once, only while undefined and only for states from
             // cseNotConnect upward.
-            if (info.AccountType == AccountTypeEnum.atUndefined && state >= ClientStateEnum.cseNotConnect)
+            if (info.AccountType == AccountTypeEnum.Undefined && state >= ClientStateEnum.Disconnected)
                 helper.UpdateAccountType(value.Value);
 
             if (casue != null)
@@ -585,7 +624,7 @@ namespace Outlook2016AddIn.Utils
             else if (ThisAddIn.Version >= info.VersionRequired && !String.IsNullOrEmpty(info.ErrorMessage))
                 helper.ErrorMessage = null;
 
-            if (state == ClientStateEnum.cseEnabled)
+            if (state == ClientStateEnum.Connected)
             {
                 // This branch reads value.Value directly, so the enabled state must come with a
                 // client.
@@ -593,8 +632,8 @@ namespace Outlook2016AddIn.Utils
                     helper.ServiceMode = value.Value.ServiceMode;
 
                 AccountTypeEnum accType = value.Value.IsInternal
-                    ? AccountTypeEnum.atInternal
-                    : AccountTypeEnum.atExternal;
+                    ? AccountTypeEnum.Internal
+                    : AccountTypeEnum.External;
 
                 if (info.AccountType != accType)
                     helper.AccountType = accType;
@@ -690,37 +729,37 @@ namespace Outlook2016AddIn.Utils
 
             switch(deliveryInfo.Status)
             {
-                case DeliveryStatusEnum.dseDelivered:
+                case DeliveryStatusEnum.Sent:
 
-                    s = (type == ClientTypes.ResourceTypeEnum.rrteBody) 
+                    s = (type == ClientTypes.ResourceTypeEnum.Email) 
                         ? "DvryInfo_EmailSent"
                         : "DvryInfo_AttSent";
                     break;
 
-                case DeliveryStatusEnum.dseDeniedRequest:
+                case DeliveryStatusEnum.RequestDenied:
 
-                    s = (type == ClientTypes.ResourceTypeEnum.rrteBody) 
+                    s = (type == ClientTypes.ResourceTypeEnum.Email) 
                         ? "DvryInfo_EmailRequestDenied" 
                         : "DvryInfo_AttRequestDenied";
                     break;
 
-                case DeliveryStatusEnum.dseReceived:
+                case DeliveryStatusEnum.Downloading:
 
-                    s = (type == ClientTypes.ResourceTypeEnum.rrteBody) 
+                    s = (type == ClientTypes.ResourceTypeEnum.Email) 
                         ? "DvryInfo_EmailDelivered" 
                         : "DvryInfo_AttDelivered";
                     break;
 
-                case DeliveryStatusEnum.dseDownloaded:
+                case DeliveryStatusEnum.Downloaded:
 
-                    s = (type == ClientTypes.ResourceTypeEnum.rrteBody) 
+                    s = (type == ClientTypes.ResourceTypeEnum.Email) 
                         ? "DvryInfo_EmailDownloaded" 
                         : "DvryInfo_AttDownloaded";
                     break;
 
-                case DeliveryStatusEnum.dseViewed:
+                case DeliveryStatusEnum.Read:
 
-                    s = (type == ClientTypes.ResourceTypeEnum.rrteBody) 
+                    s = (type == ClientTypes.ResourceTypeEnum.Email) 
                         ? "DvryInfo_EmailSeen" 
                         : "DvryInfo_AttOpened";
                     break;
@@ -739,7 +778,7 @@ namespace Outlook2016AddIn.Utils
 
         #region Private - TSC_SecureMailAddin(frmSecureMail.cs)
 
-        internal static IEnumerable<IAccountInfo> GetAvailableAccounts(EmailAddress address)
+        internal static IEnumerable<IAccountInfo> GetAvailableAccounts(this EmailAddress address)
         {
             // Returns null, not an empty list, while the client manager is not ready.
             if (!ClientFactory.IsClientManagerReady)
@@ -754,7 +793,7 @@ namespace Outlook2016AddIn.Utils
             return emails.GetOrderedAvailableClients(clients, i => !i.IsDeleted);
         }
 
-        internal static Boolean CheckNewPasswordComplexity(String password)
+        internal static Boolean CheckNewPasswordComplexity(this String password)
         {
             Boolean passwordIsNullOrEmpty = String.IsNullOrEmpty(password);
 
@@ -805,9 +844,9 @@ namespace Outlook2016AddIn.Utils
         {
             switch (userCheckResult)
             {
-                case UserCheckResultEnum.rrePhoneNeeded:
-                case UserCheckResultEnum.rreIncorrectPhone:
-                case UserCheckResultEnum.rreIncorrectDomain:
+                case UserCheckResultEnum.PhoneRequired:
+                case UserCheckResultEnum.PhoneInvalid:
+                case UserCheckResultEnum.CountryNotSupport:
                     return true;
             }
             return false;

@@ -122,19 +122,19 @@ namespace Outlook2016AddIn.Utils
 
                 switch (cryptocontent.Type)
                 {
-                    case CryptocontentTypeEnum.ctBinaryData:
+                    case CryptocontentTypeEnum.Buffer:
                         Content = cryptocontent.Content; 
 
                         break;
 
-                    case CryptocontentTypeEnum.ctLinkFile:
+                    case CryptocontentTypeEnum.File:
                         FileName = cryptocontent.FilePath;
                         break;
                 }
 
                 IsRecalled = cryptocontent.RecalledDate != null;
                 // Uploaded only when bytes are held or the file actually exists on disk.
-                State = Content == null && !FilesHelper.FileExistsFast(FileName) ? ResourceStatusEnum.NotUploaded : ResourceStatusEnum.Uploaded;
+                State = Content == null && !FilesHelper.FileExistsFast(FileName) ? ResourceStatusEnum.rseStored : ResourceStatusEnum.rseActual;
             }
         }
 
@@ -388,7 +388,7 @@ namespace Outlook2016AddIn.Utils
         internal static bool CheckIsBody(this RdResource resource)
         {
             if ((resource.Type == ResourceTypeEnum.rrteHiddenContent) ||
-                (resource.Type == ResourceTypeEnum.rrteMessageBody))
+                (resource.Type == ResourceTypeEnum.rrteBodyPlain) || (resource.Type == ResourceTypeEnum.rrteBodyHtml))
             {
                 return true;
             }

@@ -13,7 +13,7 @@ namespace Outlook2016AddIn.Utils
         /// Throws if no recipient has the From type, because FirstOrDefault returns null before
         /// Address is read.
         /// </summary>
-        public ClientTypes.EmailAddress Sender => Recipients.FirstOrDefault(r => r.Type == RecipientTypeEnum.rcttFrom).Address;
+        public ClientTypes.EmailAddress Sender => Recipients.FirstOrDefault(r => r.Type == (int)Microsoft.Office.Interop.Outlook.OlMailRecipientType.olOriginator).Address;
 
         public string Subject { get; internal set; }
 
@@ -43,7 +43,7 @@ namespace Outlook2016AddIn.Utils
         internal static ClientTypes.ResourceKey GetOriginalKey(this ResponceInfo responce)
         {
             string serviceId = responce.OriginalLink.GetServiceId();
-            return new ClientTypes.ResourceKey(ClientTypes.ClientKeyExt.Create(responce.Sender.Value, serviceId), responce.OriginalLink);
+            return new ClientTypes.ResourceKey(ClientTypes.ClientKeyExt.Create(responce.Sender, serviceId), responce.OriginalLink);
         }
     }
 }
