@@ -80,17 +80,8 @@ namespace OutlookHost
             set => Change(ref htmlBody, value ?? "", "HTMLBody");
         }
 
-        public string Body
-        {
-            get => HtmlToText(htmlBody);
-            set => Change(ref htmlBody, "<html><body>" + WebUtility.HtmlEncode(value ?? "").Replace("\n", "<br>\n") + "</body></html>", "Body");
-        }
-
-        public OlBodyFormat BodyFormat
-        {
-            get => bodyFormat;
-            set => Change(ref bodyFormat, value, "BodyFormat");
-        }
+        public string Body => HtmlToText(htmlBody);
+        public OlBodyFormat BodyFormat => bodyFormat;
 
         public Account SendUsingAccount
         {
@@ -352,7 +343,7 @@ namespace OutlookHost
                 subject = (string)x.Element("subject"), htmlBody = (string)x.Element("html"), Folder = folder, Saved = true,
             };
             foreach (var r in x.Elements("recipient"))
-                item.recipients.List.Add(new HostRecipient(item, (string)r.Attribute("name"), r.Value, (int)r.Attribute("type")));
+                item.recipients.List.Add(new HostRecipient((string)r.Attribute("name"), r.Value, (int)r.Attribute("type")));
             foreach (var a in x.Elements("attachment"))
             {
                 var attachment = new HostAttachment(item, Path.Combine(item.FilesDir, a.Nodes().OfType<XText>().First().Value.Trim()), (string)a.Attribute("name"));
@@ -394,7 +385,7 @@ namespace OutlookHost
 
         internal HostRecipient Add(string name, OlMailRecipientType type)
         {
-            var recipient = new HostRecipient(item, name, null, (int)type);
+            var recipient = new HostRecipient(name, null, (int)type);
             List.Add(recipient);
             item.Changed(type.ToString().Substring(2));
             return recipient;
@@ -407,7 +398,7 @@ namespace OutlookHost
             if (Joined(type) == string.Join("; ", Split(line)))
                 return;
             List.RemoveAll(r => r.Type == (int)type);
-            List.AddRange(Split(line).Select(a => new HostRecipient(item, a, null, (int)type)));
+            List.AddRange(Split(line).Select(a => new HostRecipient(a, null, (int)type)));
             item.Changed(type.ToString().Substring(2));
         }
 
@@ -416,14 +407,10 @@ namespace OutlookHost
 
     public sealed class HostRecipient : Recipient
     {
-        private readonly HostMailItem item;
-        private int type;
-
         /// <summary>name may be "Display Name &lt;address&gt;" or a plain address.</summary>
-        internal HostRecipient(HostMailItem item, string name, string address, int type)
+        internal HostRecipient(string name, string address, int type)
         {
-            this.item = item;
-            this.type = type;
+            Type = type;
             var match = Regex.Match(name ?? "", @"^\s*(.*?)\s*<([^>]+)>\s*$");
             Name = match.Success ? match.Groups[1].Value : name;
             Address = address ?? (match.Success ? match.Groups[2].Value : name);
@@ -432,15 +419,7 @@ namespace OutlookHost
         public string Address { get; }
         public string Name { get; }
 
-        public int Type
-        {
-            get => type;
-            set
-            {
-                type = value;
-                item.Changed(((OlMailRecipientType)value).ToString().Substring(2));
-            }
-        }
+        public int Type { get; }
     }
 
     /// <summary>Outlook's Attachments (1-based): each attachment is a file copied into the item's folder on disk.</summary>
@@ -508,7 +487,7 @@ namespace OutlookHost
         public HostPropertyAccessor Properties { get; } = new HostPropertyAccessor();
         public bool IsHidden => Properties.Values.TryGetValue(HostMailItem.AttachmentHiddenTag, out var hidden) && Convert.ToBoolean(hidden);
 
-        public string DisplayName { get; set; }
+        public string DisplayName { get; }
         public string FileName => Path.GetFileName(PathName).Substring(4);
         public string PathName { get; private set; }
         public int Index => item.AttachmentList.IndexOf(this) + 1;

@@ -44,11 +44,7 @@ namespace OutlookHost
             }
         }
 
-        public dynamic CurrentView
-        {
-            get => currentFolder.View;
-            set { }
-        }
+        public dynamic CurrentView => currentFolder.View;
 
         public Selection Selection => new HostSelection(selection);
 

@@ -6,7 +6,7 @@ namespace Microsoft.Office.Interop.Outlook
     public interface _Explorer
     {
         MAPIFolder CurrentFolder { get; set; }
-        dynamic CurrentView { get; set; }
+        dynamic CurrentView { get; }
         Selection Selection { get; }
     }
 

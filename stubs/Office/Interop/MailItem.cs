@@ -15,9 +15,9 @@ namespace Microsoft.Office.Interop.Outlook
         string To { get; set; }
         string CC { get; set; }
         string BCC { get; set; }
-        string Body { get; set; }
+        string Body { get; }
         string HTMLBody { get; set; }
-        OlBodyFormat BodyFormat { get; set; }
+        OlBodyFormat BodyFormat { get; }
         string SenderName { get; }
         string SenderEmailAddress { get; }
         Account SendUsingAccount { get; set; }
@@ -83,7 +83,7 @@ namespace Microsoft.Office.Interop.Outlook
     {
         string Address { get; }
         string Name { get; }
-        int Type { get; set; }
+        int Type { get; }
     }
 
     public interface Attachments : IEnumerable
@@ -96,7 +96,7 @@ namespace Microsoft.Office.Interop.Outlook
 
     public interface Attachment
     {
-        string DisplayName { get; set; }
+        string DisplayName { get; }
         string FileName { get; }
         string PathName { get; }
         int Index { get; }
