@@ -226,7 +226,7 @@ namespace OutlookHost
     }
 
     /// <summary>One mail account of the profile with its own store: a root folder named by the address and the default folders.</summary>
-    public sealed class HostAccount : Account
+    public sealed class HostAccount : Account, Store
     {
         internal HostAccount(HostApplication application, string address)
         {
@@ -251,6 +251,8 @@ namespace OutlookHost
         public HostFolder Inbox => GetFolder(OlDefaultFolders.olFolderInbox);
 
         public HostFolder GetFolder(OlDefaultFolders kind) => Folders.First(f => f.Kind == kind);
+        public MAPIFolder GetRootFolder() => Root;
+        public MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType) => GetFolder(FolderType);
 
         public override string ToString() => SmtpAddress;
     }

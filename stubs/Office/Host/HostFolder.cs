@@ -38,6 +38,7 @@ namespace OutlookHost
 
         public string Name { get; }
         public string EntryID { get; }
+        public Store Store => Account;
         public string FolderPath => parent == null ? @"\\" + Name : parent.FolderPath + @"\" + Name;
 
         /// <summary>The account's root folder for a default folder; the session for a root folder.</summary>

@@ -125,9 +125,22 @@ namespace Microsoft.Office.Interop.Outlook
         string EntryID { get; }
         string FolderPath { get; }
         dynamic Parent { get; }
+        Store Store { get; }
     }
 
     public interface Folder : MAPIFolder
+    {
+    }
+
+    /// <summary>An account's store; its display name is the account's address.</summary>
+    public interface _Store
+    {
+        string DisplayName { get; }
+        MAPIFolder GetRootFolder();
+        MAPIFolder GetDefaultFolder(OlDefaultFolders FolderType);
+    }
+
+    public interface Store : _Store
     {
     }
 
