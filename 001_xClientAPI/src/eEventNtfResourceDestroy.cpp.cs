@@ -7,6 +7,10 @@ namespace xClientAPI;
 /// </summary>
 public class eEventNtfResourceDestroy : eEventResourceBase
 {
+	public eEventNtfResourceDestroy(eResource resource) : base(resource)
+	{
+	}
+
 	public override eEventType Type()
 	{
 		return eEventType.E_NTF_RESOURCE_DESTROY;

@@ -1,4 +1,13 @@
 namespace xClientAPI {
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.CompilerServices;
+
+  public class eEventRequestStartResultLogin : eEventRequestStartResult {
+    public eEventRequestStartResultLogin(int requestId, bool isStarted) : base(requestId, isStarted) {
+    }
+
+    public override eEventType Type() {
+      return eEventType.E_REQUEST_START_RESULT_LOGIN;
+    }
+  }
 }

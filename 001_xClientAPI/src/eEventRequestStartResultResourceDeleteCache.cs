@@ -1,4 +1,13 @@
 namespace xClientAPI {
   using System.Diagnostics.CodeAnalysis;
   using System.Runtime.CompilerServices;
+
+  public class eEventRequestStartResultResourceDeleteCache : eEventRequestStartResult {
+    public eEventRequestStartResultResourceDeleteCache(int requestId, bool isStarted) : base(requestId, isStarted) {
+    }
+
+    public override eEventType Type() {
+      return eEventType.E_REQUEST_START_RESULT_RESOURCE_DELETE_CACHE;
+    }
+  }
 }

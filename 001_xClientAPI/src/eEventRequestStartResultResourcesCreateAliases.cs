@@ -9,6 +9,10 @@ namespace xClientAPI {
   /// Only overrides the event type, reporting whether the alias-creation request started.
   /// </summary>
   public class eEventRequestStartResultResourcesCreateAliases : eEventRequestStartResult {
+    public eEventRequestStartResultResourcesCreateAliases(int requestId, bool isStarted) : base(requestId, isStarted) {
+      Initialize();
+    }
+
     private void Initialize() {
     }
     

@@ -7,6 +7,14 @@ namespace xClientAPI;
 /// </summary>
 public class eEventResultResourceDownload : eEventResourceBase
 {
+	public eEventResultResourceDownload(int requestId, byte[] buffer, string filePath, eResourceDownloadResult result, eResource resource) : base(resource)
+	{
+		this.requestId = requestId;
+		this.buffer = buffer;
+		this.filePath = filePath;
+		this.result = result;
+	}
+
 	public override eEventType Type()
 	{
 		return eEventType.E_RESULT_RESOURCE_DOWNLOAD_COMPLETE;

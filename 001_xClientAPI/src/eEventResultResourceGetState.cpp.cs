@@ -8,6 +8,13 @@ namespace xClientAPI;
 /// </summary>
 public class eEventResultResourceGetState : eEventResourceBase
 {
+	public eEventResultResourceGetState(int requestId, eLink link, eResourceGetStateResult result, eResource resource) : base(resource)
+	{
+		this.requestId = requestId;
+		this.link = link;
+		this.result = result;
+	}
+
 	public override eEventType Type()
 	{
 		return eEventType.E_RESULT_RESOURCE_GET_STATE;

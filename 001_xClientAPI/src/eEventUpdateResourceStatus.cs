@@ -9,6 +9,10 @@ namespace xClientAPI {
   /// Only overrides the event type; all resource data comes from eEventResourceBase.
   /// </summary>
   public class eEventUpdateResourceStatus : eEventResourceBase {
+    public eEventUpdateResourceStatus(eResource resource) : base(resource) {
+      Initialize();
+    }
+
     private void Initialize() {
     }
 

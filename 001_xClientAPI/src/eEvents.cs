@@ -1,30 +1,33 @@
-using cliext;
 using System;
+using System.Collections.Generic;
 
 namespace xClientAPI
 {
     public class eEvents : IDisposable
     {
-        private readonly ClientEventVector items;
+        private readonly List<eClientEvent> items = new List<eClientEvent>();
 
         public virtual ulong Count()
         {
-            return (ulong)((EventVector)items)._Mysize;
+            return (ulong)items.Count;
         }
 
         public virtual void Add(eClientEvent item)
         {
-            EventVector vector = (EventVector)items;
-            // Inserting one copy at the current size appends, so items keep the order in which
-            // they were added.
-            vector.insert_n(vector._Mysize, 1, item);
+            // Appending keeps the items in the order in which they were added.
+            items.Add(item);
+        }
+
+        public virtual eClientEvent Get(uint index)
+        {
+            return items[(int)index];
         }
 
         protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
-                ((IDisposable)items).Dispose();
+                items.Clear();
             }
         }
 

@@ -6,10 +6,10 @@ namespace xClientAPI {
   using System.Runtime.ExceptionServices;
 
   /// <summary>
-  /// Holds eLink items in an STL/CLR list; disposing this object disposes that list.
+  /// Holds eLink items in a list; disposing this object clears that list.
   /// </summary>
   public class eLinks : IDisposable {
-    private readonly cliext.eo items;
+    private readonly System.Collections.Generic.List<eLink> items = new System.Collections.Generic.List<eLink>();
     
     private void Initialize() {
     }
@@ -18,15 +18,12 @@ namespace xClientAPI {
     /// Count reads the list size directly, widened to ulong; an empty list gives 0.
     /// </summary>
     public virtual ulong Count() {
-      return ((ulong)(((cliext.impl.el)(items))._Mysize));
+      return ((ulong)(items.Count));
     }
     
     public virtual void Add(eLink item) {
-      cliext.eo current = items;
-      cliext.impl.el list = (cliext.impl.el)current;
-      // Inserting one element at position _Mysize appends it, so items keep the order they were
-      // added.
-      list.insert_n(list._Mysize, 1, item);
+      // Appending keeps the items in the order they were added.
+      items.Add(item);
     }
     
     [HandleProcessCorruptedStateExceptions()]
@@ -35,7 +32,7 @@ namespace xClientAPI {
         try {
         }
         finally {
-          ((IDisposable)items).Dispose();
+          items.Clear();
         }
       }
     }

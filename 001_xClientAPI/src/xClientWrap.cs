@@ -203,9 +203,23 @@ namespace xClientAPI
 
     [StructLayout(LayoutKind.Sequential, Size = 56)]
     [NativeCppClass]
-    struct eClientSettings
+    public struct eClientSettings
     {
         long __PrivateImplementationDetails__;
+
+        internal eClientSettings(ulong sizeLimitResource, ulong sizePasswordMin, ulong sizePasswordMax) : this()
+        {
+            SizeLimitResource = sizeLimitResource;
+            SizePasswordMin = sizePasswordMin;
+            SizePasswordMax = sizePasswordMax;
+        }
+
+        /// <summary>
+        /// Largest resource in bytes, and the password length bounds.
+        /// </summary>
+        public ulong SizeLimitResource { get; }
+        public ulong SizePasswordMin { get; }
+        public ulong SizePasswordMax { get; }
     }
 
     /// <summary>
