@@ -146,6 +146,14 @@ namespace ClientTypes
 		}
 		#endregion
 
+		/// <summary>
+		/// Runs the action on the value, as in `value?.Let(v => ...)`.
+		/// </summary>
+		public static void Let<T>(this T value, Action<T> action)
+		{
+			action(value);
+		}
+
 		#region conversions
 		/// <summary>
 		/// Dates of the client core: milliseconds since 1970-01-01 UTC, given back in local time.

@@ -349,7 +349,7 @@ namespace Outlook2016AddIn
         {
             ReconfigLogTargets();
 
-            var logger = new LoggerWrap(NLogManager.GetLogger(name));
+            ILogger logger = new LoggerWrap(NLogManager.GetLogger(name));
             logger.Info("===============================================================================================");
             logger.Info($"Start new Session ({DateTime.Now:s})");
             logger.Info("");
@@ -881,7 +881,7 @@ namespace Outlook2016AddIn
         /// </summary>
         internal void StateChangedUpdatables(IAccountInfo info)
         {
-            if (info.ClientState > ClientStateEnum.Initialized)
+            if (info.ClientState > ClientStateEnum.Initializing)
             {
                 // The idle timer is not started twice, because it only starts when idleTimer is
                 // null.
@@ -1021,7 +1021,7 @@ namespace Outlook2016AddIn
                     {
                         Account = accountAddress,
                         ClientState = ClientStateEnum.Unregistered,
-                        RegisterState = RegistrationStatusEnum.NotRegistered
+                        RegisterState = RegistrationStatusEnum.Off
                     };
                 }
                 else
@@ -1031,7 +1031,7 @@ namespace Outlook2016AddIn
                         ServiceId = serviceId, 
                         Account = accountAddress, 
                         ClientState = ClientStateEnum.Unregistered, 
-                        RegisterState = RegistrationStatusEnum.NotRegistered
+                        RegisterState = RegistrationStatusEnum.Off
                     };
                 }
             }
@@ -1402,7 +1402,7 @@ namespace Outlook2016AddIn
                         CrashReportGenerate = SettingsManager.DumpChecker_IsEnabled,
                         CrashReportSendAuto = !SettingsManager.DumpChecker_RequireUserConfirmation
                     };
-                    newValue.Init(spInfo);
+                    ((IInitablePane<SpSettingsInfo>)newValue).Init(spInfo);
                 });
 
                 // Runs after the settings pane is filled, so the pane's text is then updated to
@@ -2112,7 +2112,7 @@ namespace Outlook2016AddIn
                 {
                     if (isRegistered)
                     {
-                        if (c.Value is not { RegisterState: RegistrationStatusEnum.Registered })
+                        if (c.Value is not { RegisterState: RegistrationStatusEnum.On })
                         {
                             continue;
                         }
@@ -2132,7 +2132,7 @@ namespace Outlook2016AddIn
                 {
                     Account = accountName,
                     ClientState = ClientStateEnum.Unregistered,
-                    RegisterState = RegistrationStatusEnum.NotRegistered
+                    RegisterState = RegistrationStatusEnum.Off
                 };
             }
         }
@@ -2166,7 +2166,7 @@ namespace Outlook2016AddIn
                 {
                     if (isRegistered)
                     {
-                        if (client.Value != null && client.Value.RegisterState == RegistrationStatusEnum.Registered)
+                        if (client.Value != null && client.Value.RegisterState == RegistrationStatusEnum.On)
                         {
                             return client.Key;
                         }
@@ -2310,7 +2310,7 @@ namespace Outlook2016AddIn
                         info.SetDeleted(false, Logger);
                         isChanged = true;
                     }
-                    else if (info.RegisterState == RegistrationStatusEnum.Registered && !info.IsDeleted && oldClient.Value == null)
+                    else if (info.RegisterState == RegistrationStatusEnum.On && !info.IsDeleted && oldClient.Value == null)
                     {
                         isChanged = true;
                     }
@@ -2498,13 +2498,13 @@ namespace Outlook2016AddIn
         }
 
         /// <summary>
-        /// Logs out every client whose state is above Unregistered and below Disconnected. The idle
+        /// Logs out every client whose state is above Disconnected, up to Connected. The idle
         /// timer is stopped first so it cannot fire again during the logouts.
         /// </summary>
         private void AccountsDropEntered()
         {
             StopIdleWaiting();
-            Clients.Values.Where(c => (c.Value != null) && (c.Value.State > ClientStateEnum.Unregistered) && (c.Value.State < ClientStateEnum.Disconnected))
+            Clients.Values.Where(c => (c.Value != null) && (c.Value.State > ClientStateEnum.Disconnected) && (c.Value.State <= ClientStateEnum.Connected))
                 .ToList()
                 .ForEach(c => c.Value.Logout());
         }
@@ -2538,7 +2538,7 @@ namespace Outlook2016AddIn
         private void AccountDetailsPane_Delete(object sender, EventArgs<IAccountInfo> e)
         {
             var detailsPane = (SpAccountDetails)sender;
-            RemoveAccount(e.Value, detailsPane.Index);
+            RemoveAccount(e.Value, ((IIndexedPane)detailsPane).Index);
         }
 
         /// <summary>
@@ -2555,7 +2555,7 @@ namespace Outlook2016AddIn
                 DetachRdClient(oldClient);
 
                 ApplyOnlyForTypes<IContentManager>(m => key.Equals(m.ResourceKey.Client), m => m.Dispose());
-                ApplyOnlyForTypes<IDeliveryInfoController>(di => key.Equals(di.ClientKey), di => di.Dispose());
+                ApplyOnlyForTypes<IDeliveryInfoController>(di => key.Equals(di.ClientKey), di => ((IDisposable)di).Dispose());
 
                 info.SetDeleted(true, Logger);
 
@@ -2609,7 +2609,7 @@ namespace Outlook2016AddIn
             {
                 PaneManager.CloseChilds(connectPane);
 
-                connectPane.Init(accountInfo);
+                ((IInitablePane<IAccountInfo>)connectPane).Init(accountInfo);
                 PaneManager.SetVisible(connectPane);
             }
         }
@@ -2871,7 +2871,7 @@ namespace Outlook2016AddIn
                     {
                         IClientKey key = info;
                         IRdClient client = null;
-                        if (!info.IsDeleted && info.RegisterState == RegistrationStatusEnum.Registered
+                        if (!info.IsDeleted && info.RegisterState == RegistrationStatusEnum.On
                             && OutlookAccounts.Contains(info.Account))
                         {
                             var clientResult = ClientsManager.CreateClient(key);

@@ -188,4 +188,49 @@ namespace Outlook2016AddIn.ComExtensions
             tracer.Dispose();
         }
     }
+
+    /// <summary>
+    /// Enumerates a COM collection as T. Each item is released once the loop has moved past it, and the
+    /// enumerator when the loop ends.
+    /// </summary>
+    internal class ComCleanupWrapper<T> : IEnumerable<T>
+        where T : class
+    {
+        private readonly IEnumerable collection;
+        private readonly Func<T, ILogger, bool> releaseItem;
+        private readonly Func<IEnumerator, ILogger, bool> releaseEnumerator;
+
+        public ComCleanupWrapper(IEnumerable collection, Func<T, ILogger, bool> releaseItem, Func<IEnumerator, ILogger, bool> releaseEnumerator)
+        {
+            this.collection = collection;
+            this.releaseItem = releaseItem;
+            this.releaseEnumerator = releaseEnumerator;
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            var enumerator = collection.GetEnumerator();
+            try
+            {
+                while (enumerator.MoveNext())
+                {
+                    var item = enumerator.Current as T;
+                    try
+                    {
+                        yield return item;
+                    }
+                    finally
+                    {
+                        releaseItem(item, null);
+                    }
+                }
+            }
+            finally
+            {
+                releaseEnumerator(enumerator, null);
+            }
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
 }
