@@ -32,7 +32,8 @@ namespace RegistryUtils
 		{
 			var parts = name.Split(new[] { '\\' }, 2);
 			hive = parts[0] == "HKEY_LOCAL_MACHINE" ? Registry.LocalMachine : Registry.CurrentUser;
-			subKey = parts.Length > 1 ? parts[1] : string.Empty;
+			// Without a trailing separator the path names the same key object as the writers' in this process.
+			subKey = parts.Length > 1 ? parts[1].TrimEnd('\\') : string.Empty;
 			this.watchSubtree = watchSubtree;
 		}
 

@@ -39,8 +39,11 @@ namespace ControlsLibrary.Controls
 
         #region PROPERTIES
 
+        /// <summary>
+        /// Starts empty rather than null, which Mono's window creation does not accept.
+        /// </summary>
         [Browsable(false)]
-        public override string Text { get; set; }
+        public override string Text { get; set; } = string.Empty;
 
         public int LimitForPicture { get; set; }
 

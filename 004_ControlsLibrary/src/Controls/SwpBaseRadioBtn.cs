@@ -44,9 +44,12 @@ namespace ControlsLibrary.Controls
         [DefaultValue(4)]
         public int TextDisiance { get; set; } = 4;
 
+        /// <summary>
+        /// Follows ForeColor while none is set.
+        /// </summary>
         public Color DescriptionColor
         {
-            get { return descriptionColor; }
+            get { return descriptionColor.IsEmpty ? ForeColor : descriptionColor; }
             set
             {
                 descriptionColor = value;

@@ -9,7 +9,7 @@ namespace ControlsLibrary.Interfaces
     {
         IClientKey ClientKey { get; }
 
-        void GetDeliveryInfosResult(StealthLink link, IResult<DeliveryInfos> infos);
+        void GetDeliveryInfosResult(StealthLink link, IResult<ClientTypes.DeliveryInfos> infos);
 
         void DeliveryInfoUpdate(StealthLink link, DeliveryInfo info);
     }
