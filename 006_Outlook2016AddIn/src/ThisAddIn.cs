@@ -336,7 +336,7 @@ namespace Outlook2016AddIn
                     var ft = ((SimpleLayout)fileTarget.FileName).Text
                         .Replace("${basedir}", addinDataDir)
                         .Replace("${shortdate}", addinShortDate)
-                        .Replace('/', '\\');
+                        .Replace('/', Path.DirectorySeparatorChar);
                     fileTarget.FileName = ft;
                 });
                 return true;
