@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 
 namespace ClientTypes
 {
@@ -21,5 +22,16 @@ namespace ClientTypes
 		/// </summary>
 		IDisposable EnterFunction(string name);
 		IDisposable EnterFunction(string name, Func<string> getResult);
+	}
+
+	public static class LoggerExt
+	{
+		/// <summary>
+		/// Enters the calling member by its own name.
+		/// </summary>
+		public static IDisposable EnterFunction(this ILogger logger, [CallerMemberName] string name = null)
+		{
+			return logger.EnterFunction(name);
+		}
 	}
 }

@@ -10,6 +10,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using ResourceTypeEnum = Outlook2016AddIn.Utils.ResourceTypeEnum;
 
 namespace Outlook2016AddIn.ContentManagers
 {
@@ -130,11 +131,11 @@ namespace Outlook2016AddIn.ContentManagers
             IContentManager mngr;
             if (managers.TryGetValue(key, out mngr))
             {
-                // A manager with no preloaded content reports reNone.
-                return mngr.Cryptocontent?.Restrictions ?? RestrictionsEnum.reNone;
+                // A manager with no preloaded content reports Undeined.
+                return mngr.Cryptocontent?.Restrictions ?? RestrictionsEnum.Undeined;
             }
 
-            return RestrictionsEnum.reNone;
+            return RestrictionsEnum.Undeined;
         }
 
         /// <summary>
@@ -218,8 +219,8 @@ namespace Outlook2016AddIn.ContentManagers
 
                                 switch (r.State)
                                 {
-                                    case ResourceStatusEnum.Processing:
-                                    case ResourceStatusEnum.Complete:
+                                    case ResourceStatusEnum.rseDownloading:
+                                    case ResourceStatusEnum.rseActual:
                                         totalSize += r.Size;
                                         downloadedSize += r.Size * r.ProcessingRate;
                                         break;
@@ -256,7 +257,7 @@ namespace Outlook2016AddIn.ContentManagers
                 {
                     if (resourceContents.Any(r => r.Value.IsHidden))
                     {
-                        return resourceContents.All(r => !r.Value.IsHidden || r.Value.State == ResourceStatusEnum.Complete);
+                        return resourceContents.All(r => !r.Value.IsHidden || r.Value.State == ResourceStatusEnum.rseActual);
                     }
 
                     return true;
@@ -274,7 +275,7 @@ namespace Outlook2016AddIn.ContentManagers
                 // reads as complete.
                 if (resourceContents.Any())
                 {
-                    return resourceContents.All(r => r.Value.State == ResourceStatusEnum.Complete);
+                    return resourceContents.All(r => r.Value.State == ResourceStatusEnum.rseActual);
                 }
 
                 return false;
@@ -285,7 +286,7 @@ namespace Outlook2016AddIn.ContentManagers
         {
             get
             {
-                return resourceContents.Any(r => r.Value.State == ResourceStatusEnum.Processing);
+                return resourceContents.Any(r => r.Value.State == ResourceStatusEnum.rseDownloading);
             }
         }
 
@@ -342,11 +343,11 @@ namespace Outlook2016AddIn.ContentManagers
                 {
                     switch (content.Type)
                     {
-                        case CryptocontentTypeEnum.ctAttachment:
+                        case CryptocontentTypeEnum.Buffer:
                             resource.Content = content.Content;
                             break;
 
-                        case CryptocontentTypeEnum.ctStealthExchagePath:
+                        case CryptocontentTypeEnum.File:
                             resource.FileName = content.FilePath;
                             break;
                     }
@@ -398,7 +399,7 @@ namespace Outlook2016AddIn.ContentManagers
             {
                 ResourceStatusUpdate?.Invoke(this, EventArgsExt.Create(resourceKey.Link, new ResourceStatusInfo()
                 {
-                    Status = ResourceStatusEnum.Complete,
+                    Status = ResourceStatusEnum.rseActual,
                 }));
 
                 return;
@@ -441,7 +442,7 @@ namespace Outlook2016AddIn.ContentManagers
             // to it and keeps its state. Otherwise it is filled from embedded Base64: the body
             // through DecodeBytes, other items as standard Base64. A size of 0 gives an empty
             // array. With no data at all it becomes Skipped.
-            resourceContents.Values.Where(r => r.State == ResourceStatusEnum.NotStart).ToList().ForEach(r =>
+            resourceContents.Values.Where(r => r.State == ResourceStatusEnum.rseNew).ToList().ForEach(r =>
             {
                 ICryptocontent content = null;
                 if (r.Link.IsValid && contentsByLinks.TryGetValue(r.Link, out content))
@@ -469,7 +470,7 @@ namespace Outlook2016AddIn.ContentManagers
                     }
 
                     r.Content = buf;
-                    r.State = buf == null ? ResourceStatusEnum.Skipped : ResourceStatusEnum.Complete;
+                    r.State = buf == null ? ResourceStatusEnum.rseStored : ResourceStatusEnum.rseActual;
                 }
             });
 
@@ -482,7 +483,7 @@ namespace Outlook2016AddIn.ContentManagers
                 .Where(rc =>
                 {
                     // Уже загружено.
-                    if (rc.State == ResourceStatusEnum.Complete)
+                    if (rc.State == ResourceStatusEnum.rseActual)
                     {
                         return false;
                     }
@@ -495,7 +496,7 @@ namespace Outlook2016AddIn.ContentManagers
 
                     if (rc.Link.IsValid == false)
                     {
-                        rc.State = ResourceStatusEnum.Error;
+                        rc.State = ResourceStatusEnum.rseFail;
                         return false;
                     }
 
@@ -504,7 +505,7 @@ namespace Outlook2016AddIn.ContentManagers
                         return false;
                     }
 
-                    return rc.State == ResourceStatusEnum.Skipped;
+                    return rc.State == ResourceStatusEnum.rseStored;
                 }).ToList().ForEach(c => StartDownloadResource(c));
 
 
@@ -524,7 +525,7 @@ namespace Outlook2016AddIn.ContentManagers
             // Resources still Skipped with a valid link, such as ones over the size limit, get a
             // status query instead of a download.
             resourceContents
-                .Where(rc => rc.Value.Link.IsValid && rc.Value.State == ResourceStatusEnum.Skipped)
+                .Where(rc => rc.Value.Link.IsValid && rc.Value.State == ResourceStatusEnum.rseStored)
                 .ToList()
                 .ForEach(rc => StartDefineStatus(rc.Value.Link));
         }
@@ -657,7 +658,7 @@ namespace Outlook2016AddIn.ContentManagers
 
                 if (setRecall)
                 {
-                    model.Error = ResultsEnum.FAIL_RESOURCE_NOT_FOUND.CreateError();
+                    model.Error = ResultsEnum.Err_ResourceNotFound.CreateError();
                     model.Content = null;
                 }
 
@@ -715,7 +716,7 @@ namespace Outlook2016AddIn.ContentManagers
             {
                 // An ALREADY_LOST reply is dropped without updating the resource or raising an
                 // event.
-                if (ResultsEnum.FAIL_RESOURCE_ALREADY_LOST.IsEqual(result.ErrorCode))
+                if (ResultsEnum.Err_Recalled.IsEqual(result.ErrorCode))
                 {
                     return;
                 }
@@ -725,16 +726,16 @@ namespace Outlook2016AddIn.ContentManagers
             else
             {
                 // A NotStart reply from the server never overwrites the local state.
-                if (result.Value.Status != ResourceStatusEnum.NotStart && model.State != result.Value.Status)
+                if (result.Value.Status != ResourceStatusEnum.rseNew && model.State != result.Value.Status)
                 {
                     model.State = result.Value.Status;
                 }
 
                 // An Error state from the server always carries SERVER_ERROR. A recall date is
                 // checked only when the state is not Error.
-                if (model.State == ResourceStatusEnum.Error)
+                if (model.State == ResourceStatusEnum.rseFail)
                 {
-                    model.Error = ResultsEnum.FAIL_RESOURCE_SERVER_ERROR.CreateError();
+                    model.Error = ResultsEnum.Err_Failed.CreateError();
                 }
                 else if (result.Value.RecalledDate != null)
                 {
@@ -742,7 +743,7 @@ namespace Outlook2016AddIn.ContentManagers
 
                     if (((IContent)this).IsSender == false)
                     {
-                        model.Error = ResultsEnum.FAIL_RESOURCE_NOT_FOUND.CreateError();
+                        model.Error = ResultsEnum.Err_ResourceNotFound.CreateError();
                         model.Content = null;
                     }
                 }
@@ -812,23 +813,23 @@ namespace Outlook2016AddIn.ContentManagers
 
                 resource.Error = result;
 
-                var enmCode = ResultsEnum.NONE;
-                TypesExt.TryParseResult(result.ErrorCode, ref enmCode);
+                var enmCode = ResultsEnum.UNDEFINED;
+                TypesExt.TryParseResult(result.ErrorCode, out enmCode);
                 // NOT_FOUND marks the resource recalled and leaves its state unchanged.
                 // SERVER_ERROR asks for the status and returns without raising the event, which
                 // the status handler raises later. Other codes set Error.
                 switch (enmCode)
                 {
-                    case ResultsEnum.FAIL_RESOURCE_NOT_FOUND:
+                    case ResultsEnum.Err_ResourceNotFound:
                         resource.IsRecalled = true;
                         break;
 
-                    case ResultsEnum.FAIL_RESOURCE_SERVER_ERROR:
+                    case ResultsEnum.Err_Failed:
                         StartResourceStatusGet(resource);
                         return;
 
                     default:
-                        resource.State = ResourceStatusEnum.Error;
+                        resource.State = ResourceStatusEnum.rseFail;
                         break;
                 }
             }
@@ -863,7 +864,7 @@ namespace Outlook2016AddIn.ContentManagers
             // A recalled resource keeps the NOT_FOUND error whatever status the server reports.
             if (sender.IsRecalled)
             {
-                sender.Error = ResultsEnum.FAIL_RESOURCE_NOT_FOUND.CreateError();
+                sender.Error = ResultsEnum.Err_ResourceNotFound.CreateError();
             }
 
             sender.State = result.Value.Status;
@@ -929,7 +930,7 @@ namespace Outlook2016AddIn.ContentManagers
                         (IResult<ICryptocontent> res) => contentManager_ContentDownloadComplete(resource, res));
                 }
 
-                resource.State = ResourceStatusEnum.Processing;
+                resource.State = ResourceStatusEnum.rseDownloading;
             }
         }
 
@@ -968,7 +969,7 @@ namespace Outlook2016AddIn.ContentManagers
         {
             contentsByLinks.Values.ToList().ForEach(c =>
             {
-                if (c.Type == CryptocontentTypeEnum.ctStealthExchagePath)
+                if (c.Type == CryptocontentTypeEnum.File)
                 {
                     if (FilesHelper.FileExistsFast(c.FilePath))
                     {

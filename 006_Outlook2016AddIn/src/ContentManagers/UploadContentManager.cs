@@ -11,6 +11,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using ILogger = ClientTypes.ILogger;
+using ResourceTypeEnum = Outlook2016AddIn.Utils.ResourceTypeEnum;
 
 namespace Outlook2016AddIn.ContentManagers {
 	/// <summary>
@@ -168,7 +170,7 @@ namespace Outlook2016AddIn.ContentManagers {
 			using (Logger.EnterFunction("LinkObtained()")) {
 				if (result.IsError()) {
 					resource.Error = result;
-					resource.State = ResourceStatusEnum.rssError;
+					resource.State = ResourceStatusEnum.rseFail;
 				}
 				else {
 					resource.Link = result.Value;
@@ -210,11 +212,11 @@ namespace Outlook2016AddIn.ContentManagers {
 				Logger.Info($"Complete({requestId}) => {result}");
 				if (result.IsError()) {
 					resource.Error = result;
-					resource.State = ResourceStatusEnum.rssError;
+					resource.State = ResourceStatusEnum.rseFail;
 				}
 				else {
 					resource.ProcessingRate = 1;
-					resource.State = ResourceStatusEnum.rssOk;
+					resource.State = ResourceStatusEnum.rseStored;
 				}
 
 				if (stopped)
@@ -250,8 +252,8 @@ namespace Outlook2016AddIn.ContentManagers {
 				var resource = cachedResources.FirstOrDefault(cr => cr.PartialEquals(rNew));
 				if (resource != null) {
 					resource.Error = null;
-					if (resource.State == ResourceStatusEnum.rssError)
-						resource.State = ResourceStatusEnum.rssPending;
+					if (resource.State == ResourceStatusEnum.rseFail)
+						resource.State = ResourceStatusEnum.rseNew;
 				}
 				contents.Add(resource ?? rNew);
 			}
@@ -262,11 +264,11 @@ namespace Outlook2016AddIn.ContentManagers {
 		private void PackInlinePictures(RdResource bodyResource) {
 			// The HTML is converted as text in the form the inclusion mode stores it, raw content
 			// for CID or Base64 otherwise, and written back in the same form.
-			var content = ContentInclusion == ContentInclusionEnum.CID ? bodyResource.Content.EncodeString() : bodyResource.Base64;
+			var content = ContentInclusion == ContentInclusionEnum.AllResourcesSeparate ? bodyResource.Content.EncodeString() : bodyResource.Base64;
 			embedded = new HashSet<RdResource>();
 			var newContent = HtmlHelper.ConvertInlinePicturesAsBase64(content, HtmlHelper.ImagePattern, this);
 
-			if (ContentInclusion == ContentInclusionEnum.CID)
+			if (ContentInclusion == ContentInclusionEnum.AllResourcesSeparate)
 				bodyResource.Content = newContent.DecodeBytes();
 			else
 				bodyResource.Base64 = newContent;
@@ -279,7 +281,7 @@ namespace Outlook2016AddIn.ContentManagers {
 			var bytes = contents.XmlSerialize().DecodeBytes();
 			var newBodyRes = new RdResource {
 				Version = ThisAddIn.Version,
-				AppType = AppTypeEnum.ateOutlook,
+				AppType = AppTypeEnum.Outlook,
 				Content = bytes,
 				Size = bytes.Length,
 				Type = ResourceTypeEnum.rrteInvalid
@@ -295,7 +297,7 @@ namespace Outlook2016AddIn.ContentManagers {
 
 		private bool StartUpload(RdResource resource) {
 			IResult<int> requestId = null;
-			if (resource.State == ResourceStatusEnum.rssPending) {
+			if (resource.State == ResourceStatusEnum.rseNew) {
 				// Large resources are sent from a file; if the file is missing, the encrypted
 				// content is written to a temporary path and marked to remove the file and two
 				// parent folders.
@@ -325,12 +327,12 @@ namespace Outlook2016AddIn.ContentManagers {
 				}
 				if (requestId.IsError()) {
 					resource.Error = requestId;
-					resource.State = ResourceStatusEnum.rssError;
+					resource.State = ResourceStatusEnum.rseFail;
 				}
 				else {
 					resource.Error = null;
 					resource.UploadRequestId = requestId.Value;
-					resource.State = ResourceStatusEnum.rssProcessing;
+					resource.State = ResourceStatusEnum.rseUploading;
 				}
 			}
 
@@ -339,9 +341,9 @@ namespace Outlook2016AddIn.ContentManagers {
 				// only if it has not finished; false tells the caller that nothing new is pending.
 				if (resource.Link.IsValid) {
 					waits.AddOrUpdate(resource.UploadRequestId, resource, (link, res) => resource);
-					return resource.State != ResourceStatusEnum.rssOk;
+					return resource.State != ResourceStatusEnum.rseStored;
 				}
-				if (resource.State != ResourceStatusEnum.rssOk) {
+				if (resource.State != ResourceStatusEnum.rseStored) {
 					waits.AddOrUpdate(resource.UploadRequestId, resource, (id, res) => resource);
 					return true;
 				}

@@ -172,7 +172,7 @@ namespace Outlook2016AddIn.Controllers
             DeliveryInfos di = new DeliveryInfos()
             {
                 Link = manager.ResourceKey.Link,
-                Type = ResourceTypeEnum.MainStealthBody
+                Type = ClientTypes.ResourceTypeEnum.Email
             };
             resources = new List<DeliveryInfos> { di };
 
@@ -185,7 +185,7 @@ namespace Outlook2016AddIn.Controllers
                     di = new DeliveryInfos()
                     {
                         Link = r.Link,
-                        Type = ResourceTypeEnum.StealthAttachment,
+                        Type = ClientTypes.ResourceTypeEnum.Attachment,
                         Name = r.DisplayText
                     };
                     resources.Add(di);

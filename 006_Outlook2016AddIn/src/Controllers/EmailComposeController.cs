@@ -25,6 +25,7 @@ using System.Windows.Forms;
 using Exception = System.Exception;
 using Task = System.Threading.Tasks.Task;
 using Outlook = Microsoft.Office.Interop.Outlook;
+using ResourceTypeEnum = Outlook2016AddIn.Utils.ResourceTypeEnum;
 
 namespace Outlook2016AddIn.Controllers
 {
@@ -558,7 +559,7 @@ namespace Outlook2016AddIn.Controllers
 
             switch (accountInfo.ClientState)
             {
-                case ClientStateEnum.Rejected:
+                case ClientStateEnum.Error:
                     OnConnectFail();
                     // For replies, loaded original attachments are dropped when the connection is
                     // rejected or fails.
@@ -575,7 +576,7 @@ namespace Outlook2016AddIn.Controllers
                         originalAttachments?.Clear();
                     break;
 
-                case ClientStateEnum.LobbyStateEntered:
+                case ClientStateEnum.Connected:
                     OnLobbyStateEntered();
                     break;
             }
@@ -587,7 +588,7 @@ namespace Outlook2016AddIn.Controllers
 
             // When login finishes while the send is parked at WaitingToLogin, the stage moves on
             // to CheckUsers.
-            if (accountInfo.ClientState == ClientStateEnum.LobbyStateEntered &&
+            if (accountInfo.ClientState == ClientStateEnum.Connected &&
                 SendingStage == ComposingSendStageEnum.WaitingToLogin)
             {
                 SendingStage = NextStage(SendingStage); //LogIn
@@ -652,7 +653,7 @@ namespace Outlook2016AddIn.Controllers
 
             // The mapping relies on the enum order: modes below Unprotected become Off, and modes
             // above it become Secured.
-            var secureMode = mode < SecureModeEnum.Unprotected ? SecureEmailComposingMode.Off
+            var secureMode = mode < SecureModeEnum.Unprotected ? SecureEmailComposingMode.Viewer
                            : mode > SecureModeEnum.Unprotected ? SecureEmailComposingMode.Secured
                            :                                     SecureEmailComposingMode.Unprotected;
 
@@ -685,7 +686,7 @@ namespace Outlook2016AddIn.Controllers
                 if (securityBar != null && !securityBar.IsDisposed && securityBar.Visible)
                     if (SendingStage == ComposingSendStageEnum.WaitingToLogin)
                     {
-                        if (accountInfo != null && accountInfo.ClientState == ClientStateEnum.LobbyStateEntered)
+                        if (accountInfo != null && accountInfo.ClientState == ClientStateEnum.Connected)
                             SendingStage = NextStage(SendingStage); //Login
                         else
                             CancelSendingStage();
@@ -1395,7 +1396,7 @@ namespace Outlook2016AddIn.Controllers
                 // loading.
                 if (originalContentManager != null && responceInfo?.CheckForward() == true && !originalContentManager.IsComplete)
                 {
-                    securityBar.SetWarning(ResultsEnum.rerRepliedContentNotLoaded.ToResource());
+                    securityBar.SetWarning(ResultsEnum.Err_SendDecrypting.ToResource());
                     return false;
                 }
 
@@ -1409,7 +1410,7 @@ namespace Outlook2016AddIn.Controllers
 
                 if (securityBar.CryptoMode != SecureModeEnum.Sending)
                 {
-                    securityBar.SetWarning(ResultsEnum.rerRepliedContentNotLoaded.ToResource());
+                    securityBar.SetWarning(ResultsEnum.Err_SendDecrypting.ToResource());
                     return false;
                 }
 
@@ -1479,7 +1480,7 @@ namespace Outlook2016AddIn.Controllers
                     Logger.Info($"Assign {accountInfo.AsString()}");
                 }
 
-                if (accountInfo.RegisterState != RegistrationStatusEnum.Registered)
+                if (accountInfo.RegisterState != RegistrationStatusEnum.On)
                 {
                     if (!Globals.ThisAddIn.RegisterAndAddAccount(ref accountInfo))
                     {
@@ -1492,7 +1493,7 @@ namespace Outlook2016AddIn.Controllers
                 // When not logged in, this connects and parks the send at WaitingToLogin.
                 // StateChanged or a details pane visibility change moves it on to CheckUsers once
                 // the lobby state is reached.
-                if (accountInfo.ClientState != ClientStateEnum.LobbyStateEntered)
+                if (accountInfo.ClientState != ClientStateEnum.Connected)
                 {
                     securityBar.CryptoMode = SecureModeEnum.Connecting;
 
@@ -1580,7 +1581,7 @@ namespace Outlook2016AddIn.Controllers
                     a.CheckResult = r.Value;
                     // The stage advances once no user is still in Wait, counting every user and
                     // not only those checked here.
-                    if (users.All(u => u.CheckResult != UserCheckResultEnum.Wait))
+                    if (users.All(u => u.CheckResult != UserCheckResultEnum.Undefined))
                         SendingStage = NextStage(SendingStage);
                 }));
             }
@@ -1593,7 +1594,7 @@ namespace Outlook2016AddIn.Controllers
                 // Only users needing authentication who have a phone are registered, and only when
                 // the details pane returns external users. Otherwise the stage advances straight
                 // to Validation.
-                var phoneRequiredUsers = users.Where(u => u.CheckResult == UserCheckResultEnum.AutentificationRequired &&
+                var phoneRequiredUsers = users.Where(u => u.CheckResult == UserCheckResultEnum.PhoneRequired &&
                                                           u.Phone != null).ToList();
                 if (!phoneRequiredUsers.Any())
                     return;
@@ -1609,7 +1610,7 @@ namespace Outlook2016AddIn.Controllers
                         // stage.
                         su.SetResult = r.Value;
                         if (r.Value == UserSetResultEnum.Success)
-                            su.CheckResult = UserCheckResultEnum.Checked;
+                            su.CheckResult = UserCheckResultEnum.SuccessExternal;
 
                         phoneRequiredUsers.Remove(su);
                         if (!phoneRequiredUsers.Any())
@@ -1628,18 +1629,18 @@ namespace Outlook2016AddIn.Controllers
                 // The checks run in this order: invalid users, external users, the details pane,
                 // then body size. The first failing check decides the error.
                 var wrongUsers = users.Where(u => u.CheckResult.IsInvalid() &&
-                                                  u.CheckResult != UserCheckResultEnum.AutentificationRequired);
+                                                  u.CheckResult != UserCheckResultEnum.PhoneRequired);
                 if (wrongUsers.Any())
                 {
                     var first = wrongUsers.First();
-                    return ResultsEnum.azr_InvalidUserState.CreateError(first.Login, first.ErrorCode);
+                    return ResultsEnum.Err_UserInvalid.CreateError(first.Login, first.ErrorCode);
                 }
 
-                var extUsers = users.Where(u => u.CheckResult == UserCheckResultEnum.AutentificationRequired);
+                var extUsers = users.Where(u => u.CheckResult == UserCheckResultEnum.PhoneRequired);
                 // MailControl accounts show the external users in the details pane and carry on.
                 // Other account types cannot add external users, and the error lists the account
                 // followed by each login.
-                if (accountInfo.AccountType == AccountTypeEnum.MailControl)
+                if (accountInfo.AccountType == AccountTypeEnum.Internal)
                 {
                     UpdateExternalUsers(accountInfo, extUsers);
                 }
@@ -1668,7 +1669,7 @@ namespace Outlook2016AddIn.Controllers
                 var length = (decimal)composedBody.Length;
                 if (length > ContentMaxBytes)
                 {
-                    return ResultsEnum.rerSizeTooLarge.CreateError(ContentMaxBytes.GetSizeText(), length.GetSizeText());
+                    return ResultsEnum.Err_BodyOutLimit.CreateError(ContentMaxBytes.GetSizeText(), length.GetSizeText());
                 }
 
                 return null;
@@ -1877,7 +1878,7 @@ namespace Outlook2016AddIn.Controllers
                                 securityBar.WarningUpdated("MsgResponceSenderChangeFailed", responceInfo.Sender);
                             }
                             else
-                                securityBar.WarningUpdated();
+                                securityBar.WarningUpdated(null);
                         }
 
                         emailDetailsPane?.InvalidateContent();
@@ -1908,7 +1909,7 @@ namespace Outlook2016AddIn.Controllers
                                 securityBar.WarningUpdated("MsgReplyingRecipientsChangeFailed", differences.AsString());
                             }
                             else
-                                securityBar.WarningUpdated();
+                                securityBar.WarningUpdated(null);
                         }
 
                         emailDetailsPane?.InvalidateContent();
@@ -2136,7 +2137,7 @@ namespace Outlook2016AddIn.Controllers
         private string ExtractEmbeddedImages(MailItem mailItem, string originalText)
         {
             Dictionary<string, Tuple<string, string, int, int, byte[]>> embeddedImages;
-            var extractedBodyText = originalText.ExtractBodyText(out embeddedImages);
+            var extractedBodyText = HtmlHelper.ExtractBodyText(originalText, out embeddedImages);
 
             embeddedImages?.ToList()
                 .ForEach(cls =>
@@ -2156,14 +2157,14 @@ namespace Outlook2016AddIn.Controllers
             var attachment = new RdResource
             {
                 Version = ThisAddIn.Version,
-                AppType = AppTypeEnum.emailAddin,
+                AppType = AppTypeEnum.Outlook,
                 Index = index,
                 Content = content,
                 FileName = fileName,
                 DisplayText = cid,
                 Type = ResourceTypeEnum.rrteHiddenContent,
                 Size = content.Length,
-                State = ResourceStatusEnum.rrsWaitingComplete
+                State = ResourceStatusEnum.rseActual
             };
 
             originalAttachments.Add(attachment);
@@ -2183,7 +2184,7 @@ namespace Outlook2016AddIn.Controllers
                 // passes, keyed by DisplayText, and the check before Add keeps that key unique.
                 originalAttachments.ForEach(r => mailProxy.RemoveAttachment(r));
 
-                if (accountInfo?.ClientState != ClientStateEnum.LobbyStateEntered)
+                if (accountInfo?.ClientState != ClientStateEnum.Connected)
                 {
                     originalAttachments.Clear();
                 }
@@ -2228,20 +2229,20 @@ namespace Outlook2016AddIn.Controllers
                 // Areas are (start, length) pairs. For example, a 100-character body with the
                 // original area at 40, length 20, keeps 0..40, inserts the marked content and
                 // resumes at 60.
-                var mainArea = existingBody.GetOuterNamedArea(ORIGINAL_AREA);
-                if (mainArea != null && accountInfo.ClientState == ClientStateEnum.LobbyStateEntered)
+                var mainArea = HtmlHelper.GetOuterNamedArea(existingBody, ORIGINAL_AREA);
+                if (mainArea != null && accountInfo.ClientState == ClientStateEnum.Connected)
                 {
                     var content = string.Empty;
                     // If the restrictions forbid copying, empty text is inserted between the
                     // markers.
                     if (originalContent.Restrictions.CanCopy())
                         content = originalContent.ReadAsText();
-                    var outerArea = content.GetOuterNamedArea(ORIGINAL_AREA);
+                    var outerArea = HtmlHelper.GetOuterNamedArea(content, ORIGINAL_AREA);
                     // If the original text itself wraps an original area, only the inner part is
                     // kept and the outer wrapper is dropped.
                     if (outerArea != null)
                     {
-                        var innerArea = content.GetNamedArea(ORIGINAL_AREA);
+                        var innerArea = HtmlHelper.GetNamedArea(content, ORIGINAL_AREA);
                         var innerBody = content.Substring(innerArea.Item1, innerArea.Item2);
                         content = content.Substring(0, outerArea.Item1) + innerBody + content.Substring(outerArea.Item1 + outerArea.Item2);
                     }
@@ -2256,7 +2257,7 @@ namespace Outlook2016AddIn.Controllers
                     content = existingBody.Substring(0, mainArea.Item1) + REPLACED_BEG + content + REPLACED_END + existingBody.Substring(mainArea.Item1 + mainArea.Item2);
                     existingBody = content;
                 }
-                else if (accountInfo.ClientState != ClientStateEnum.LobbyStateEntered && responceInfo != null)
+                else if (accountInfo.ClientState != ClientStateEnum.Connected && responceInfo != null)
                 {
                     var indexStart = existingBody.IndexOf(REPLACED_BEG);
                     var indexEnd = existingBody.IndexOf(REPLACED_END);
@@ -2278,9 +2279,9 @@ namespace Outlook2016AddIn.Controllers
             // Recipients are compared as (type, address) pairs. Entries with Type 0 are left out
             // on both sides.
             var origRecipients = responceInfo.Recipients.Where(r => r.Type != 0).Select(r => Tuple.Create(r.Type, r.Address));
-            var mailItemRecipients = mailItem.GetRecipientInfos().Where(r => r.Type != 0).Select(r => Tuple.Create(r.Type, r.Address));
+            var mailItemRecipients = mailItem.ParseRecipients().Where(r => r.Type != 0).Select(r => Tuple.Create(r.Type, r.Address));
 
-            return mailItemRecipients.GetDifferences(origRecipients).Select(r => r.Item2);
+            return CommonExtensions.GetDifferences(mailItemRecipients, origRecipients).Select(r => r.Item2);
         }
         #endregion
 

@@ -300,7 +300,7 @@ namespace Outlook2016AddIn.Controllers
                         // A manager is attached only when downloaded content exists, the mail is
                         // not hidden and the account is authorized. In every other case the
                         // details pane is closed.
-                        if (manager != null && state != SecureMailStateEnum.smsHidden && accountInfo.ClientState == ClientStateEnum.cAuthorized)
+                        if (manager != null && state != SecureMailStateEnum.smsHidden && accountInfo.ClientState == ClientStateEnum.Connected)
                         {
                             InitContentManager(manager);
                         }
@@ -363,7 +363,7 @@ namespace Outlook2016AddIn.Controllers
             var result = detailsPane;
             if (detailsPane != null)
             {
-                var ctp = detailsPane.CustomTaskPane;
+                var ctp = ((IBasePane)detailsPane).CustomTaskPane;
                 if (ctp != null)
                 {
                     ctp.VisibleChanged -= emailDetailsPane_VisibleChanged;
@@ -411,7 +411,7 @@ namespace Outlook2016AddIn.Controllers
         #region IPage implementation
         public virtual void CustomDesigner()
         {
-            securityBar.CustomDesigner();
+            ((IPane)securityBar).CustomDesigner();
             mailViewer.CustomDesigner();
         }
 
@@ -420,7 +420,7 @@ namespace Outlook2016AddIn.Controllers
             if (isDisposed)
                 return;
 
-            securityBar?.CustomDesigner();
+            (securityBar as IPane)?.CustomDesigner();
             (mailViewer as ILocalizable)?.ChangeCulture(culture);
         }
         #endregion
@@ -523,11 +523,11 @@ namespace Outlook2016AddIn.Controllers
                         mailViewer.Init(contentManager);
                         UpdateWindowDisplayAffinity();
                     }
-                    else if (accountInfo.ClientState == ClientStateEnum.cAuthorized)
+                    else if (accountInfo.ClientState == ClientStateEnum.Connected)
                     {
                         // A Hidden error is followed by a status query; Client_GetResourceStatus
                         // then decides what the bar shows.
-                        if (ResultsEnum.Hidden.IsEqual(result.ErrorCode))
+                        if (ResultsEnum.Err_ByResourceStatus.IsEqual(result.ErrorCode))
                         {
                             isDownloadError = true;
                             Globals.ThisAddIn.GetResourceStatus(key, Client_GetResourceStatus);
@@ -559,9 +559,9 @@ namespace Outlook2016AddIn.Controllers
                 {
                     securityBar.SetState(SecureMailStateEnum.smsNotLoaded, MessageHelper.GetMessage(statusInfo));
                 }
-                else if (statusInfo.Value.Status == ResourceStatusEnum.NotFound)
+                else if (statusInfo.Value.Status == ResourceStatusEnum.rseFail)
                 {
-                    var result = TypesExt.CreateError(ResultsEnum.NotFound, ResourceKey);
+                    var result = TypesExt.CreateError(ResultsEnum.Err_ResourceNotFound, ResourceKey);
                     securityBar.SetState(SecureMailStateEnum.smsNotLoaded, MessageHelper.GetMessage(result));
                 }
             }
@@ -578,9 +578,9 @@ namespace Outlook2016AddIn.Controllers
             {
                 string messageString = null;
                 SecureMailStateEnum secureState = SecureMailStateEnum.smsNotLoaded;
-                var message = TypesExt.CreateError(ResultsEnum.Destroyed, new object[0]);
+                var message = TypesExt.CreateError(ResultsEnum.Err_Recalled, new object[0]);
                 // The sender moves to the recall state, and everyone else to smsInfo.
-                secureState = (contentManager?.IsSender == true) ? SecureMailStateEnum.smsMailforRecall : SecureMailStateEnum.smsInfo;
+                secureState = (contentManager?.IsSender == true) ? SecureMailStateEnum.smsRecalled : SecureMailStateEnum.smsInfo;
                 messageString = MessageHelper.GetMessage(message);
 
                 // Content is torn down only for the sender, and only when no download error was
@@ -666,7 +666,7 @@ namespace Outlook2016AddIn.Controllers
             var client = contentManager.ResourceKey.Client;
             // Read receipts are sent only when the current account is a recipient of the mail, one
             // per link reported by the viewer.
-            bool check = client.HasValue && OutlookHelper.CheckIsRecipient(mailItem, client.Value.Account);
+            bool check = client != null && OutlookHelper.CheckIsRecipient(mailItem, client.Account);
             if (check)
             {
                 foreach (var link in e.Value)
@@ -734,7 +734,7 @@ namespace Outlook2016AddIn.Controllers
 
         private void ContentManager_DownloadProcessing(object sender, EventArgs e)
         {
-            securityBar.DownloadProcessing(TypesExt.CreateProcessing(DownloadStateEnum.Process,
+            securityBar.DownloadProcessing(TypesExt.CreateProcessing(DownloadStateEnum.Downloading,
                 contentManager.HiddenContentTotalRate));
             // Overall progress goes to the bar. Progress for a single resource goes to the pane,
             // and only when the event args carry a resource.
@@ -780,7 +780,7 @@ namespace Outlook2016AddIn.Controllers
                 // shows 40% progress, while 0 or 1.0 switches to smsInfo and opens the pane.
                 if (contentManager.IsProcessing && total > 0 && total < 1)
                 {
-                    securityBar.DownloadProcessing(TypesExt.CreateProcessing(DownloadStateEnum.Process, total));
+                    securityBar.DownloadProcessing(TypesExt.CreateProcessing(DownloadStateEnum.Downloading, total));
                 }
                 else
                 {
@@ -874,15 +874,15 @@ namespace Outlook2016AddIn.Controllers
             if (detailsPane == null || detailsPane.IsDisposed)
             {
                 detailsPane = Globals.ThisAddIn.ShowEmailDetailsPane(securedProxy, contentManager, Window);
-                if (detailsPane.CustomTaskPane != null)
+                if (((IBasePane)detailsPane).CustomTaskPane != null)
                 {
-                    detailsPane.CustomTaskPane.VisibleChanged += emailDetailsPane_VisibleChanged;
+                    ((IBasePane)detailsPane).CustomTaskPane.VisibleChanged += emailDetailsPane_VisibleChanged;
                 }
             }
             else
             {
-                detailsPane.Init(securedProxy, contentManager);
-                if (!detailsPane.CustomTaskPane.Visible)
+                ((IInitablePane<ISecuredMailProxy, IContentManager>)detailsPane).Init(securedProxy, contentManager);
+                if (!((IBasePane)detailsPane).CustomTaskPane.Visible)
                     Globals.ThisAddIn.PaneManager.SetVisible(detailsPane, Window);
             }
 
@@ -898,7 +898,7 @@ namespace Outlook2016AddIn.Controllers
                 if (!detailsPane.IsDisposed)
                 {
                     Globals.ThisAddIn.PaneManager.CloseChain(detailsPane);
-                    detailsPane.CustomTaskPane.VisibleChanged -= emailDetailsPane_VisibleChanged;
+                    ((IBasePane)detailsPane).CustomTaskPane.VisibleChanged -= emailDetailsPane_VisibleChanged;
                     detailsPane.Dispose();
                 }
                 detailsPane = null;

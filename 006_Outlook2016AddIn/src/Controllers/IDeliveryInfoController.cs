@@ -6,6 +6,7 @@ using Outlook2016AddIn.Utils;
 using System;
 using System.Collections.Generic;
 using System.IO;
+using DeliveryInfos = ControlsLibrary.DeliveryInfos;
 
 
 namespace Outlook2016AddIn.Controllers
@@ -14,7 +15,7 @@ namespace Outlook2016AddIn.Controllers
     /// Tracks delivery state for each recipient and raises InfosUpdated with the address and the
     /// direction of the change.
     /// </summary>
-    interface IDeliveryInfoController : IInitablePane<IContentManager, IEnumerable<RecipientInfo>, DateTime>, IDeliveryInfosListener
+    interface IDeliveryInfoController : IInitablePane<IContentManager, IEnumerable<RecipientInfo>, DateTime>, IDeliveryInfosListener, IDisposable
     {
         event EventHandler<ClientTypes.IResult> OnError;
         event EventHandler<EventArgs<EmailAddress, SeekOrigin>> InfosUpdated;

@@ -8,7 +8,7 @@ namespace Outlook2016AddIn.Controllers
     /// <summary>
     /// IsRecalled reports whether Recall has been raised for the content.
     /// </summary>
-    interface IRecallController : IInitablePane<IContentManager>
+    interface IRecallController : IInitablePane<IContentManager>, IResourceDestroyListener, IDisposable
     {
         event EventHandler Recall;
         bool IsRecalled { get; }

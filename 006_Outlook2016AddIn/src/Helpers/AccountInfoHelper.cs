@@ -51,8 +51,8 @@ namespace Outlook2016AddIn.Helpers
         /// </summary>
         public void UpdateAccountType(IRdClient client)
         {
-            AccountType = client.RegisterState == RegistrationStatusEnum.Registered ?
-                    (client.IsInternal ? AccountTypeEnum.Internal : AccountTypeEnum.External) : AccountTypeEnum.Unknown;
+            AccountType = client.RegisterState == RegistrationStatusEnum.On ?
+                    (client.IsInternal ? AccountTypeEnum.Internal : AccountTypeEnum.External) : AccountTypeEnum.Undefined;
         }
         public void Reinit(IAccountInfo info)
         {
@@ -151,13 +151,13 @@ namespace Outlook2016AddIn.Helpers
                     // Accounts saved as not registered whose recommended version is below 1.5 are
                     // upgraded to registered on load; entries from 1.5 onward keep their stored
                     // state.
-                    if(c.RegisterState == RegistrationStatusEnum.NotRegistered)
+                    if(c.RegisterState == RegistrationStatusEnum.Off)
                         if(c.VersionRecommended < new AppVersion(1, 5, -1, -1))
-                            c.RegisterState = RegistrationStatusEnum.Registered;
+                            c.RegisterState = RegistrationStatusEnum.On;
                     // An account needing a newer add-in than the running one gets an error message
                     // here; the message is not serialized, so it is rebuilt on every load.
                     if(c.VersionRequired > ThisAddIn.Version)
-                        c.ErrorMessage = MessageHelper.GetResource(ResultsEnum.VersionRequired, c.VersionRequired);
+                        c.ErrorMessage = MessageHelper.GetResource(ResultsEnum.Err_VersionInvalid, c.VersionRequired);
                 });
             }
             // Returns null both for empty content and for a failed parse, never an empty list for

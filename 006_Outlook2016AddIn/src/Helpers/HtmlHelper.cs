@@ -14,19 +14,13 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Web;
-using System.Windows;
 using System.Windows.Forms;
-using System.Windows.Interop;
-using Application = System.Windows.Application;
 using Clipboard = System.Windows.Forms.Clipboard;
 using Control = System.Windows.Forms.Control;
-using DataFormats = System.Windows.DataFormats;
-using DragEventArgs = System.Windows.DragEventArgs;
 using File = System.IO.File;
 using Outlook = Microsoft.Office.Interop.Outlook;
 using Path = System.IO.Path;
 using Point = System.Drawing.Point;
-using Window = System.Windows.Window;
 
 namespace Outlook2016AddIn.Helpers
 {

@@ -80,7 +80,7 @@ namespace Outlook2016AddIn.Helpers
       }
     }
 
-    internal static void ChangeRibbonCulture(Explorer explorer, CultureInfo newCulture)
+    internal static void ChangeRibbonCulture(this Explorer explorer, CultureInfo newCulture)
     {
       foreach (Microsoft.Office.Tools.Ribbon.IRibbonExtension prm_Rb in Globals.Ribbons[explorer])
       {
@@ -92,7 +92,7 @@ namespace Outlook2016AddIn.Helpers
       }
     }
 
-    internal static void ChangeRibbonCulture(Inspector inspector, CultureInfo newCulture)
+    internal static void ChangeRibbonCulture(this Inspector inspector, CultureInfo newCulture)
     {
       foreach (Microsoft.Office.Tools.Ribbon.IRibbonExtension prm_Rb in Globals.Ribbons[inspector])
       {
@@ -109,7 +109,7 @@ namespace Outlook2016AddIn.Helpers
     /// are localized with drawing suspended, and drawing is resumed even when applying resources
     /// throws.
     /// </summary>
-    internal static void ChangeCulture(Control control, CultureInfo culture)
+    internal static void ChangeCulture(this Control control, CultureInfo culture)
     {
       if (control == null)
       {
@@ -154,7 +154,7 @@ namespace Outlook2016AddIn.Helpers
       }
     }
 
-    internal static void ChangeCulture(IEnumerable<ILocalizable> localizables, CultureInfo culture)
+    internal static void ChangeCulture(this IEnumerable<ILocalizable> localizables, CultureInfo culture)
     {
       foreach (ILocalizable localizable in localizables)
       {

@@ -275,7 +275,7 @@ namespace Outlook2016AddIn.Helpers
             return GetResource(result.ToResource(), args);
         }
 
-        internal static string GetResource(string resource, params object[] args)
+        internal static string GetResource(this string resource, params object[] args)
         {
             var message = GetResourceValue(resource);
             if (message == null)
@@ -319,7 +319,7 @@ namespace Outlook2016AddIn.Helpers
         /// A cancelled result yields null so callers can skip showing anything. Otherwise the
         /// "Err_" text is used, falling back to the result's own ToString.
         /// </summary>
-        internal static string GetMessage(IResult result)
+        internal static string GetMessage(this IResult result)
         {
             if (result.IsEqualError(TypesExt.ErrCancelled))
             {
@@ -346,19 +346,19 @@ namespace Outlook2016AddIn.Helpers
             {
                 return false;
             }
-            var type = ResultsEnum.UnknownError;
-            // Unparseable codes keep UnknownError, which is not blocked.
+            var type = ResultsEnum.UNDEFINED;
+            // Unparseable codes keep UNDEFINED, which is not blocked.
             TypesExt.TryParseResult(result.ErrorCode, out type);
             switch (type)
             {
-                case ResultsEnum.AccountComponentNotValid:
-                case ResultsEnum.NotProtected:
-                case ResultsEnum.ServiceBlockedAccount:
+                case ResultsEnum.Err_AccountState:
+                case ResultsEnum.Err_DeviceInvalid:
+                case ResultsEnum.Err_ByBlock:
                     isBlocked = true; break;
             }
             // A provider error with more than one argument is rebuilt from its arguments; every
             // other error is passed through unchanged.
-            if ((ResultsEnum.AccountProviderError == type) && result.Arguments.Length > 1)
+            if ((ResultsEnum.Err_Failed == type) && result.Arguments.Length > 1)
             {
                 error = TypesExt.CreateError(type, result.Arguments);
             }
@@ -502,7 +502,7 @@ namespace Outlook2016AddIn.Helpers
         /// The error code is treated as a resource name; if no "Err_" text exists, the raw code is
         /// displayed.
         /// </summary>
-        internal static void ShowError(Control error, IResult ex)
+        internal static void ShowError(this Control error, IResult ex)
         {
             var message = GetExceptionResource(ex.ErrorCode, ex.Arguments.Length, ex.Arguments);
             ShowError(error, message ?? ex.ErrorCode);
@@ -512,7 +512,7 @@ namespace Outlook2016AddIn.Helpers
         /// message is first tried as an "Err_" key. If that key is missing, the value is shown
         /// through the normal resource lookup, in the error colour.
         /// </summary>
-        internal static void ShowError(Control error, string message = null, params object[] arguments)
+        internal static void ShowError(this Control error, string message = null, params object[] arguments)
         {
             var errorMessage = GetExceptionResource(message, arguments.Length, arguments);
             if (errorMessage == null)
@@ -525,12 +525,12 @@ namespace Outlook2016AddIn.Helpers
             }
         }
 
-        internal static void ShowTextPrimary(Control control, string text = null, params object[] args)
+        internal static void ShowTextPrimary(this Control control, string text = null, params object[] args)
         {
             ShowText(control, SettingsManager.Clr_Theme_Text_Primary, text, args);
         }
 
-        internal static void ShowText(Control control, string message = null, params object[] arguments)
+        internal static void ShowText(this Control control, string message = null, params object[] arguments)
         {
             ShowText(control, null, message, arguments);
         }
@@ -539,7 +539,7 @@ namespace Outlook2016AddIn.Helpers
         /// An empty resolved message hides the control instead of showing blank text. The colour is
         /// only assigned when it actually changes.
         /// </summary>
-        internal static void ShowText(Control control, Color? foreColor, string text = null, params object[] args)
+        internal static void ShowText(this Control control, Color? foreColor, string text = null, params object[] args)
         {
             var message = GetResourceMessage(text, args);
             if (String.IsNullOrEmpty(message))

@@ -7,6 +7,7 @@ using Outlook2016AddIn.Utils;
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using ILogger = ClientTypes.ILogger;
 
 namespace Outlook2016AddIn.Helpers
 {
@@ -45,11 +46,11 @@ namespace Outlook2016AddIn.Helpers
 
         #region IAccountInfo
         /// <summary>
-        /// Falls back to rsUnknown when no client exists; the other members below require a client.
+        /// Falls back to Undefined when no client exists; the other members below require a client.
         /// </summary>
-        RegistrationStatusEnum IAccountInfo.RegisterState => client?.RegisterState ?? RegistrationStatusEnum.rsUnknown;
+        RegistrationStatusEnum IAccountInfo.RegisterState => client?.RegisterState ?? RegistrationStatusEnum.Undefined;
         string IAccountInfo.ErrorMessage => string.Empty;
-        AccountTypeEnum IAccountInfo.AccountType => !client.IsInternal ? AccountTypeEnum.atExternal : AccountTypeEnum.atInternal;
+        AccountTypeEnum IAccountInfo.AccountType => !client.IsInternal ? AccountTypeEnum.External : AccountTypeEnum.Internal;
         ServiceModeEnum IAccountInfo.ServiceMode => client.ServiceMode;
         IEnumerable<UserServiceDomain> IAccountInfo.UserServiceDomains => client.UserServiceDomains;
         IClientSettings IAccountInfo.Settings => client.Settings;
@@ -178,7 +179,7 @@ namespace Outlook2016AddIn.Helpers
             }
 
             // A deleted account that logged in successfully is marked as not deleted again.
-            if (client.State == ClientStateEnum.csReady && IsDeleted)
+            if (client.State == ClientStateEnum.Connected && IsDeleted)
             {
                 this.SetDeleted(false, Logger);
             }
@@ -281,9 +282,9 @@ namespace Outlook2016AddIn.Helpers
 
         void IRegistration.Logout()
         {
-            // Relies on the enum order: logout is only sent for states after csGoService up to and
-            // including csReady.
-            if(client != null && (int)client.State > (int)ClientStateEnum.csGoService && (int)client.State <= (int)ClientStateEnum.csReady)
+            // Relies on the enum order: logout is only sent for states after Disconnected up to and
+            // including Connected.
+            if(client != null && (int)client.State > (int)ClientStateEnum.Disconnected && (int)client.State <= (int)ClientStateEnum.Connected)
             {
                 client.Logout(null);
             }
@@ -315,9 +316,9 @@ namespace Outlook2016AddIn.Helpers
             // Subscribe before polling so state changes raised during startup still reach
             // ClientStateChanged.
             client.StateChanged += Client_StateChanged;
-            // Polls every 50 ms until the client reaches csGoService; the stages below require
+            // Polls every 50 ms until the client reaches Unregistered or Disconnected; the stages below require
             // that state.
-            while (client.State != ClientStateEnum.csGoService)
+            while (client.State != ClientStateEnum.Unregistered && client.State != ClientStateEnum.Disconnected)
             {
                 Thread.Sleep(50);
             }
@@ -325,15 +326,15 @@ namespace Outlook2016AddIn.Helpers
             {
                 return clientOperationResult;
             }
-            if (client.State != ClientStateEnum.csGoService)
+            if (client.State != ClientStateEnum.Unregistered && client.State != ClientStateEnum.Disconnected)
             {
-                return TypesExt.CreateError(ResultsEnum.errInvalidClientStateForOperation, client.State, ClientStateEnum.csGoService);
+                return TypesExt.CreateError(ResultsEnum.Err_AccountState, client.State, ClientStateEnum.Disconnected);
             }
             // Cached like the other stages. A registered account goes on to password entry and any
             // other account goes on to registration.
             if (credentialsResult == StageEnum.seUnknown)
             {
-                credentialsResult = (client.RegisterState == RegistrationStatusEnum.rsRegistered) ? StageEnum.seEnterPassword : StageEnum.seStartRegistration;
+                credentialsResult = (client.RegisterState == RegistrationStatusEnum.On) ? StageEnum.seStartLogin : StageEnum.seStartRegistration;
             }
             return TypesExt.CreateResult(credentialsResult);
         }
@@ -345,9 +346,9 @@ namespace Outlook2016AddIn.Helpers
             // A stage that has already finished returns its cached next stage and does not call
             // Register again.
             if (startRegistrationResult != StageEnum.seUnknown) { return TypesExt.CreateResult(startRegistrationResult); }
-            if (client.RegisterState == RegistrationStatusEnum.rsRegistered || client.State != ClientStateEnum.csGoService)
+            if (client.RegisterState == RegistrationStatusEnum.On || client.State != ClientStateEnum.Unregistered)
             {
-                return TypesExt.CreateError(ResultsEnum.errInvalidClientStateForOperation, client.RegisterState, RegistrationStatusEnum.rsAnonymous, client.State, ClientStateEnum.csGoService);
+                return TypesExt.CreateError(ResultsEnum.Err_AccountState, client.RegisterState, RegistrationStatusEnum.Off, client.State, ClientStateEnum.Unregistered);
             }
 
             try
@@ -446,14 +447,14 @@ namespace Outlook2016AddIn.Helpers
             }
             if (clientOperationResult.IsError()) { return clientOperationResult; }
             // A client back in csApproveCode means the password is obsolete and a new one must be
-            // set. csReady means registration is complete.
+            // set. Connected means registration is complete.
             if (checkPasswordResult == StageEnum.seUnknown)
             {
                 if(client.State == ClientStateEnum.csApproveCode)
                 {
                     checkPasswordResult = StageEnum.seRegtrObsoletePassword;
                 }
-                else if (client.State == ClientStateEnum.csReady)
+                else if (client.State == ClientStateEnum.Connected)
                 {
                     checkPasswordResult = StageEnum.seFinished;
                 }
@@ -497,9 +498,9 @@ namespace Outlook2016AddIn.Helpers
             // Same caching as Registration_Start: Login is issued at most once until
             // ResetStagesResults.
             if (startLoginResult != StageEnum.seUnknown) { return TypesExt.CreateResult(startLoginResult); }
-            if (client.RegisterState != RegistrationStatusEnum.rsRegistered || client.State != ClientStateEnum.csGoService)
+            if (client.RegisterState != RegistrationStatusEnum.On || client.State != ClientStateEnum.Disconnected)
             {
-                return TypesExt.CreateError(ResultsEnum.errInvalidClientStateForOperation, client.RegisterState, RegistrationStatusEnum.rsRegistered, client.State, ClientStateEnum.csGoService);
+                return TypesExt.CreateError(ResultsEnum.Err_AccountState, client.RegisterState, RegistrationStatusEnum.On, client.State, ClientStateEnum.Disconnected);
             }
 
             try
@@ -518,11 +519,11 @@ namespace Outlook2016AddIn.Helpers
             {
                 loginStartedEvent = null;
             }
-            // errPasswordNotSet means the account exists but has no password yet. The error is
+            // Err_EmptyPassword means the account exists but has no password yet. The error is
             // cleared and the caller is sent to the registration flow.
             if (clientOperationResult.IsError())
             {
-                if(ResultsEnum.errPasswordNotSet.IsEqual(clientOperationResult.ErrorCode))
+                if(ResultsEnum.Err_EmptyPassword.IsEqual(clientOperationResult.ErrorCode))
                 {
                     clientOperationResult = null;
                     return TypesExt.CreateResult(StageEnum.seStartRegistration);
@@ -557,13 +558,13 @@ namespace Outlook2016AddIn.Helpers
             if (clientOperationResult.IsError()) { return clientOperationResult; }
             if (checkPasswordResult == StageEnum.seUnknown)
             {
-                // An obsolete password leads to the set-password stage. csReady finishes login.
+                // An obsolete password leads to the set-password stage. Connected finishes login.
                 // Any other state leaves seUnknown.
-                if (client.State == ClientStateEnum.csPasswordObsolete)
+                if (client.State == ClientStateEnum.esPasswordChange)
                 {
                     checkPasswordResult = StageEnum.seLoginObsoletePassword;
                 }
-                else if (client.State == ClientStateEnum.csReady)
+                else if (client.State == ClientStateEnum.Connected)
                 {
                     checkPasswordResult = StageEnum.seFinished;
                 }
@@ -602,13 +603,13 @@ namespace Outlook2016AddIn.Helpers
 
         private IResult StartCheckApproveCode(string phoneHint, ApplyApproveCodeHandler checkApproveCode, IResult prev = null) 
         {
-            // A wrInvalidData warning from the service is raised to an errInvalidData error, so
+            // An Err_InvalidParams warning from the service is raised to an Err_InvalidCode error, so
             // the waiting stage reports it as a failure.
             if (prev.IsError())
             {
-                if (ResultsEnum.wrInvalidData.IsEqual(prev.ErrorCode))
+                if (ResultsEnum.Err_InvalidParams.IsEqual(prev.ErrorCode))
                 {
-                    prev = TypesExt.CreateError(ResultsEnum.errInvalidData, prev.Arguments);
+                    prev = TypesExt.CreateError(ResultsEnum.Err_InvalidCode, prev.Arguments);
                 }
                 clientOperationResult = prev;
             }

@@ -13,6 +13,8 @@ namespace Outlook2016AddIn.Interfaces
 
     using Utils;
 
+    using SettingsManager = Utils.SettingsManager;
+
     /// <summary>
     /// Вспомагательный класс.
     /// </summary>

@@ -8,7 +8,7 @@ namespace Outlook2016AddIn.Interfaces
     /// <summary>
     /// Suspend and Resume pause the viewer; Resume returns whether it restarted.
     /// </summary>
-    interface IMailViewerControl : IPane
+    interface IMailViewerControl : IPane, IDisposable
     {
         event EventHandler ShowSecuredContent;
         event EventHandler<EventArgs<IEnumerable<StealthLink>>> Read;

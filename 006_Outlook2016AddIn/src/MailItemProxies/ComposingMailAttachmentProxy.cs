@@ -8,6 +8,7 @@ namespace Outlook2016AddIn.MailItemProxies
 	using Microsoft.Office.Interop.Outlook;
 	using Utils;
 	using Helpers;
+	using JetBrains.Annotations;
 
 	internal class ComposingAttachmentProxy: IComposingAttachmentProxy
 	{

@@ -12,6 +12,7 @@ using Microsoft.Office.Interop.Outlook;
 using Outlook2016AddIn.Helpers;
 using Outlook2016AddIn.Interfaces;
 using Outlook2016AddIn.Utils;
+using ResourceTypeEnum = Outlook2016AddIn.Utils.ResourceTypeEnum;
 
 namespace Outlook2016AddIn.MailItemProxies
 {
@@ -121,7 +122,7 @@ namespace Outlook2016AddIn.MailItemProxies
                     // Only a change to sme_None or below clears the cached resources, so the next
                     // ParseResources call builds them again; a change between two real modes keeps
                     // the cache.
-                    if (cryptoMode <= SecureModeEnum.sme_None && resources != null)
+                    if (cryptoMode <= SecureModeEnum.Undefined && resources != null)
                     {
                         resources = null; // Resources should be re-parced
                     }
@@ -204,7 +205,7 @@ namespace Outlook2016AddIn.MailItemProxies
 
             try
             {
-                return mailItem.Attachments.Add(resource, false);
+                return OutlookHelper.Add(mailItem.Attachments, resource, false);
             }
             catch (COMException ex)
             {
@@ -373,7 +374,7 @@ namespace Outlook2016AddIn.MailItemProxies
             var toAddr = new List<string>();
             var ccAddr = new List<string>();
             var bccAddr = new List<string>();
-            mailItem.Recipients.ApplyForEach(r =>
+            mailItem.Recipients.ApplyForEach<Recipients, Recipient>(r =>
             {
                 // Recipients of any other type are left out of the headers.
                 switch ((OlMailRecipientType)r.Type)
@@ -426,7 +427,7 @@ namespace Outlook2016AddIn.MailItemProxies
             body.Size = content?.Length ?? 0;
             // Default inclusion stores decoded bytes; every other mode keeps the text in Base64 as
             // it is.
-            if (ContentInclusion == ContentInclusionEnum.Default)
+            if (ContentInclusion == ContentInclusionEnum.AllResourcesSeparate)
             {
                 body.Content = content.DecodeBytes();
             }

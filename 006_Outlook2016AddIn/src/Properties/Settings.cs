@@ -166,7 +166,7 @@ namespace Outlook2016AddIn.Properties
 
         #region Limits and timings
 
-        [ApplicationScopedSetting, DefaultSettingValue("AllResourcesSeparate")]
+        [ApplicationScopedSetting, DefaultSettingValue("BodyIncludedInStructure")]
         public ContentInclusionEnum ContentInclusion => (ContentInclusionEnum)this[nameof(ContentInclusion)];
 
         [ApplicationScopedSetting, DefaultSettingValue("1024")]
