@@ -146,7 +146,7 @@ namespace Outlook2016AddIn.Controls
             var data = EventArgsExt.Create(accountInfo);
             // Any registration state other than Correct turns the action button into "register";
             // only a correctly registered account can connect or disconnect.
-            if (accountInfo.RegisterState != RegistrationStatusEnum.Correct)
+            if (accountInfo.RegisterState != RegistrationStatusEnum.On)
             {
                 Interlocked.CompareExchange(ref Registration, null, null)?.Invoke(sender, data);
             }
@@ -201,7 +201,7 @@ namespace Outlook2016AddIn.Controls
                     {
                         case ClientStateEnum.Connected:
                         case ClientStateEnum.Disconnected:
-                        case ClientStateEnum.ErrorConnect:
+                        case ClientStateEnum.ConnectFail:
                             btnAction.Text = accountInfo.GetConnectAction();
                             // The action stays disabled while the add-in is older than the version
                             // the account requires; AdjustMessages repeats this check and shows
@@ -250,7 +250,7 @@ namespace Outlook2016AddIn.Controls
             }
             else if (!string.IsNullOrEmpty(lblErrorMessage.Text) || lblErrorMessage.Visible)
             {
-                lblErrorMessage.ShowError(null);
+                lblErrorMessage.ShowError((string)null);
             }
 
             // A required version blocks the action and shows the link in the error color; a

@@ -106,7 +106,7 @@ namespace Outlook2016AddIn.Controls
             {
                 if (resource.IsRecalled)
                 {
-                    error = CommonResult.FileIsRecalled.CreateError();
+                    error = ResultsEnum.Err_Recalled.CreateError();
                 }
                 else if (processing != null)
                 {
@@ -243,24 +243,24 @@ namespace Outlook2016AddIn.Controls
             // size exactly equal to the limit passes.
             if (size == decimal.Zero)
             {
-                validationResult = new ValidationResult(((ResultsEnum)CommonResult.AttachmentIsZero).ToResource());
+                validationResult = new ValidationResult(ResultsEnum.Err_ResourceEmpty.ToResource());
                 lblSize.ForeColor = SettingsManager.Clr_Text_Error;
             }
             else if (size > AttachMaxBytes)
             {
-                validationResult = new ValidationResult(((ResultsEnum)CommonResult.FileToLageSending).ToResource(), new string[] { AttachMaxBytes.GetSizeText() });
+                validationResult = new ValidationResult(ResultsEnum.Err_AttachOutLimit.ToResource(), new string[] { AttachMaxBytes.GetSizeText() });
                 lblSize.ForeColor = SettingsManager.Clr_Text_Error;
             }
 
 
             // The blocked list holds upper-case extensions, so the extension is upper-cased before
             // the lookup.
-            var ext = name.GetExtSafety().ToUpper();
+            var ext = FilesHelper.GetExtSafety(name).ToUpper();
             // The blocked-type check only runs when no size problem was found, so a file keeps the
             // first error by priority.
             if (validationResult == null && ExcludedTypesUppered.Contains(ext))
             {
-                validationResult = new ValidationResult(((ResultsEnum)CommonResult.RestrictedType).ToResource());
+                validationResult = new ValidationResult(ResultsEnum.Err_ResourceRestricted.ToResource());
                 lblSize.ForeColor = SettingsManager.Clr_Text_Error;
             }
 

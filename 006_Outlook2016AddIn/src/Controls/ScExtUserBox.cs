@@ -86,7 +86,7 @@ namespace Outlook2016AddIn.Controls
 			string error = null;
 
 			var checkResult = extUser.CheckResult;
-			if(checkResult == UserCheckResultEnum.EmptyPhone && isPhoneChanged)
+			if(checkResult == UserCheckResultEnum.PhoneRequired && isPhoneChanged)
 			{
 				checkResult = CheckPhoneNumber();
 			}
@@ -108,7 +108,7 @@ namespace Outlook2016AddIn.Controls
 				ShowError(error);
 				// The login and the error text are passed as member names so the resource message
 				// can be formatted with them.
-				yield return new ValidationResult(((ResultsEnum)CommonResult.InvalidBoxValue).ToResource(),
+				yield return new ValidationResult(ResultsEnum.Err_InvalidParams.ToResource(),
 					new [] { extUser.Login, error });
 			}
 		}
@@ -248,13 +248,13 @@ namespace Outlook2016AddIn.Controls
 		{
 			if(String.IsNullOrWhiteSpace(txtPhone.Text))
 			{
-				return UserCheckResultEnum.EmptyPhone;
+				return UserCheckResultEnum.PhoneRequired;
 			}
 			if(!txtPhone.MaskCompleted)
 			{
-				return UserCheckResultEnum.IncorrectPhone;
+				return UserCheckResultEnum.PhoneInvalid;
 			}
-			return UserCheckResultEnum.Success;
+			return UserCheckResultEnum.SuccessExternal;
 		}
 
 		

@@ -23,6 +23,7 @@ using ControlsLibrary.Scalables;
 using ControlsLibrary.Helpers;
 using Microsoft.Office.Interop.Outlook;
 using ILogger = ClientTypes.ILogger;
+using ResourceTypeEnum = Outlook2016AddIn.Utils.ResourceTypeEnum;
 
 namespace Outlook2016AddIn.Controls
 {
@@ -133,7 +134,7 @@ namespace Outlook2016AddIn.Controls
             if (Globals.ThisAddIn.IsOffice365)
                 control = new O16MailHeaderControl();
             else
-                control = new O15MailHeaderControl();
+                control = new O16MailHeaderControl();
 
             control.Dock = DockStyle.Fill;
             pnlHeader.Controls.Add(control);
@@ -485,7 +486,7 @@ namespace Outlook2016AddIn.Controls
             // recipient cannot become selected. && binds tighter than ||.
             var res = (e.SelectionItem?.Tag as RdResource);
 
-            var isProcessing = res?.State == ResourceStatusEnum.rrsProcessing;
+            var isProcessing = res?.State == ResourceStatusEnum.rseDownloading;
             var isRecalled = res?.IsRecalled ?? false;
 
             if (isProcessing)
@@ -494,7 +495,7 @@ namespace Outlook2016AddIn.Controls
                     e.ShowDropDown = true;
             }
 
-            var isError = res?.State == ResourceStatusEnum.rrsError;
+            var isError = res?.State == ResourceStatusEnum.rseFail;
             if (isProcessing || isError || isRecalled && !contentManager.IsSender)
             {
                 e.Cancel = true;
@@ -512,7 +513,7 @@ namespace Outlook2016AddIn.Controls
             var res = (tlsAttachments.Selected?.Tag as RdResource);
             // Only completed resources are previewed. Selecting anything else changes neither the
             // preview nor the body view.
-            if (res != null && res.State == ResourceStatusEnum.rrsComplete)
+            if (res != null && res.State == ResourceStatusEnum.rseActual)
             {
                 // show attachment
                 PrepareShowAttachment();
@@ -773,7 +774,7 @@ namespace Outlook2016AddIn.Controls
             {
                 var emmIds = this.contentManager
                     .GetResources()
-                        .Where(r => r.IsHidden && r.State == ResourceStatusEnum.rrsComplete)
+                        .Where(r => r.IsHidden && r.State == ResourceStatusEnum.rseActual)
                             .Select(r => r.Link);
                 this.deferredSetReadKeys.AddRange(emmIds);
             }
@@ -878,7 +879,7 @@ namespace Outlook2016AddIn.Controls
             }
             else if (resource.IsRecalled && !contentManager.IsSender)
             {
-                ShowError(attItem, TypesExt.CreateError(ResultsEnum.FAIL_RESOURCE_RECALLED), sizeDescr);
+                ShowError(attItem, TypesExt.CreateError(ResultsEnum.Err_Recalled), sizeDescr);
             }
             else
             {
@@ -1263,7 +1264,7 @@ namespace Outlook2016AddIn.Controls
             this.tlsAttachments = new Outlook2016AddIn.Controls.ScAttachmentsBar(this.components);
             this.pnlContent = new System.Windows.Forms.Panel();
             this.sepLower = new System.Windows.Forms.Label();
-            this.previewBox = new ControlsLibrary.Previewers.ScPreviewBox(this.components);
+            this.previewBox = new ControlsLibrary.Controls.ScPreviewBox(this.components);
             this.pnlAttDetails.SuspendLayout();
             this.tlpMailViewer.SuspendLayout();
             this.pnlSepUpper.SuspendLayout();
@@ -1392,7 +1393,7 @@ namespace Outlook2016AddIn.Controls
         private System.ComponentModel.IContainer components;
         private ControlsLibrary.Controls.WebBrowserWrapper bwsContent;
         private System.Windows.Forms.Panel pnlHeader;
-        private ControlsLibrary.Previewers.ScPreviewBox previewBox;
+        private ControlsLibrary.Controls.ScPreviewBox previewBox;
         private System.Windows.Forms.Panel pnlAttDetails;
         private System.Windows.Forms.Label sepLower;
         private System.Windows.Forms.Button btn2Message;

@@ -10,7 +10,6 @@ using ControlsLibrary.Controls;
 using ControlsLibrary.Helpers;
 
 using ClientTypes;
-using ClientTypes.Classes.ResourceTrackingListenerClasses;
 
 using Outlook2016AddIn.Helpers;
 using Outlook2016AddIn.Controls;

@@ -19,8 +19,7 @@ namespace Outlook2016AddIn.EmailDetails
 	using static Helpers.MessageHelper;
 	using static Utils.CommonExtensions;
 	using static Utils.SettingsManager;
-	using static Utils.TypesExt;
-	using EditRegionControl = ControlsLibrary.Controls.EditRegionControl;
+	using static ClientTypes.TypesExt;
 
 	public partial class ScComposingSecurityBar: ScScalableUserControl, IBasePane
 	{
@@ -113,6 +112,7 @@ namespace Outlook2016AddIn.EmailDetails
 		{
 			get { return base.IsDisposed; }
 		}
+		public CustomTaskPane CustomTaskPane { get; set; }
 		string            IBasePane.Title
 		{
 			get { return ThisAddIn.ProductName; }
@@ -246,7 +246,7 @@ namespace Outlook2016AddIn.EmailDetails
 		internal void     SetWarning(string message, params object[] args)
 		{
 			// An unchanged warning is not applied again, except the success warning.
-			if (message == (string)currentWarning && message != ResultsEnum.WRN_Success.ToResource())
+			if (message == (string)currentWarning && message != ResultsEnum.Res_Success.ToResource())
 				return;
 
 			// The private overload reads args[0] as message or result and the rest as format
@@ -453,7 +453,7 @@ namespace Outlook2016AddIn.EmailDetails
 				return;
 			}
 
-			ShowText(lblState, message);
+			lblState.ShowText(message);
 			imgState.Image = Resources.panel_icon_info;
 
 			// Puts the buttons behind lblState so the status text is drawn over them.

@@ -117,6 +117,8 @@ namespace Outlook2016AddIn.EmailDetails
             get { return HoldHiddenAlive(); }
         }
 
+        Microsoft.Office.Tools.CustomTaskPane IBasePane.CustomTaskPane { get; set; }
+
         bool IBasePane.IsDisposed
         {
             get { return IsDisposed; }
@@ -300,7 +302,7 @@ namespace Outlook2016AddIn.EmailDetails
         {
             base.OnScaleFactorChanged(prevScale);
 
-            this.SetScaled(this.ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, this.ScaleFactor, prevScale);
         }
 
         /// <summary>Raises the <see cref="E:Resize" /> event.</summary>
@@ -587,7 +589,7 @@ namespace Outlook2016AddIn.EmailDetails
                 case SecureMailStateEnum.smsRecalled:
                     {
                         // This state shows its own fixed message instead of msgState.
-                        var result = ClientTypes.TypesExt.CreateError(ResultsEnum.Processing_RestricionRecallMail);
+                        var result = ClientTypes.TypesExt.CreateError(ResultsEnum.Err_Recalled);
                         ShowWarning(result.GetMessage());
                     }
                     break;

@@ -101,7 +101,7 @@ namespace Outlook2016AddIn.EmailDetails
                 return;
             }
             // Obtain all attachments for composing a mail message.
-            if (mailProxy.CryptoMode == MailCryptoMode.None || mailProxy.CryptoMode == MailCryptoMode.Decrypted)
+            if (mailProxy.CryptoMode == SecureModeEnum.Undefined || mailProxy.CryptoMode == SecureModeEnum.Decrypting)
             {
                 this.Clear();
                 mailProxy.GetAttachments().ToList().ForEach(a => this.TryAdd(a));
@@ -278,7 +278,7 @@ namespace Outlook2016AddIn.EmailDetails
         {
             base.OnScaleFactorChanged(prevScale);
 
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
         }
 
         #region private void btnAddAttachment_Click(object sender, EventArgs e)

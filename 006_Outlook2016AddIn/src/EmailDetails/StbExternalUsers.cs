@@ -13,6 +13,7 @@ namespace Outlook2016AddIn.EmailDetails
     using System.Drawing;
     using System.Linq;
     using System.Windows.Forms;
+    using SettingsManager = Utils.SettingsManager;
 
     /// <summary>
     /// Панель со списком адресов для писем с защитой
@@ -101,7 +102,7 @@ namespace Outlook2016AddIn.EmailDetails
 
                 // Contact-missing entries are checked before the presence test, so they stay as
                 // disabled boxes even when the user is gone from the new list.
-                if (oldUser.SetResult == UserSetResultEnum.AdContactMissing)
+                if (oldUser.SetResult == UserSetResultEnum.HasNoRights)
                 {
                     TryDisable(userBox);
                     continue;

@@ -11,7 +11,6 @@ using ControlsLibrary.Scalables;
 using ControlsLibrary.Interfaces;
 using ControlsLibrary.Helpers;
 using ClientTypes;
-using ClientTypes.Classes.ResourceTrackingListenerClasses;
 
 using Outlook2016AddIn.Controls;
 using Outlook2016AddIn.Helpers;
@@ -136,7 +135,7 @@ namespace Outlook2016AddIn.EmailDetails
         protected override void OnScaleFactorChanged(float prevScale)
         {
             base.OnScaleFactorChanged(prevScale);
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
         }
 
 		private void ShowRecallState(IResult<ResourceStatusEnum> result)

@@ -49,7 +49,7 @@ namespace Outlook2016AddIn.EmailDetails
             this.chkReply.AutoCheck = false;
             resources.ApplyResources(this.chkReply, "chkReply");
             this.chkReply.Name = "chkReply";
-            this.chkReply.Tag = ClientTypes.RestrictionsEnum.Reply;
+            this.chkReply.Tag = ClientTypes.RestrictionsEnum.CanReply;
             this.chkReply.UseVisualStyleBackColor = false;
             this.chkReply.Click += new System.EventHandler(this.Restrictions_Click);
             // 
@@ -58,7 +58,7 @@ namespace Outlook2016AddIn.EmailDetails
             this.chkForward.AutoCheck = false;
             resources.ApplyResources(this.chkForward, "chkForward");
             this.chkForward.Name = "chkForward";
-            this.chkForward.Tag = ClientTypes.RestrictionsEnum.Forward;
+            this.chkForward.Tag = ClientTypes.RestrictionsEnum.CanForward;
             this.chkForward.UseVisualStyleBackColor = false;
             this.chkForward.Click += new System.EventHandler(this.Restrictions_Click);
             // 
@@ -67,7 +67,7 @@ namespace Outlook2016AddIn.EmailDetails
             this.chkCopy.AutoCheck = false;
             resources.ApplyResources(this.chkCopy, "chkCopy");
             this.chkCopy.Name = "chkCopy";
-            this.chkCopy.Tag = ClientTypes.RestrictionsEnum.Copy;
+            this.chkCopy.Tag = ClientTypes.RestrictionsEnum.CanCopy;
             this.chkCopy.UseMnemonic = false;
             this.chkCopy.UseVisualStyleBackColor = false;
             this.chkCopy.Click += new System.EventHandler(this.Restrictions_Click);

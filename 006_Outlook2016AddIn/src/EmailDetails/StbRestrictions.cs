@@ -25,18 +25,18 @@ namespace Outlook2016AddIn.EmailDetails
             get
             {
                 // Clicks only mark the pane dirty; the flags are rebuilt lazily here and any
-                // unchecked box counts as a restriction.
+                // unchecked box counts as a permission.
                 if (isDirty)
                 {
-                    // A set flag means forbidden: with all three boxes unchecked this yields Copy
-                    // | Reply | Forward.
-                    restrictions = RestrictionsEnum.None;
+                    // A set flag means allowed: with all three boxes unchecked this yields CanCopy
+                    // | CanReply | CanForward.
+                    restrictions = RestrictionsEnum.NoAccess;
                     if (chkCopy.CheckState == CheckState.Unchecked)
-                        restrictions |= RestrictionsEnum.Copy;
+                        restrictions |= RestrictionsEnum.CanCopy;
                     if (chkReply.CheckState == CheckState.Unchecked)
-                        restrictions |= RestrictionsEnum.Reply;
+                        restrictions |= RestrictionsEnum.CanReply;
                     if (chkForward.CheckState == CheckState.Unchecked)
-                        restrictions |= RestrictionsEnum.Forward;
+                        restrictions |= RestrictionsEnum.CanForward;
                     isDirty = false;
                 }
                 return restrictions;
@@ -75,7 +75,7 @@ namespace Outlook2016AddIn.EmailDetails
             InitializeComponent();
 
             //Set up first default
-            Restrictions = RestrictionsEnum.All;
+            Restrictions = RestrictionsEnum.FullAccess;
             lblErrorMessage.Visible = false;
             ((IPane)this).CustomDesigner();
         }
@@ -130,7 +130,7 @@ namespace Outlook2016AddIn.EmailDetails
         protected override void OnScaleFactorChanged(float prevScale)
         {
             base.OnScaleFactorChanged(prevScale);
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
         }
         #endregion
 
@@ -159,8 +159,8 @@ namespace Outlook2016AddIn.EmailDetails
             // Each box's Tag holds its RestrictionsEnum flag; a box without such a Tag would fail
             // this cast.
             RestrictionsEnum flag = (RestrictionsEnum)chkBox.Tag;
-            // An unchecked box means the action is forbidden, so change is true when the click
-            // would allow it again.
+            // An unchecked box means the action is allowed, so change is true when the click
+            // would forbid it.
             bool change = chkBox.CheckState == CheckState.Unchecked;
             RestrictionsChangingEventArgs args = new RestrictionsChangingEventArgs(flag, !change);
             RestrictionsChanging?.Invoke(this, args);
@@ -170,7 +170,7 @@ namespace Outlook2016AddIn.EmailDetails
             // The getter rebuilds Restrictions from the boxes on its next read instead of firing
             // OnRestrictionChanged here.
             isDirty = true;
-            if (flag == RestrictionsEnum.Copy)
+            if (flag == RestrictionsEnum.CanCopy)
                 chkForward.Enabled = !change;
         }
 

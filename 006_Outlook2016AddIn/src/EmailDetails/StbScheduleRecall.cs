@@ -143,7 +143,7 @@ namespace Outlook2016AddIn.EmailDetails
         {
             var prevImageSize = lstCalendarImages.ImageSize;
 
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
 
             // If SetScaled did not resize the image list, the images are rebuilt here. This keeps
             // the icon size tied to the scaled button height.

@@ -13,7 +13,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
-using SettingsManager = Outlook2016AddIn.Utils.SettingsManager;
 
 namespace Outlook2016AddIn.EmailDetails
 {
@@ -64,7 +63,7 @@ namespace Outlook2016AddIn.EmailDetails
         {
             base.OnScaleFactorChanged(prevScale);
 
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
         }
 
         public override IEnumerable<Control> GetScalableChilds()
@@ -135,7 +134,7 @@ namespace Outlook2016AddIn.EmailDetails
                 flpButtons.Controls.Add((Control)btn);
                 flpButtons.Visible = true;
             }
-            else if (state == ClientStateEnum.Unavailable)
+            else if (state == ClientStateEnum.cseClosed)
             {
                 if (selectedServiceId == serviceId)
                 {
@@ -204,16 +203,16 @@ namespace Outlook2016AddIn.EmailDetails
                 {
                     if (SearchButtonByService(b => b.Checked) != null)
                     {
-                        return TriSelectEnum.Indeterminate;
+                        return TriSelectEnum.Preselected;
                     }
                 }
             }
             else
             {
-                return TriSelectEnum.Checked;
+                return TriSelectEnum.Selected;
             }
 
-            return TriSelectEnum.Unchecked;
+            return TriSelectEnum.Unselected;
         }
 
         /// <summary>
@@ -254,7 +253,7 @@ namespace Outlook2016AddIn.EmailDetails
                 radioButton = SearchButtonByService(selectedServiceId);
                 if (radioButton != null)
                 {
-                    radioButton.SelectState = TriSelectEnum.Checked;
+                    radioButton.SelectState = TriSelectEnum.Selected;
                     return;
                 }
                 selectedServiceId = null;
@@ -264,7 +263,7 @@ namespace Outlook2016AddIn.EmailDetails
 
             if (radioButton != null)
             {
-                radioButton.SelectState = TriSelectEnum.Indeterminate;
+                radioButton.SelectState = TriSelectEnum.Preselected;
             }
         }
 
@@ -304,7 +303,7 @@ namespace Outlook2016AddIn.EmailDetails
         private void Button_SelectStateChanged(object sender, EventArgs e)
         {
             var btn = (IRadioButton)sender;
-            if (btn.SelectState == TriSelectEnum.Checked)
+            if (btn.SelectState == TriSelectEnum.Selected)
             {
                 selectedServiceId = btn?.ServiceId;
             }

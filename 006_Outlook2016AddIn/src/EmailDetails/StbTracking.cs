@@ -14,7 +14,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
-using SettingsManager = Outlook2016AddIn.Utils.SettingsManager;
 
 namespace Outlook2016AddIn.EmailDetails
 {
@@ -164,7 +163,7 @@ namespace Outlook2016AddIn.EmailDetails
         {
             base.OnScaleFactorChanged(prevScale);
 
-            this.SetScaled(ScaleFactor, prevScale);
+            CommonTypes.SetScaled(this, ScaleFactor, prevScale);
         }
         
         public override IEnumerable<Control> GetScalableChilds()

@@ -9,11 +9,10 @@ using System.Linq;
 using System.Windows.Forms;
 using ClientTypes;
 using ControlsLibrary.Controls;
-using ControlsLibrary.Interfaces.Exchange;
 
 namespace Outlook2016AddIn.PaneControls
 {
-    public partial class SpAccountChangePassword : SpBasePane, IChainedPane, IInitablePane<IAccountInfo>
+    public partial class SpAccountChangePassword : SpBasePane, IChainedPane, IInitablePane<IAccountInfo>, IClientEventsListener, IComparable<IAccountInfo>
     {
         private IAccountInfo accountInfo;
         private string password;
@@ -60,7 +59,7 @@ namespace Outlook2016AddIn.PaneControls
         {
             // Read on the calling thread; the deferred update then enables inputs only while the
             // client is Entered.
-            var isEntered = accountInfo.ClientState == ClientStateEnum.Entered;
+            var isEntered = accountInfo.ClientState == ClientStateEnum.Connected;
             this.DeferredInvoke(() => AdjustControls(isEntered), 10);
         }
 
@@ -178,7 +177,7 @@ namespace Outlook2016AddIn.PaneControls
         #region Pridetia Type
         private bool PridetiaValidate()
         {
-            if (accountInfo.ClientState != ClientStateEnum.Entered)
+            if (accountInfo.ClientState != ClientStateEnum.Connected)
             {
                 ShowError(Resources.Err_CONNECT_FAIL);
                 return false;
@@ -235,7 +234,7 @@ namespace Outlook2016AddIn.PaneControls
                 return;
             }
             // Checked again because the state may change between validation and the client lookup.
-            if (accountInfo.ClientState != ClientStateEnum.Entered)
+            if (accountInfo.ClientState != ClientStateEnum.Connected)
             {
                 ShowError("Client state must be Entered");
                 return;

@@ -10,7 +10,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using static Outlook2016AddIn.EntryPoints.ThisAddIn;
+using static Outlook2016AddIn.ThisAddIn;
 using TypesExt = ClientTypes.TypesExt;
 
 namespace Outlook2016AddIn.PaneControls
@@ -52,7 +52,7 @@ namespace Outlook2016AddIn.PaneControls
 
             // State changes are shown only for this pane's account and only while it is
             // registered.
-            if (accountInfo.RegisterState != RegistrationStatusEnum.Registered)
+            if (accountInfo.RegisterState != RegistrationStatusEnum.On)
                 return;
 
             UpdateState(accountInfo.ClientState, accountInfo.ErrorMessage, null);
@@ -203,7 +203,7 @@ namespace Outlook2016AddIn.PaneControls
         {
             if (string.IsNullOrEmpty(txtNewPassword.Text))
             {
-                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.FieldIsEmpty));
+                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.Err_EmptyPassword));
                 if (txtNewPassword.CanFocus)
                     txtNewPassword.Focus();
                 return false;
@@ -221,7 +221,7 @@ namespace Outlook2016AddIn.PaneControls
 
             if (txtNewPassword.Text.CompareTo(txtConPassword.Text) != 0)
             {
-                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.PasswordsMismatch));
+                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.Err_NotMatchPassword));
                 if (txtConPassword.CanFocus)
                     txtConPassword.Focus();
                 return false;
@@ -236,7 +236,7 @@ namespace Outlook2016AddIn.PaneControls
         {
             if (string.IsNullOrEmpty(txtPassword.Text))
             {
-                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.FieldIsEmpty));
+                ShowErrorMessage(TypesExt.CreateError(ResultsEnum.Err_EmptyPassword));
                 txtPassword.Focus();
                 return false;
             }
@@ -318,7 +318,7 @@ namespace Outlook2016AddIn.PaneControls
                 {
                     // A state at or below NotReady means no login is running, so a new one starts.
                     // Otherwise a running login is waiting for this password.
-                    if (accountInfo.ClientState <= ClientStateEnum.NotReady)
+                    if (accountInfo.ClientState <= ClientStateEnum.Disconnected)
                         BeginConnect();
                     else
                         ContinueConnect();
@@ -330,7 +330,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private void BeginConnect()
         {
-            ShowInfoMessage(ResultsEnum.ConnectionInProcess.ToResource());
+            ShowInfoMessage(ResultsEnum.Msg_WaitChecking.ToResource());
 
             var key = ((IClientKey)accountInfo).GetKey();
             KeyValuePair<IAccountInfo, IRdClient> pair;
@@ -339,21 +339,21 @@ namespace Outlook2016AddIn.PaneControls
 
             // A Ready client is not logged in again. The info is refreshed as NotReady and
             // listeners are notified instead.
-            if (pair.Value?.State == ClientStateEnum.Ready)
+            if (pair.Value?.State == ClientStateEnum.Connected)
             {
-                accountInfo = pair.Value.Key.GetAccountInfo(ClientStateEnum.NotReady);
+                accountInfo = pair.GetAccountInfo(ClientStateEnum.Disconnected);
                 Globals.ThisAddIn.StateChangedUpdatables(accountInfo);
                 return;
             }
 
             // Login needs a NotReady, registered client. Any other state throws.
-            if (pair.Value?.State != ClientStateEnum.NotReady)
+            if (pair.Value?.State != ClientStateEnum.Disconnected)
             {
                 var state = pair.Value?.State ?? ClientStateEnum.None;
                 throw new ArgumentException($"Client state wrong: {state}");
             }
 
-            if (pair.Value.RegisterState != RegistrationStatusEnum.Registered)
+            if (pair.Value.RegisterState != RegistrationStatusEnum.On)
             {
                 throw new ArgumentException($"Register state wrong: {pair.Value.State}");
             }
@@ -392,17 +392,17 @@ namespace Outlook2016AddIn.PaneControls
 
         private void AccountInfoChanged()
         {
-            lblAccount.Text = accountInfo?.Key?.Account;
+            lblAccount.Text = accountInfo?.Account;
             var domains = accountInfo?.GetPreferedDomains() ?? new List<UserServiceDomain>();
-            flpCompany.UpdateUserDomains(accountInfo?.Key?.ServiceId, domains, false, 3, 1, false, true);
+            flpCompany.UpdateUserDomains(accountInfo?.ServiceId, domains, false, 3, 1);
             lblType.Text = accountInfo?.AccountType.AsString();
             ClearMessage();
             // Switching accounts logs out any client not already NotReady, so a new login starts
             // clean.
-            if (accountInfo?.ClientState != ClientStateEnum.NotReady)
+            if (accountInfo?.ClientState != ClientStateEnum.Disconnected)
                 Globals.ThisAddIn.TryLogout(accountInfo, false);
             
-            SetCurrentAction(accountInfo?.ClientState == ClientStateEnum.Ready ? ConnectActionsEnum.Logout : ConnectActionsEnum.Login);
+            SetCurrentAction(accountInfo?.ClientState == ClientStateEnum.Connected ? ConnectActionsEnum.Logout : ConnectActionsEnum.Login);
             txtPassword.Text = string.Empty;
             txtPassword.Enabled = true;
             btnConnect.Enabled = true;
@@ -459,7 +459,7 @@ namespace Outlook2016AddIn.PaneControls
                 }
                 // For this error, Arguments[1] is taken to be the DateTime when login is allowed
                 // again. Other errors are shown as they are.
-                if (ResultsEnum.BruteforceBlock.ToResource() == completed.ErrorCode && completed.Arguments.Length > 1)
+                if (ResultsEnum.Err_BruteForceCheck.ToResource() == completed.ErrorCode && completed.Arguments.Length > 1)
                 {
                     var nextTime = (DateTime)completed.Arguments[1];
                     AdjustBlockedByBruteforceControls(nextTime, completed);
@@ -480,14 +480,14 @@ namespace Outlook2016AddIn.PaneControls
         {
             switch (newState)
             {
-                case ClientStateEnum.NotReady:
+                case ClientStateEnum.Disconnected:
                     if (!completed.IsError())
                         MessageHelper.ShowText(lblErrorMessage);
-                    ResultsEnum err = ResultsEnum.None;
+                    ResultsEnum err = ResultsEnum.UNDEFINED;
                     completed?.ErrorCode.TryParseResult(out err);
                     // For these errors the password box and button stay disabled. Other NotReady
                     // results re-enable input.
-                    if (err == ResultsEnum.AccessConnectionIsInUse || err == ResultsEnum.AccessConnectionFailed)
+                    if (err == ResultsEnum.Err_DeviceInvalid || err == ResultsEnum.Err_ConnectFail)
                     {
                         txtPassword.Enabled = false;
                         btnConnect.Enabled = false;
@@ -495,17 +495,15 @@ namespace Outlook2016AddIn.PaneControls
                     else
                         AdjustReadyControls();
                     break;
-                case ClientStateEnum.Ready:
+                case ClientStateEnum.Connected:
                     AdjustSuccessfulControls();
                     MessageHelper.ShowTextPrimary(lblErrorMessage, newState.AsString());
                     // Closes after CLOSE_ENTERED_DELAY (1000 ms), so the success text stays
                     // visible briefly.
                     Globals.ThisAddIn.ClosePane(this, CLOSE_ENTERED_DELAY);
                     break;
-                case ClientStateEnum.SessionEstablished:
-                case ClientStateEnum.PasswordSuccess:
-                case ClientStateEnum.SessionABInitiated:
-                case ClientStateEnum.SessionABData:
+                case ClientStateEnum.Connecting:
+                case ClientStateEnum.Reconnecting:
                     AdjustContinueControls();
                     MessageHelper.ShowTextPrimary(lblErrorMessage, newState.AsString());
                     break;
@@ -547,7 +545,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private void AdjustContinueControls()
         {
-            ShowInfoMessage(ResultsEnum.ConnectionInProcess.ToResource());
+            ShowInfoMessage(ResultsEnum.Msg_WaitChecking.ToResource());
             SetCurrentAction(ConnectActionsEnum.Cancel);
             btnCancel.Enabled = true;
             txtPassword.Enabled = false;
@@ -588,7 +586,7 @@ namespace Outlook2016AddIn.PaneControls
             btnRestore.Visible = false;
 
             SetCurrentAction(ConnectActionsEnum.Set);
-            MessageHelper.ShowTextPrimary(lblErrorMessage, ResultsEnum.PasswordIsObsolete.ToResource());
+            MessageHelper.ShowTextPrimary(lblErrorMessage, ResultsEnum.Msg_ObsoletePassword.ToResource());
             txtNewPassword.Focus();
         }
 

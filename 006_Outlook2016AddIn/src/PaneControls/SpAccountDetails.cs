@@ -159,7 +159,7 @@ namespace Outlook2016AddIn.PaneControls
             var args = EventArgsExt.Create(accountInfo);
             // Any state other than OK, including a null account, leads to registration. Only
             // registered accounts can connect or disconnect.
-            if (accountInfo?.RegisterState != RegistrationStatusEnum.OK)
+            if (accountInfo?.RegisterState != RegistrationStatusEnum.On)
             {
                 Registration?.Invoke(this, args);
                 return;
@@ -224,10 +224,10 @@ namespace Outlook2016AddIn.PaneControls
                 UpdateServiceDomains(accountInfo.GetPreferedDomains());
             lblAccount.Text = accountInfo != null ? (string)accountInfo.Account : null;
         	lblType.Text = accountInfo?.AccountType.AsString();
-            var stateColor = accountInfo?.ClientState == ClientStateEnum.Protected ? SettingsManager.Clr_Secured_Background : SettingsManager.Clr_Text_Secondary;
+            var stateColor = accountInfo?.ClientState == ClientStateEnum.Connected ? SettingsManager.Clr_Secured_Background : SettingsManager.Clr_Text_Secondary;
             lblState.ShowText(stateColor, accountInfo.GetConnectState());
             // Password change is possible only while protected.
-            btnChangePassword.Enabled = accountInfo?.ClientState == ClientStateEnum.Protected;
+            btnChangePassword.Enabled = accountInfo?.ClientState == ClientStateEnum.Connected;
 
             // With no account the connect button stays disabled. Otherwise any in-progress label
             // is replaced by the current action.
@@ -243,7 +243,7 @@ namespace Outlook2016AddIn.PaneControls
         private void UpdateServiceDomains(IEnumerable<UserServiceDomain> userServiceDomains)
         {
             flpCompanies.Text = accountInfo?.ServiceId;
-            flpCompanies.UpdateUserDomains(accountInfo?.ServiceId, userServiceDomains);
+            flpCompanies.UpdateUserDomains(accountInfo?.ServiceId, userServiceDomains, false);
         }
 
         #endregion Private Methods

@@ -8,8 +8,6 @@ using ClientTypes;
 using Outlook2016AddIn.Utils;
 using Outlook2016AddIn.Helpers;
 
-using SettingsManager = Outlook2016AddIn.Utils.SettingsManager;
-
 namespace Outlook2016AddIn.PaneControls
 {
     public class SpAccountResetPassword: SpBasePane, IChainedPane, IInitablePane<IAccountInfo>, IClientEventsListener, IComparable<IAccountInfo>
@@ -63,9 +61,9 @@ namespace Outlook2016AddIn.PaneControls
 
                 // Retry-limit codes are replaced by the general code-or-password failure, keeping
                 // the original arguments.
-                if (code == ResultsEnum.S_ApproveCodeRetriesExceeded ||
-                    code == ResultsEnum.S_ApproveCodeRestoreRetriesExceeded)
-                    prevError = TypesExt.CreateError(ResultsEnum.S_CodeOrPasswordSetFailed, prevError.Arguments);
+                if (code == ResultsEnum.Err_ByCheck ||
+                    code == ResultsEnum.Err_ByBlock)
+                    prevError = TypesExt.CreateError(ResultsEnum.Err_InvalidCode, prevError.Arguments);
 
                 MessageHelper.ShowError(lblErrorMessage, prevError);
                 txtApproveCode.SelectAll();
@@ -85,6 +83,11 @@ namespace Outlook2016AddIn.PaneControls
         #endregion
 
         #region IInitablePane<IAccountInfo>
+
+        void IInitablePane.Init()
+        {
+            throw new NotSupportedException();
+        }
 
         void IInitablePane<IAccountInfo>.Init(IAccountInfo args)
         {
@@ -205,7 +208,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private void BeginRestore()
         {
-            if (accountInfo.RegisterState != RegistrationStatusEnum.Registered)
+            if (accountInfo.RegisterState != RegistrationStatusEnum.On)
             {
                 MessageHelper.ShowText(lblPhoneTitle, (string)null);
                 MessageHelper.ShowError(lblErrorMessage, "FAIL_UNREGISTERED");
@@ -225,7 +228,7 @@ namespace Outlook2016AddIn.PaneControls
                 return;
             }
 
-            MessageHelper.ShowText(lblPhoneTitle, ResultsEnum.S_OperationProcessing.ToResource());
+            MessageHelper.ShowText(lblPhoneTitle, ResultsEnum.Msg_WaitChecking.ToResource());
 
             System.Collections.Generic.KeyValuePair<IAccountInfo, IRdClient> client;
             if (Globals.ThisAddIn.Clients.TryGetValue(accountInfo.GetKey(), out client))
@@ -341,7 +344,7 @@ namespace Outlook2016AddIn.PaneControls
             newPassword = txtNewPwd.Text;
             if (string.IsNullOrEmpty(newPassword))
             {
-                MessageHelper.ShowError(lblErrorMessage, ResultsEnum.RegStageRegisterAccount_EmptyPassword.ToResource());
+                MessageHelper.ShowError(lblErrorMessage, ResultsEnum.Err_EmptyPassword.ToResource());
                 txtNewPwd.Focus();
                 return false;
             }
@@ -356,7 +359,7 @@ namespace Outlook2016AddIn.PaneControls
             // Ordinal comparison is not used; CompareTo compares with the current culture.
             if (newPassword.CompareTo(txtConfirmPwd.Text) != 0)
             {
-                MessageHelper.ShowError(lblErrorMessage, ResultsEnum.RegStageRegisterAccount_CPasswordIsNotEqual.ToResource());
+                MessageHelper.ShowError(lblErrorMessage, ResultsEnum.Err_NotMatchPassword.ToResource());
                 txtConfirmPwd.Focus();
                 return false;
             }

@@ -10,7 +10,6 @@ using ControlsLibrary.Controls;
 using ControlsLibrary.Interfaces;
 using Outlook2016AddIn.Controls;
 using Outlook2016AddIn.Helpers;
-using Outlook2016AddIn.Logs;
 using Outlook2016AddIn.Properties;
 using Outlook2016AddIn.Utils;
 using MessageBox = System.Windows.Forms.MessageBox;
@@ -84,6 +83,11 @@ namespace Outlook2016AddIn.PaneControls
         }
 
         #region IInitablePane Members
+
+        void IInitablePane.Init()
+        {
+            Init(null);
+        }
 
         public void Init(IEnumerable<IAccountInfo> accounts)
         {
@@ -219,20 +223,20 @@ namespace Outlook2016AddIn.PaneControls
 
                     // The pane never lays out narrower than the scaled minimum; at a scale factor
                     // of 1.5 that minimum is 300, and a 250-wide client area is treated as 300.
-                    var minWidth = ((float)MIN_WDITH).CeilingScaled(ScaleFactor);
+                    var minWidth = CommonTypes.CeilingScaled(MIN_WDITH, ScaleFactor);
                     var rcWidth = ClientSize.Width > minWidth ? ClientSize.Width : minWidth;
 
-                    flpAccounts.Width = rcWidth - 4f.CeilingScaled(ScaleFactor);
+                    flpAccounts.Width = rcWidth - CommonTypes.CeilingScaled(4f, ScaleFactor);
 
                     foreach (Control item in flpAccounts.Controls)
                     {
                         // Boxes are 10 scaled units narrower than the pane, while the flow panel
                         // is only 4 narrower, leaving room inside the flow panel for its own
                         // margins.
-                        item.Width = rcWidth - 10f.CeilingScaled(ScaleFactor);
+                        item.Width = rcWidth - CommonTypes.CeilingScaled(10f, ScaleFactor);
                     }
 
-                    tlpControlsPanel.Width = rcWidth - 4f.CeilingScaled(ScaleFactor);
+                    tlpControlsPanel.Width = rcWidth - CommonTypes.CeilingScaled(4f, ScaleFactor);
                     // The table panel is sized from the flow panel's bottom edge, so the flow
                     // panel's width must be set before this line.
                     tlpControlsPanel.Height = flpAccounts.Bottom;

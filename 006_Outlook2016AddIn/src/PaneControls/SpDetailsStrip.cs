@@ -116,6 +116,10 @@ namespace Outlook2016AddIn.PaneControls
             }
             base.Dispose( disposing );
         }
+        void IInitablePane.Init()
+        {
+            throw new NotSupportedException();
+        }
         void IInitablePane<EmailDetailsStateEnum>.Init( EmailDetailsStateEnum state )
         {
             State = state;

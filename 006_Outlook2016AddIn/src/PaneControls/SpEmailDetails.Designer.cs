@@ -16,6 +16,8 @@ namespace Outlook2016AddIn.PaneControls
     using Interfaces;
     using NLog;
     using Utils;
+    using ILogger = ClientTypes.ILogger;
+    using SettingsManager = Utils.SettingsManager;
 
     /// <summary>
     /// Receiver or Sender's mail view.
@@ -93,7 +95,7 @@ namespace Outlook2016AddIn.PaneControls
                     if (this.manager == null)
                     {
                         ((IInitablePane<ISecuredMailProxy>)result).Init(this.secureMail);
-                        result.ComposingMode = this.secureMail.CryptoMode >= SecureEmailCryptoMode.ecmSecured ? SecureEmailComposingMode.Secured : SecureEmailComposingMode.Unprotected;
+                        result.ComposingMode = this.secureMail.CryptoMode >= SecureModeEnum.Secured ? SecureEmailComposingMode.Secured : SecureEmailComposingMode.Unprotected;
                     }
                     else
                     {
@@ -120,7 +122,7 @@ namespace Outlook2016AddIn.PaneControls
                     result.Enabled = this.GetDetailsEnabled();
                     if (this.manager != null)
                     {
-                        result.Restrictions = this.manager.Cryptocontent?.Restrictions ?? RestrictionsEnum.All;
+                        result.Restrictions = this.manager.Cryptocontent?.Restrictions ?? RestrictionsEnum.FullAccess;
                     }
                 }
 
@@ -199,7 +201,7 @@ namespace Outlook2016AddIn.PaneControls
 
         internal TriSelectEnum SelectedState => this.TryGetPanel(SpEmailDetails.TAB_SERVICES) != null
             ? this.PnlServices.GetSelectedState()
-            : TriSelectEnum.tseNone;
+            : TriSelectEnum.Unselected;
 
         internal RestrictionsEnum Restrictions
         {
@@ -484,7 +486,7 @@ namespace Outlook2016AddIn.PaneControls
             var resource = this.manager?.GetResource((string)link);
             if (resource != null)
             {
-                if (resource.State != status.Status && status.Status != ResourceStatusEnum.Unknown)
+                if (resource.State != status.Status && status.Status != ResourceStatusEnum.rseNew)
                 {
                     resource.State = status.Status;
                 }
@@ -635,15 +637,15 @@ namespace Outlook2016AddIn.PaneControls
             var current = this.Restrictions;
             switch (e.NewValue)
             {
-                case RestrictionsEnum.Copy:
+                case RestrictionsEnum.CanCopy:
                     if (!e.Enabling && current.CanForward())
                     {
-                        this.Restrictions = current ^ RestrictionsEnum.Forward;
+                        this.Restrictions = current ^ RestrictionsEnum.CanForward;
                     }
 
                     break;
 
-                case RestrictionsEnum.Forward:
+                case RestrictionsEnum.CanForward:
                     if (!current.CanCopy())
                     {
                         e.Cancel = true;
@@ -738,7 +740,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private bool GetDetailsEnabled()
         {
-            return this.manager == null && this.secureMail.CryptoMode <= SecureEmailCryptoMode.ecmSecured;
+            return this.manager == null && this.secureMail.CryptoMode <= SecureModeEnum.Secured;
         }
 
         private void RecalcContentSize(List<Control> controls)
@@ -768,7 +770,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private bool IsServicesVisible()
         {
-            if (this.secureMail == null || this.secureMail.CryptoMode < SecureEmailCryptoMode.ecmSecured || (this.secureMail as IResponceMailItemProxy)?.Info != null)
+            if (this.secureMail == null || this.secureMail.CryptoMode < SecureModeEnum.Secured || (this.secureMail as IResponceMailItemProxy)?.Info != null)
             {
                 return false;
             }

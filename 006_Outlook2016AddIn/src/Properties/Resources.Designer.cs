@@ -43,7 +43,7 @@ namespace Outlook2016AddIn.Properties
         internal static string CmeNotDownloaded => ResourceManager.GetString("CmeNotDownloaded", resourceCulture);
         internal static string CmeStoring => ResourceManager.GetString("CmeStoring", resourceCulture);
         internal static string CmeUploading => ResourceManager.GetString("CmeUploading", resourceCulture);
-        internal static string ConnectionInProcess => ResourceManager.GetString("ConnectionInProcess", resourceCulture);
+        internal static string Msg_WaitChecking => ResourceManager.GetString("Msg_WaitChecking", resourceCulture);
         internal static string DvryInfo_AttDelivered => ResourceManager.GetString("DvryInfo_AttDelivered", resourceCulture);
         internal static string DvryInfo_AttDownloaded => ResourceManager.GetString("DvryInfo_AttDownloaded", resourceCulture);
         internal static string DvryInfo_AttOpened => ResourceManager.GetString("DvryInfo_AttOpened", resourceCulture);
@@ -193,7 +193,7 @@ namespace Outlook2016AddIn.Properties
         internal static string MsgWaitChecking => ResourceManager.GetString("MsgWaitChecking", resourceCulture);
         internal static string MsgWaitLogin => ResourceManager.GetString("MsgWaitLogin", resourceCulture);
         internal static string MsgWaitSending => ResourceManager.GetString("MsgWaitSending", resourceCulture);
-        internal static string PasswordIsObsolete => ResourceManager.GetString("PasswordIsObsolete", resourceCulture);
+        internal static string Msg_ObsoletePassword => ResourceManager.GetString("Msg_ObsoletePassword", resourceCulture);
         internal static string QryDeleteAccount => ResourceManager.GetString("QryDeleteAccount", resourceCulture);
         internal static string QryEmailRecall => ResourceManager.GetString("QryEmailRecall", resourceCulture);
         internal static string RegStageCheckingCode_CodeIncomplete => ResourceManager.GetString("RegStageCheckingCode_CodeIncomplete", resourceCulture);
@@ -203,12 +203,10 @@ namespace Outlook2016AddIn.Properties
         internal static string RegStageCode_Description => ResourceManager.GetString("RegStageCode_Description", resourceCulture);
         internal static string RegStageCredentials_EmptyCompany => ResourceManager.GetString("RegStageCredentials_EmptyCompany", resourceCulture);
         internal static string RegStageSetPassword_Description => ResourceManager.GetString("RegStageSetPassword_Description", resourceCulture);
-        internal static string rePasswordChanged => ResourceManager.GetString("rePasswordChanged", resourceCulture);
         internal static string rerRepliedContentNotLoaded => ResourceManager.GetString("rerRepliedContentNotLoaded", resourceCulture);
         internal static string rseRecallDelayed => ResourceManager.GetString("rseRecallDelayed", resourceCulture);
         internal static string rseRecalledAlready => ResourceManager.GetString("rseRecalledAlready", resourceCulture);
         internal static string rseRecalling => ResourceManager.GetString("rseRecalling", resourceCulture);
-        internal static string S_OperationProcessing => ResourceManager.GetString("S_OperationProcessing", resourceCulture);
         internal static string SecureMode_Connecting => ResourceManager.GetString("SecureMode_Connecting", resourceCulture);
         internal static string SecureMode_Decrypting => ResourceManager.GetString("SecureMode_Decrypting", resourceCulture);
         internal static string SecureMode_Encrypting => ResourceManager.GetString("SecureMode_Encrypting", resourceCulture);
@@ -228,6 +226,14 @@ namespace Outlook2016AddIn.Properties
         internal static string UserCheck_CountryNotSupport => ResourceManager.GetString("UserCheck_CountryNotSupport", resourceCulture);
         internal static string UserCheck_PhoneInvalid => ResourceManager.GetString("UserCheck_PhoneInvalid", resourceCulture);
         internal static string UserCheck_PhoneRequired => ResourceManager.GetString("UserCheck_PhoneRequired", resourceCulture);
+        internal static string UserSet_AlreadySet => ResourceManager.GetString("UserSet_AlreadySet", resourceCulture);
+        internal static string UserSet_CountryNotSupport => ResourceManager.GetString("UserSet_CountryNotSupport", resourceCulture);
+        internal static string UserSet_EmailInvalid => ResourceManager.GetString("UserSet_EmailInvalid", resourceCulture);
+        internal static string UserSet_FailSetInternalUser => ResourceManager.GetString("UserSet_FailSetInternalUser", resourceCulture);
+        internal static string UserSet_HasNoRights => ResourceManager.GetString("UserSet_HasNoRights", resourceCulture);
+        internal static string UserSet_PhoneFixedLine => ResourceManager.GetString("UserSet_PhoneFixedLine", resourceCulture);
+        internal static string UserSet_PhoneInvalid => ResourceManager.GetString("UserSet_PhoneInvalid", resourceCulture);
+        internal static string UserSet_ServiceInvalid => ResourceManager.GetString("UserSet_ServiceInvalid", resourceCulture);
         internal static string Web_About => ResourceManager.GetString("Web_About", resourceCulture);
         internal static string Web_DecryptInfo => ResourceManager.GetString("Web_DecryptInfo", resourceCulture);
         internal static string Web_Feedback => ResourceManager.GetString("Web_Feedback", resourceCulture);

@@ -131,6 +131,12 @@ namespace Outlook2016AddIn.Properties
         [ApplicationScopedSetting, DefaultSettingValue("0, 120, 212")]
         public Color Clr_Background_Btn_Accent => (Color)this[nameof(Clr_Background_Btn_Accent)];
 
+        [ApplicationScopedSetting, DefaultSettingValue("White")]
+        public Color Clr_Text_Btn_Accent => (Color)this[nameof(Clr_Text_Btn_Accent)];
+
+        [ApplicationScopedSetting, DefaultSettingValue("102, 102, 102")]
+        public Color Clr_DarkBorder => (Color)this[nameof(Clr_DarkBorder)];
+
         #endregion
 
         #region Fonts

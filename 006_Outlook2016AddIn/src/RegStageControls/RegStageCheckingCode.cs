@@ -1,4 +1,5 @@
 using System;
+using ClientTypes;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
@@ -88,7 +89,7 @@ namespace Outlook2016AddIn.RegStageControls
         {
             // During the approve-code stage the step is valid only while the client is waiting for
             // a code; in that case no message is shown and hasError is left unchanged.
-            if (((IRegistrationStage)this).Stage == StageEnum.seRegtrApproveCode && ClientState != ClientTypes.ClientStateEnum.cseApprovingCodeRequired)
+            if (((IRegistrationStage)this).Stage == StageEnum.seRegtrApproveCode && ClientState != ClientTypes.ClientStateEnum.csApproveCode)
             {
                 return false;
             }
@@ -181,9 +182,9 @@ namespace Outlook2016AddIn.RegStageControls
             ClientTypes.TypesExt.TryParseResult(ex.ErrorCode, out result);
             // Too-many-tries and code-generation results are both shown with the invalid-code
             // message, but with the arguments of the returned result.
-            if (result == ClientTypes.ResultsEnum.cseOTPCodeTooManyTries || result == ClientTypes.ResultsEnum.cseOTPCodeGenerate)
+            if (result == ClientTypes.ResultsEnum.Err_ByCheck || result == ClientTypes.ResultsEnum.Err_ByBlock)
             {
-                MessageHelper.ShowError(this.lblErrorMessage, ClientTypes.ResultsEnum.cseOTPCodeInvalid.ToResource(), ex.Arguments);
+                MessageHelper.ShowError(this.lblErrorMessage, ClientTypes.ResultsEnum.Err_InvalidCode.ToResource(), ex.Arguments);
             }
             else
             {

@@ -14,6 +14,7 @@ using Outlook2016AddIn.Utils;
 using ControlsLibrary.Interfaces;
 using NLog;
 using static NLog.LogManager;
+using ILogger = NLog.ILogger;
 
 namespace Outlook2016AddIn.RegStageControls
 {
@@ -97,7 +98,7 @@ namespace Outlook2016AddIn.RegStageControls
 		{
 			base.OnScaleFactorChanged(prevScale);
 
-			this.SetScaled(ScaleFactor, prevScale);
+			SetScaled(this, ScaleFactor, prevScale);
 		}
 
 		#region IRegistrationStage & IPredefinedParams member
@@ -155,7 +156,7 @@ namespace Outlook2016AddIn.RegStageControls
 				if (showMessage)
 				{
 					hasError = true;
-					ShowError(ResultsEnum.UserServicesEmpty.ToResource());
+					ShowError(ResultsEnum.Err_ServiceNotFound.ToResource());
 				}
 				Logger.Warn("ValidateFailed(3)");
 				return false;
@@ -167,7 +168,7 @@ namespace Outlook2016AddIn.RegStageControls
 				if (showMessage)
 				{
 					hasError = true;
-					ShowError(ResultsEnum.HintMustNotEmpty.ToResource());
+					ShowError(ResultsEnum.Err_EmptyAccount.ToResource());
 				}
 				Logger.Warn("ValidateFailed(4)");
 				return false;
@@ -179,7 +180,7 @@ namespace Outlook2016AddIn.RegStageControls
 				if (showMessage)
 				{
 					hasError = true;
-					ShowError(ResultsEnum.ServiceIdMustNotEmpty.ToResource());
+					ShowError(ResultsEnum.Err_EmptyCompany.ToResource());
 				}
 				Logger.Warn("ValidateFailed(5)");
 				return false;
@@ -270,7 +271,7 @@ namespace Outlook2016AddIn.RegStageControls
 
 			// Registration wrong state error.
 			if (!accounts.Any())
-				ShowError(ResultsEnum.IncorrectStepNumber.CreateError());
+				ShowError(ResultsEnum.Err_AccountsNotFound.CreateError());
 
 			internalChanging = false;
 		}
@@ -342,9 +343,9 @@ namespace Outlook2016AddIn.RegStageControls
 			switch (result)
 			{
 				// Account have to be edited
-				case ResultsEnum.ServiceIdCantVerifyEmail:
-				case ResultsEnum.EmailIsInvalid:
-				case ResultsEnum.EmailHasIncorrectAccount:
+				case ResultsEnum.Err_UserInvalid:
+				case ResultsEnum.Err_EmailInvalid:
+				case ResultsEnum.Err_AccountsNotFound:
 					if (txtAccount.Visible && !txtAccount.Focused && txtAccount.CanFocus)
 						txtAccount.Focus();
 					if (cbxAccount.Visible && !cbxAccount.Focused && cbxAccount.CanFocus)
@@ -614,7 +615,7 @@ namespace Outlook2016AddIn.RegStageControls
 			// otherwise the list is empty. serviceIds is only assigned once services are received,
 			// so callers reach this only under isServicesReceived.
 			foreach (var s in serviceIds.Services)   
-				if (s.Email == account && s.Result == GetUserServicesResultEnum.Found)
+				if (s.Email == account && s.Result == GetUserServicesResultEnum.Success)
 					foreach (var sc in s.UserServices)
 					{
 						string domain = null;

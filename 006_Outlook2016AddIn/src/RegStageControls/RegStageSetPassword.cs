@@ -108,7 +108,7 @@ namespace Outlook2016AddIn.RegStageControls
                 case StageEnum.seLoginObsoletePassword:
                 case StageEnum.seRegtrObsoletePassword:
                     txtPassword.HintText = passwordHint;
-                    MessageHelper.ShowText(lblDescription, ResultsEnum.rePasswordChanged.ToResource());
+                    MessageHelper.ShowText(lblDescription, ResultsEnum.Msg_ObsoletePassword.ToResource());
                     break;
 
             }
@@ -123,22 +123,22 @@ namespace Outlook2016AddIn.RegStageControls
             switch((this as IRegistrationStage).Stage)
             {
                 case StageEnum.seLoginCheckPassword:
-                    if (ClientState == ClientStateEnum.esPasswordRequired)
+                    if (ClientState == ClientStateEnum.csCheckPassword)
                     {
                         canValidate = !hasError;
                     }
                     else
                     {
-                        canValidate = ClientState == ClientStateEnum.esNoVerificationCode;
+                        canValidate = ClientState == ClientStateEnum.ConnectFail;
                     }
                     break;
 
                 case StageEnum.seLoginObsoletePassword:
-                    canValidate = (ClientState == ClientStateEnum.esPasswordObsoleteChange);
+                    canValidate = (ClientState == ClientStateEnum.esPasswordChange);
                     break;
 
                 case StageEnum.seRegtrCheckPassword:
-                    canValidate = ClientState == ClientStateEnum.esPasswordExpired;
+                    canValidate = ClientState == ClientStateEnum.csCheckPassword;
                     break;
 
                 case StageEnum.seRegtrNewPassword:
@@ -156,13 +156,13 @@ namespace Outlook2016AddIn.RegStageControls
             Control errorCtrl = null;
             if (string.IsNullOrEmpty(txtPassword.Text))
             {   
-                strError = MessageHelper.GetResource(ResultsEnum.reMissingData);
+                strError = MessageHelper.GetResource(ResultsEnum.Err_EmptyPassword);
                 if (showMessage)
                 {
                     errorCtrl = txtPassword;
                 }
             }
-            else if (ClientState == ClientStateEnum.esPasswordChange || ClientState == ClientStateEnum.esPasswordObsoleteChange)
+            else if (ClientState == ClientStateEnum.esPasswordChange || ClientState == ClientStateEnum.esPasswordChange)
             {
                 if (!txtPassword.Text.CheckNewPasswordComplexity())
                 {

@@ -205,7 +205,7 @@ namespace Outlook2016AddIn.Utils
             return null;
         }
 
-        internal static IRadioButton FindPreferredService(IEnumerable<RecipientInfo> recipients, Func<Func<IRadioButton, bool>, IRadioButton> searchInotAvailableServices)
+        internal static IRadioButton FindPreferredService(this IEnumerable<RecipientInfo> recipients, Func<Func<IRadioButton, bool>, IRadioButton> searchInotAvailableServices)
         {
             IRadioButton selected = null;
 
@@ -453,6 +453,11 @@ namespace Outlook2016AddIn.Utils
         internal static String AsString(this UserCheckResultEnum result)
         {
             return MessageHelper.GetResource("UserCheck_" + result);
+        }
+
+        internal static String AsString(this UserSetResultEnum result)
+        {
+            return MessageHelper.GetResource("UserSet_" + result);
         }
 
         public static Color GetConnectStateColor(this IAccountInfo info)

@@ -135,6 +135,7 @@ namespace Outlook2016AddIn.Utils
         public static Color Clr_Background_Btn_Enabled => Default.Clr_Background_Btn_Enabled;
         public static Color Clr_Background_Btn_Hover => Default.Clr_Background_Btn_Hover;
         public static Color Clr_Background_Btn_Accent => Default.Clr_Background_Btn_Accent;
+        public static Color Clr_Text_Btn_Accent => Default.Clr_Text_Btn_Accent;
 
         public static Font Font_Base => Default.Font_Base;
         public static Font Font_BaseBold => Default.Font_BaseBold;
