@@ -1656,7 +1656,7 @@ namespace Outlook2016AddIn.Controllers
                 if (eRs != null && eRs.Any())
                 {
                     var result = eRs.First();
-                    if (result.ErrorMessage == "FAIL_RESOURCE_RESTRICTED_TYPE")
+                    if (result.ErrorMessage == ResultsEnum.Err_ResourceRestricted.ToResource())
                         return "MsgTryAttachExcluded".CreateError(Resources.Web_IgnoredFileTypes);
 
                     // The first member name is skipped, and the rest become the message arguments.
