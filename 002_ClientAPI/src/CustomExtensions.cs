@@ -26,9 +26,9 @@ namespace ClientAPI
             {
                 // These exact matches must stay ahead of the flag tests, because ALL would
                 // otherwise print as "COPY|FORWARD|REPLY" and NOTHING as an empty string.
-                case RestrictionsEnum.UNDEFINED: return "UNDEFINED";
-                case RestrictionsEnum.ALL: return "FULL_ACCESS";
-                case RestrictionsEnum.NOTHING: return "NO_ACCESS";
+                case RestrictionsEnum.Undeined: return "UNDEFINED";
+                case RestrictionsEnum.FullAccess: return "FULL_ACCESS";
+                case RestrictionsEnum.NoAccess: return "NO_ACCESS";
             }
             // Any other combination prints its granted rights joined by '|', for example copy plus
             // reply gives "COPY|REPLY". When no flag test passes, the result is an empty string.
@@ -42,14 +42,14 @@ namespace ClientAPI
 
         /// <summary>
         /// Converts native restrictions to the managed flag set by testing each right on its own.
-        /// Starting from NOTHING means a value with no rights maps back to NOTHING.
+        /// Starting from NoAccess means a value with no rights maps back to NoAccess.
         /// </summary>
         internal static RestrictionsEnum GetRestrictions(this eRestrictions restrictions)
         {
-            RestrictionsEnum result = RestrictionsEnum.NOTHING;
-            if (restrictions.CanCopy()) result |= RestrictionsEnum.COPY;
-            if (restrictions.CanForward()) result |= RestrictionsEnum.FORWARD;
-            if (restrictions.CanReply()) result |= RestrictionsEnum.REPLY;
+            RestrictionsEnum result = RestrictionsEnum.NoAccess;
+            if (restrictions.CanCopy()) result |= RestrictionsEnum.CanCopy;
+            if (restrictions.CanForward()) result |= RestrictionsEnum.CanForward;
+            if (restrictions.CanReply()) result |= RestrictionsEnum.CanReply;
             return result;
         }
 
@@ -58,10 +58,10 @@ namespace ClientAPI
         /// </summary>
         internal static eRestrictions AsRestrictions(this RestrictionsEnum restrictions)
         {
-            // Starts from mask 0, so NOTHING and UNDEFINED both leave the mask at 0.
+            // Starts from mask 0, so NoAccess leaves the mask at 0.
             var result = new eRestrictions(0);
-            // ALL is written as 7 (1|2|4) in one step, so it does not depend on how the individual
-            // flag tests treat ALL.
+            // FullAccess is written as 7 (1|2|4) in one step, so it does not depend on how the
+            // individual flag tests treat it.
             if (restrictions.CanAll()) result.Restrictions = 7;
             else if (!restrictions.CanNothing())
             {
@@ -83,6 +83,15 @@ namespace ClientAPI
             // or printed.
             string dateValueStr = dateValue == 0 ? "0" : $"#{dateValue.AsDateTime()}#";
             return $", {descr}:{dateValueStr}";
+        }
+
+        /// <summary>
+        /// A date as the core takes it, the inverse of TypesExt.AsDateTime: milliseconds since
+        /// 1970-01-01 UTC.
+        /// </summary>
+        internal static ulong AsNativeDateTime(this DateTime dateTime)
+        {
+            return (ulong)(dateTime.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalMilliseconds;
         }
 
         /// <summary>
@@ -162,79 +171,81 @@ namespace ClientAPI
                 // All of these types are logged in the generic request-started shape (request id
                 // plus IsStarted). Every type added to this group must actually be an
                 // eEventRequestStartResult, or the cast throws.
-                case eEventType.InmobileProcessDied:
-                case eEventType.ReadOnlyFilesystemOsError:
-                case eEventType.DatabaseOsError:
-                case eEventType.ReadOnlyFilesystemInmobileError:
-                case eEventType.DatabaseInmobileError:
-                case eEventType.ConnectionToSN:
-                case eEventType.RequestStartResult:
-                case eEventType.UpdateResourceState:
-                case eEventType.ResourceUploadResult:
-                case eEventType.ResourceSetReadResult:
-                case eEventType.ResourceRecallResult:
-                case eEventType.ResourceGetStateResult:
-                case eEventType.ResourceDestroyResult:
-                case eEventType.ResourceDeliveryUpdateResult:
-                case eEventType.AuthWillExpireResult:
-                case eEventType.ResourceRecalledResult:
-                case eEventType.ResultAuthRestore:
+                case eEventType.E_REQUEST_START_RESULT_REGISTER_START:
+                case eEventType.E_REQUEST_START_RESULT_LOGIN:
+                case eEventType.E_REQUEST_START_RESULT_LOGOUT:
+                case eEventType.E_REQUEST_START_RESULT_APPROVE_CODE:
+                case eEventType.E_REQUEST_START_RESULT_AUTH_SET:
+                case eEventType.E_REQUEST_START_RESULT_AUTH_CHECK:
+                case eEventType.E_REQUEST_START_RESULT_AUTH_CHECK_BY_HASH:
+                case eEventType.E_REQUEST_START_RESULT_AUTH_CHANGE_START:
+                case eEventType.E_REQUEST_START_RESULT_AUTH_RESTORE_START:
+                case eEventType.E_REQUEST_START_RESULT_USER_CHECK:
+                case eEventType.E_REQUEST_START_RESULT_USER_PHONE_SET:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_UPLOAD_START:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_DOWNLOAD_START:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_SET_READ:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_INFOS_GET:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_RECALL:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_GET_STATE:
+                case eEventType.E_REQUEST_START_RESULT_RESOURCE_DELETE_CACHE:
+                case eEventType.E_REQUEST_START_RESULT_OBTAIN_SERVICE_IDS:
                     // A cast that does not match the runtime type throws InvalidCastException, so
                     // each case label must agree with the native class behind that event type.
                     return ((eEventRequestStartResult)clientEvent).AsString();
-                case eEventType.UpdateServiceMode:
+                case eEventType.E_UPDATE_SERVICE_MODE:
                     return ((eEventUpdateServiceMode)clientEvent).AsString();
-                case eEventType.UpdateClientInfo:
+                case eEventType.E_UPDATE_CLIENT_INFO:
                     return ((eEventUpdateClientInfo)clientEvent).AsString();
-                case eEventType.UpdateClientState:
+                case eEventType.E_UPDATE_CLIENT_STATE:
                     return ((eEventUpdateClientState)clientEvent).AsString();
-                case eEventType.UpdateResourceStateUploading:
+                case eEventType.E_UPDATE_RESOURCE_STATE_UPLOADING:
                     return ((eEventUpdateResourceStateUploading)clientEvent).AsString();
-                case eEventType.UpdateResourceStateDownloading:
+                case eEventType.E_UPDATE_RESOURCE_STATE_DOWNLOADING:
                     return ((eEventUpdateResourceStateDownloading)clientEvent).AsString();
-                case eEventType.ResultRegisterStart:
+                case eEventType.E_RESULT_REGISTER_START:
                     return ((eEventResultRegisterStart)clientEvent).AsString();
-                case eEventType.ResultLoginStart:
+                case eEventType.E_RESULT_LOGIN_START:
                     return ((eEventResultLoginStart)clientEvent).AsString();
-                case eEventType.ResultApproveCode:
+                case eEventType.E_RESULT_APPROVE_CODE:
                     return ((eEventResultApproveCode)clientEvent).AsString();
-                case eEventType.ResultAuthSet:
+                case eEventType.E_RESULT_AUTH_SET:
                     return ((eEventResultAuthSet)clientEvent).AsString();
-                case eEventType.ResultAuthCheck:
+                case eEventType.E_RESULT_AUTH_CHECK:
                     return ((eEventResultAuthCheck)clientEvent).AsString();
-                case eEventType.ResultAuthChangeStart:
+                case eEventType.E_RESULT_AUTH_CHANGE_START:
                     return ((eEventResultAuthChangeStart)clientEvent).AsString();
-                case eEventType.ResultAuthRestoreStart:
+                case eEventType.E_RESULT_AUTH_RESTORE_START:
                     return ((eEventResultAuthRestoreStart)clientEvent).AsString();
-                case eEventType.ResultUserCheck:
+                case eEventType.E_RESULT_USER_CHECK:
                     return ((eEventResultUserCheck)clientEvent).AsString();
-                case eEventType.ResultUserPhoneNumberSet:
+                case eEventType.E_RESULT_USER_PHONE_NUMBER_SET:
                     return ((eEventResultUserPhoneNumberSet)clientEvent).AsString();
-                case eEventType.ResultResourceUploadStart:
+                case eEventType.E_RESULT_RESOURCE_UPLOAD_START:
                     return ((eEventResultResourceUploadStart)clientEvent).AsString();
-                case eEventType.ResultResourceUpload:
+                case eEventType.E_RESULT_RESOURCE_UPLOAD_COMPLETE:
                     return ((eEventResultResourceUpload)clientEvent).AsString();
-                case eEventType.ResultResourceDownloadStart:
+                case eEventType.E_RESULT_RESOURCE_DOWNLOAD_START:
                     return ((eEventResultResourceDownloadStart)clientEvent).AsString();
-                case eEventType.ResultResourceDownload:
+                case eEventType.E_RESULT_RESOURCE_DOWNLOAD_COMPLETE:
                     return ((eEventResultResourceDownload)clientEvent).AsString();
-                case eEventType.ResultResourceInfosGet:
+                case eEventType.E_RESULT_RESOURCE_INFOS_GET:
                     return ((eEventResultResourceInfosGet)clientEvent).AsString();
-                case eEventType.ResultResourceSetRead:
+                case eEventType.E_RESULT_RESOURCE_SET_READ:
                     return ((eEventResultResourceSetRead)clientEvent).AsString();
-                case eEventType.ResultResourceRecall:
+                case eEventType.E_RESULT_RESOURCE_RECALL:
                     return ((eEventResultResourceRecall)clientEvent).AsString();
-                case eEventType.ResultResourceGetState:
+                case eEventType.E_RESULT_RESOURCE_GET_STATE:
                     return ((eEventResultResourceGetState)clientEvent).AsString();
-                case eEventType.NtfResourceDestroy:
+                case eEventType.E_NTF_RESOURCE_DESTROY:
                     return ((eEventNtfResourceDestroy)clientEvent).AsString();
-                case eEventType.NtfResourceDeliveryUpdate:
+                case eEventType.E_NTF_RESOURCE_DELIVERY_UPDATE:
                     return ((eEventNtfResourceDeliveryUpdate)clientEvent).AsString();
-                case eEventType.NtfAuthWillExpire:
+                case eEventType.E_NTF_AUTH_WILL_EXPIRE:
                     return ((eEventNtfAuthWillExpire)clientEvent).AsString();
-                case eEventType.NtfResourceRecalled:
+                case eEventType.E_NTF_RESOURCE_RECALLED:
                     return ((eEventNtfResourceRecalled)clientEvent).AsString();
-                case eEventType.ResultServiceIds:
+                case eEventType.E_RESULT_OBTAIN_SERVICE_IDS_COMPLETE:
                     return ((eEventResultServiceIds)clientEvent).AsString();
                 default: break;
             }
@@ -271,7 +282,7 @@ namespace ClientAPI
             eResourceStateUpload uploadState = resource.UploadState;
             // The rate is appended only while uploading is in progress. In every other state
             // progress is null, and a null interpolates as nothing.
-            string progress = uploadState != eResourceStateUpload.P_Uploading ? null : resource.ProcessRateStr();
+            string progress = uploadState != eResourceStateUpload.PROCESSING ? null : resource.ProcessRateStr();
             return $"{clientEvent.Type()}(resource:{resourceId}, {AsString(link)}, UploadState:{uploadState}{progress})";
         }
 
@@ -282,7 +293,7 @@ namespace ClientAPI
             eLink link = resource.Link;
             eResourceStateDownload downloadState = resource.DownloadState;
             // As with uploads, the rate is shown only while downloading is in progress.
-            string progress = downloadState != eResourceStateDownload.P_Downloading ? null : resource.ProcessRateStr();
+            string progress = downloadState != eResourceStateDownload.PROCESSING ? null : resource.ProcessRateStr();
             return $"{clientEvent.Type()}(resource:{resourceId}, {AsString(link)}, DownloadState:{downloadState}{progress})";
         }
 
@@ -450,7 +461,7 @@ namespace ClientAPI
             var uploadState = resource.UploadState;
             var uploadStateMsg = uploadState == eResourceStateUpload.NONE ? null : $", UploadState:{uploadState}";
             // The rate appears when either transfer direction is in progress.
-            var processing = (downloadState != eResourceStateDownload.P_Downloading && uploadState != eResourceStateUpload.P_Uploading) ? null : resource.ProcessRateStr();
+            var processing = (downloadState != eResourceStateDownload.PROCESSING && uploadState != eResourceStateUpload.PROCESSING) ? null : resource.ProcessRateStr();
             var isReadMsg = resource.IsRead ? ", IsREAD" : null;
             var isRecalledMsg = resource.IsRecalled ? ", IsRECALLED" : null;
             return $"{clientEvent.Type()}(requestId:{requestId}, {AsString(link)}{resultMsg}{downloadStateMsg}{uploadStateMsg}{processing}{isReadMsg}{isRecalledMsg})";
@@ -576,18 +587,18 @@ namespace ClientAPI
         }
 
         /// <summary>
-        /// Upload takes precedence over download when both states are set. The initial Unavailable
-        /// value is always overwritten, so this method never returns Unavailable.
+        /// Upload takes precedence over download when both states are set. The initial rseNew
+        /// value is always overwritten, so this method never returns rseNew.
         /// </summary>
         private static ResourceStatusEnum GetStatus(this eResource resource)
         {
-            ResourceStatusEnum result = ResourceStatusEnum.Unavailable;
+            ResourceStatusEnum result = ResourceStatusEnum.rseNew;
             if (resource.UploadState != eResourceStateUpload.NONE)
-                result = ResourceStatusEnum.Upload;
+                result = ResourceStatusEnum.rseUploading;
             else if (resource.DownloadState != eResourceStateDownload.NONE)
-                result = ResourceStatusEnum.Download;
+                result = ResourceStatusEnum.rseDownloading;
             else
-                result = ResourceStatusEnum.Available;
+                result = ResourceStatusEnum.rseActual;
             return result;
         }
 

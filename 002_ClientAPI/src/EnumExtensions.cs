@@ -11,168 +11,153 @@ using ServiceIdResultEnum = ClientTypes.ServiceIdResultEnum;
 namespace ClientAPI {
     public static class EnumExtensions {
         /// <summary>
-        /// Maps the native manager states onto the public ones. PreActive surfaces as Ready and
-        /// Application as ApplicaitonShutdown, so callers never see the native names.
+        /// Maps the native manager states onto the public ones, which have the same names.
         /// </summary>
         private static EnumConverter<eClientManagerState, ManagerStateEnum> managerStateConverter = new EnumConverter<eClientManagerState, ManagerStateEnum>(
             new Dictionary<eClientManagerState, ManagerStateEnum> {
-                { eClientManagerState.None, ManagerStateEnum.None },
-                { eClientManagerState.Initializing, ManagerStateEnum.Initializing },
-                { eClientManagerState.CredentialsSetting, ManagerStateEnum.CredentialsSetting },
-                { eClientManagerState.PreActive, ManagerStateEnum.Ready },
-                { eClientManagerState.Active, ManagerStateEnum.Active },
-                { eClientManagerState.Removed, ManagerStateEnum.Removed },
-                { eClientManagerState.Uninitializing, ManagerStateEnum.Uninitializing },
-                { eClientManagerState.Uninitialized, ManagerStateEnum.Uninitialized },
-                { eClientManagerState.Application, ManagerStateEnum.ApplicaitonShutdown },
-
+                { eClientManagerState.INITIALIZING_START, ManagerStateEnum.INITIALIZING_START },
+                { eClientManagerState.INITIALIZING_START_DB_CHECK, ManagerStateEnum.INITIALIZING_START_DB_CHECK },
+                { eClientManagerState.INITIALIZING_WAIT_DB_CHECK, ManagerStateEnum.INITIALIZING_WAIT_DB_CHECK },
+                { eClientManagerState.INITIALIZING_START_INIT_CONTROLS, ManagerStateEnum.INITIALIZING_START_INIT_CONTROLS },
+                { eClientManagerState.INITIALIZING_WAIT_INIT_CONTROLS, ManagerStateEnum.INITIALIZING_WAIT_INIT_CONTROLS },
+                { eClientManagerState.INITIALIZED, ManagerStateEnum.INITIALIZED },
+                { eClientManagerState.INIT_FAILED, ManagerStateEnum.INIT_FAILED },
+                { eClientManagerState.CLOSING, ManagerStateEnum.CLOSING },
+                { eClientManagerState.CLOSED, ManagerStateEnum.CLOSED },
             });
         /// <summary>
-        /// Only Success and NoThisUser are mapped. Any other native result depends on how
-        /// EnumConverter handles a missing key.
+        /// An invalid e-mail address is reported as NoThisUser.
         /// </summary>
         private static EnumConverter<eUserServicesGetResult, GetUserServicesResultEnum> userGetServicesConverter =
             new EnumConverter<eUserServicesGetResult, GetUserServicesResultEnum>(
             new Dictionary<eUserServicesGetResult, GetUserServicesResultEnum> {
-                { eUserServicesGetResult.Success, GetUserServicesResultEnum.Success },
-                { eUserServicesGetResult.NoThisUser, GetUserServicesResultEnum.NoThisUser},
+                { eUserServicesGetResult.SUCCESS, GetUserServicesResultEnum.Success },
+                { eUserServicesGetResult.EMAIL_NOT_VALID, GetUserServicesResultEnum.NoThisUser},
                 });
 
         private static EnumConverter<eServiceIdAckResult, ServiceIdResultEnum> serviceIdResultConverter = new EnumConverter<eServiceIdAckResult, ServiceIdResultEnum>(
             new Dictionary<eServiceIdAckResult, ServiceIdResultEnum> {
-                { eServiceIdAckResult.Success, ServiceIdResultEnum.Success },
-                { eServiceIdAckResult.NoThisUser, ServiceIdResultEnum.NoSucnUser },
+                { eServiceIdAckResult.SUCCESS, ServiceIdResultEnum.Success },
+                { eServiceIdAckResult.FAIL_BY_SERVICE_NOT_FOUND, ServiceIdResultEnum.ServiceNotFound },
             });
 
 
         /// <summary>
-        /// NoThisUser is reported as InProgress rather than as a failure, so callers keep waiting
-        /// instead of seeing a missing user.
+        /// An internal user the service does not know is reported as an invalid e-mail address.
         /// </summary>
         private static EnumConverter<eUserCheckResult, UserCheckResultEnum> userCheckResultConverter = new EnumConverter<eUserCheckResult, UserCheckResultEnum>(
             new Dictionary<eUserCheckResult, UserCheckResultEnum> {
-                { eUserCheckResult.InProgress, UserCheckResultEnum.InProgress },
-                { eUserCheckResult.Invalid, UserCheckResultEnum.Invalid },
-                { eUserCheckResult.NoThisUser, UserCheckResultEnum.InProgress },
-                { eUserCheckResult.Fail, UserCheckResultEnum.Fail },
-                { eUserCheckResult.Ok, UserCheckResultEnum.Success },
-                { eUserCheckResult.Taken, UserCheckResultEnum.Taken },
+                { eUserCheckResult.FAIL_BY_UNKNOWN_INTERNAL_USER, UserCheckResultEnum.EmailInvalid },
+                { eUserCheckResult.FAIL_BY_SERVICE_TEMPORARY_INVALID, UserCheckResultEnum.ServiceInvalid },
+                { eUserCheckResult.FAIL_BY_SERVICE_EMAIL_INVALID, UserCheckResultEnum.EmailInvalid },
+                { eUserCheckResult.FAIL_BY_SERVICE_PHONE_NUMBER_REQUIRED, UserCheckResultEnum.PhoneRequired },
+                { eUserCheckResult.VALID_INTERNAL, UserCheckResultEnum.SuccessInternal },
+                { eUserCheckResult.VALID_EXTERNAL, UserCheckResultEnum.SuccessExternal },
             });
 
 
         private static EnumConverter<eUserPhoneNumberSetResult, UserSetResultEnum> userSetResultConverter = new EnumConverter<eUserPhoneNumberSetResult, UserSetResultEnum>(
             new Dictionary<eUserPhoneNumberSetResult, UserSetResultEnum> {
-                { eUserPhoneNumberSetResult.AlreadyRegistered, UserSetResultEnum.AlreadyRegistered },
-                { eUserPhoneNumberSetResult.Fail, UserSetResultEnum.Fail },
-                { eUserPhoneNumberSetResult.Invalid, UserSetResultEnum.Invalid },
-                { eUserPhoneNumberSetResult.InvalidServer, UserSetResultEnum.InvalidServer },
-                { eUserPhoneNumberSetResult.InvalidTooShort, UserSetResultEnum.InvalidTooShort },
-                { eUserPhoneNumberSetResult.NoThisUser, UserSetResultEnum.NoThisUser },
-                { eUserPhoneNumberSetResult.Taken, UserSetResultEnum.Taken },
-                { eUserPhoneNumberSetResult.Ok, UserSetResultEnum.Success },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_PHONE_NUMBER_FIXED_LINE, UserSetResultEnum.PhoneFixedLine },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_INTERNAL_USER_LOGIN, UserSetResultEnum.FailSetInternalUser },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_TEMPORARY_INVALID, UserSetResultEnum.ServiceInvalid },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_HAS_NO_RIGHTS, UserSetResultEnum.HasNoRights },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_LOGIN_INVALID, UserSetResultEnum.EmailInvalid },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_COUNTRY_NOT_SUPPORTED, UserSetResultEnum.CountryNotSupport },
+                { eUserPhoneNumberSetResult.FAIL_BY_SERVICE_PHONE_NUMBER_INVALID, UserSetResultEnum.PhoneInvalid },
+                { eUserPhoneNumberSetResult.SUCCESS, UserSetResultEnum.Success },
             });
 
         private static EnumConverter<eAppTypeClient, AppTypeEnum> appTypeConverter = new EnumConverter<eAppTypeClient, AppTypeEnum>(
             new Dictionary<eAppTypeClient, AppTypeEnum> {
-                { eAppTypeClient.Unknown, AppTypeEnum.Unknown },
-                { eAppTypeClient.Monitor, AppTypeEnum.Monitor },
-                { eAppTypeClient.Registrator, AppTypeEnum.Registrator },
-                { eAppTypeClient.Sipphone, AppTypeEnum.Sipphone },
-                { eAppTypeClient.SecretagHouse, AppTypeEnum.SecretSat },
-                { eAppTypeClient.DoorPhone, AppTypeEnum.DoorPhone },
+                { eAppTypeClient.INVALID, AppTypeEnum.Unknown },
+                { eAppTypeClient.OUTLOOK_ADDIN, AppTypeEnum.Outlook },
+                { eAppTypeClient.DESKTOP_WINDOWS, AppTypeEnum.Windows },
+                { eAppTypeClient.DESKTOP_MACOSX, AppTypeEnum.MacOS },
+                { eAppTypeClient.MOBILE_IOS, AppTypeEnum.iOS },
+                { eAppTypeClient.MOBILE_ANDROID, AppTypeEnum.Android },
             });
 
         /// <summary>
-        /// Accepted is reported as Delivering. The other delivery statuses keep their names.
+        /// An addressee the resource has seen nothing of yet (INVALID) is reported as Sent. The other
+        /// statuses keep their meaning.
         /// </summary>
         private static EnumConverter<eResourceDeliveryStatus, DeliveryStatusEnum> deliveryStatusConverter = new EnumConverter<eResourceDeliveryStatus, DeliveryStatusEnum>(
             new Dictionary<eResourceDeliveryStatus, DeliveryStatusEnum> {
-                { eResourceDeliveryStatus.Unknown, DeliveryStatusEnum.Unknown },
-                { eResourceDeliveryStatus.Accepted, DeliveryStatusEnum.Delivering },
-                { eResourceDeliveryStatus.NotReceived, DeliveryStatusEnum.NotReceived },
-                { eResourceDeliveryStatus.PartReceived, DeliveryStatusEnum.PartReceived},
-                { eResourceDeliveryStatus.Received, DeliveryStatusEnum.Received },
+                { eResourceDeliveryStatus.INVALID, DeliveryStatusEnum.Sent },
+                { eResourceDeliveryStatus.DOWNLOAD_REQUEST_DENIED, DeliveryStatusEnum.RequestDenied },
+                { eResourceDeliveryStatus.DOWNLOAD_IN_PROGRESS, DeliveryStatusEnum.Downloading },
+                { eResourceDeliveryStatus.DOWNLOAD_COMPLETED, DeliveryStatusEnum.Downloaded },
+                { eResourceDeliveryStatus.READ, DeliveryStatusEnum.Read },
             });
 
         private static EnumConverter<eRegistrationStatus, RegistrationStatusEnum> registerStateConverter = new EnumConverter<eRegistrationStatus, RegistrationStatusEnum>(
             new Dictionary<eRegistrationStatus, RegistrationStatusEnum> {
-                { eRegistrationStatus.NoThisValue, RegistrationStatusEnum.NotRegistered },
-                { eRegistrationStatus.Success, RegistrationStatusEnum.Registered },
+                { eRegistrationStatus.OFF, RegistrationStatusEnum.Off },
+                { eRegistrationStatus.ON, RegistrationStatusEnum.On },
             });
 
         private static EnumConverter<eServiceMode, ServiceModeEnum> serviceModeConverter =
             new EnumConverter<eServiceMode, ServiceModeEnum>(
             new Dictionary<eServiceMode, ServiceModeEnum>
             {
-                { eServiceMode.Monitor, ServiceModeEnum.Monitor },
-                { eServiceMode.SipPhone, ServiceModeEnum.SipPhone },
-                { eServiceMode.SecretSat, ServiceModeEnum.SecretSat },
+                { eServiceMode.UNKNOWN, ServiceModeEnum.Unknown },
+                { eServiceMode.READ_WRITE, ServiceModeEnum.ReadWrite },
+                { eServiceMode.READ_ONLY, ServiceModeEnum.ReadOnly },
             });
 
         /// <summary>
         /// Converts in the reverse direction: each public state owns a predicate over the native
-        /// state and a ready flag. For example, ServicesUpdateInProgress with the flag true gives
-        /// ServicesUpdateReady, and with the flag false gives ServicesUpdate. Predicates must not
+        /// state and the registered flag of the device. For example, READY_TO_ENTER with the flag
+        /// true gives Disconnected, and with the flag false gives Unregistered. Predicates must not
         /// overlap, or the result depends on how EnumConverter picks a match.
         /// </summary>
         private static EnumConverter<eClientState, ClientStateEnum, bool> clientStateConverter = new EnumConverter<eClientState, ClientStateEnum, bool>(
             new Dictionary<ClientStateEnum, Func<eClientState, bool, bool>>
             {
-                { ClientStateEnum.None, (s, r) => s == eClientState.None || s == eClientState.Failed },
-                { ClientStateEnum.Initializing, (s, r) => s == eClientState.Initializing },
-                { ClientStateEnum.CredentialsSetting, (s, r) => s == eClientState.CredentialsSetting },
-                { ClientStateEnum.Reconnecting, (s, r) => s == eClientState.Reconnecting || s == eClientState.StandBy },
-                { ClientStateEnum.WrongPassword, (s, r) => s == eClientState.WrongPassword },
-                { ClientStateEnum.Registering, (s, r) => s == eClientState.Registering },
-                { ClientStateEnum.Registered, (s, r) => s == eClientState.Registered },
-                { ClientStateEnum.Error, (s, r) => s == eClientState.Suspending || s == eClientState.LastWishes },
-                { ClientStateEnum.RegMobilePhoneUpdate, (s, r) => s == eClientState.Restarting },
-                { ClientStateEnum.RegMobilePhoneUpdateInProgress, (s, r) => !r && s == eClientState.NewRegResourceCheckInProgress },
-                { ClientStateEnum.RegMobilePhoneUpdateReady, (s, r) => r && s == eClientState.NewRegResourceCheckInProgress },
-                { ClientStateEnum.RegResourceUpdate, (s, r) => !r && s == eClientState.RegResourceUpdateInProgress },
-                { ClientStateEnum.RegResourceUpdateReady, (s, r) => r && s == eClientState.RegResourceUpdateInProgress },
-                { ClientStateEnum.ServicesUpdate, (s, r) => !r && s == eClientState.ServicesUpdateInProgress },
-                { ClientStateEnum.ServicesUpdateReady, (s, r) => r && s == eClientState.ServicesUpdateInProgress },
-                { ClientStateEnum.OutOfServices, (s, r) => !r && s == eClientState.OutOfServiceUpdateInProgress },
-                { ClientStateEnum.OutOfServicesReady, (s, r) => r && s == eClientState.OutOfServiceUpdateInProgress },
-                { ClientStateEnum.ProfileUpdate, (s, r) => !r && s == eClientState.ProfileUpdateInProgress },
-                { ClientStateEnum.ProfileUpdateReady, (s, r) => r && s == eClientState.ProfileUpdateInProgress },
-                { ClientStateEnum.SettingsUpdate, (s, r) => !r && s == eClientState.SettingsUpdateInProgress },
-                { ClientStateEnum.SettingsUpdateReady, (s, r) => r && s == eClientState.SettingsUpdateInProgress },
-                { ClientStateEnum.Normal, (s, r) => s == eClientState.Normal },
-                { ClientStateEnum.NormalQuiet, (s, r) => s == eClientState.NormalQuiet },
-                { ClientStateEnum.Uninitializing, (s, r) => s == eClientState.Uninitializing },
-                { ClientStateEnum.Uninitialized, (s, r) => s == eClientState.Uninitialized },
+                { ClientStateEnum.None, (s, r) => s == eClientState.UNKNOWN },
+                { ClientStateEnum.Initializing, (s, r) => s == eClientState.CREATED || s == eClientState.INITIALISING },
+                { ClientStateEnum.Error, (s, r) => s == eClientState.INIT_FAILED },
+                { ClientStateEnum.Unregistered, (s, r) => !r && s == eClientState.READY_TO_ENTER },
+                { ClientStateEnum.Disconnected, (s, r) => r && s == eClientState.READY_TO_ENTER },
+                { ClientStateEnum.Connecting, (s, r) => s == eClientState.REGISTER_STARTING || s == eClientState.LOGIN_STARTING || s == eClientState.CRYPTO_CHANNEL_STARTING
+                    || s == eClientState.CLEARING_INVALID_DATA || s == eClientState.START_APPROVE_CODE || s == eClientState.START_APPROVE_CODE_RESEND_REQ
+                    || s == eClientState.START_AUTH_SET || s == eClientState.START_AUTH_CHECK || s == eClientState.START_AUTH_RESTORE },
+                { ClientStateEnum.Reconnecting, (s, r) => s == eClientState.RECONNECTING },
+                { ClientStateEnum.csApproveCode, (s, r) => s == eClientState.WAIT_APPROVE_CODE },
+                { ClientStateEnum.esPasswordChange, (s, r) => s == eClientState.WAIT_AUTH_SET },
+                { ClientStateEnum.csCheckPassword, (s, r) => s == eClientState.WAIT_AUTH_CHECK },
+                { ClientStateEnum.Connected, (s, r) => s == eClientState.ENTERED },
+                { ClientStateEnum.ConnectFail, (s, r) => s == eClientState.CONNECT_FAIL },
+                { ClientStateEnum.LoggedOut, (s, r) => s == eClientState.LOGGING_OUT },
+                { ClientStateEnum.cseClosed, (s, r) => s == eClientState.CLOSING || s == eClientState.CLOSED },
             });
 
         /// <summary>
-        /// The float is a progress ratio with 1 as the threshold. InProgress at 0.4 gives Partial,
-        /// while InProgress at 1.0 or above counts as Complete. NotNeed and StartDelaying are both
-        /// shown as InProgress.
+        /// The float is the progress ratio with 1 as the threshold: NONE below 1 has not started
+        /// (Initializing), NONE at 1.0 or above is Finished. The steps in between keep their order.
         /// </summary>
         private static EnumConverter<eResourceStateDownload, DownloadStateEnum, float> downloadStateConverter = new EnumConverter<eResourceStateDownload, DownloadStateEnum, float>(
             new Dictionary<DownloadStateEnum, Func<eResourceStateDownload, float, bool>>
             {
-                { DownloadStateEnum.InProgress, (s, r) => s == eResourceStateDownload.NotNeed || s == eResourceStateDownload.StartDelaying },
-                { DownloadStateEnum.Partial, (s, r) => s == eResourceStateDownload.InProgress && r < 1 },
-                { DownloadStateEnum.Complete, (s, r) => s == eResourceStateDownload.Complete || (s == eResourceStateDownload.InProgress && r >= 1) },
-                { DownloadStateEnum.Stopped, (s, r) => s == eResourceStateDownload.None }
-            });
-
-        private static EnumConverter<eResourceStateUpload, UploadStateEnum> uploadStateConverter = new EnumConverter<eResourceStateUpload, UploadStateEnum>(
-            new Dictionary<eResourceStateUpload, UploadStateEnum>
-            {
-                { eResourceStateUpload.InWaitingQueue, UploadStateEnum.InProgress },
-                { eResourceStateUpload.Sending, UploadStateEnum.Sending },
-                { eResourceStateUpload.Sent, UploadStateEnum.Sent },
-                { eResourceStateUpload.None, UploadStateEnum.Stopped },
+                { DownloadStateEnum.Initializing, (s, r) => (s == eResourceStateDownload.NONE && r < 1) || s == eResourceStateDownload.CHECKING || s == eResourceStateDownload.KEY_GENERATING },
+                { DownloadStateEnum.Downloading, (s, r) => s == eResourceStateDownload.PROCESSING },
+                { DownloadStateEnum.Extracting, (s, r) => s == eResourceStateDownload.EXTRACTING },
+                { DownloadStateEnum.Finished, (s, r) => s == eResourceStateDownload.NONE && r >= 1 }
             });
 
         /// <summary>
-        /// Lookup table for ConvertEnumTo. Each entry is a lambda, so it reads the static field
-        /// when called rather than when this array is built. A new converter is only found by
-        /// ConvertEnumTo once it is listed here.
+        /// NONE is an upload that has nothing left to do.
         /// </summary>
+        private static EnumConverter<eResourceStateUpload, UploadStateEnum> uploadStateConverter = new EnumConverter<eResourceStateUpload, UploadStateEnum>(
+            new Dictionary<eResourceStateUpload, UploadStateEnum>
+            {
+                { eResourceStateUpload.KEY_GENERATING, UploadStateEnum.Initializing },
+                { eResourceStateUpload.STORING, UploadStateEnum.Storing },
+                { eResourceStateUpload.PROCESSING, UploadStateEnum.Uploading },
+                { eResourceStateUpload.NONE, UploadStateEnum.Finished },
+            });
+
         private static IEnumerable<Func<object>> converterDelegates = new Func<object>[] { 
             () => managerStateConverter,
             () => userGetServicesConverter,
@@ -238,7 +223,7 @@ namespace ClientAPI {
         /// T2 here is the condition type and T3 is the target type, so the message names the
         /// condition type as the second parameter.
         /// </summary>
-        public static T3 ConvertEnumTo<T1, T2, T3>(this T1 fromValue, T2 condition, T3 toDefault){
+        public static T3 ConvertEnumTo<T1, T2, T3>(this T1 fromValue, T2 condition, T3 toDefault = default(T3)){
             if (converterDelegates.Any(getConverter => getConverter().TryConvert(fromValue, condition, out toDefault))) {
                 return toDefault;
             }
@@ -280,7 +265,7 @@ namespace ClientAPI {
         }
 
         public static bool IsInternal(this eUserType userType) {
-            return userType == eUserType.Internal;
+            return userType == eUserType.INTERNAL;
         }
     }
 }

@@ -6,6 +6,7 @@ using System.Threading;
 using xClientAPI;
 using ClientAPI.Interfaces;
 using NLog;
+using ILogger = NLog.ILogger;
 using ClientTypes;
 
 namespace ClientAPI

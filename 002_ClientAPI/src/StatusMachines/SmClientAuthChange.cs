@@ -45,6 +45,49 @@ namespace ClientAPI.StatusMachines
             return "AuthChange";
         }
 
+        void IStatusMachine.Start()
+        {
+            NextStatus(OperationStatusEnum.RequestedPassword);
+            var prompted = startCheckPassword(ApplyPassword);
+            if (prompted.IsError())
+            {
+                RaiseFailed(prompted);
+            }
+        }
+
+        /// <summary>
+        /// Checks the current password the user gave; a cancelled prompt ends the change.
+        /// </summary>
+        private IResult ApplyPassword(IResult<string> password)
+        {
+            var started = password.IsError() ? password : StartMethod(client.Client.AuthChangeStart, password.Value);
+            if (started.IsError())
+            {
+                RaiseFailed(started);
+            }
+            return started;
+        }
+
+        /// <summary>
+        /// Asks for the new password; a cancelled prompt drops the change the client started.
+        /// </summary>
+        private void StartSettinPassword(StartSetPasswordHandler startSetPassword)
+        {
+            NextStatus(OperationStatusEnum.RequestedNewPassword);
+            var prompted = startSetPassword(password => password.IsError() ? Cancelled(password) : StartMethod(client.Client.AuthSet, password.Value));
+            if (prompted.IsError())
+            {
+                Cancelled(prompted);
+            }
+        }
+
+        private IResult Cancelled(IResult error)
+        {
+            client.Client.AuthChangeCancel();
+            RaiseFailed(error);
+            return null;
+        }
+
         void IEventHandler<eEventRequestStartResultAuthChangeStart>.HandleEvent(eEventRequestStartResultAuthChangeStart clientEvent)
         {
             var requestId = clientEvent.RequestId();

@@ -83,7 +83,7 @@ namespace ClientAPI.StatusMachines
 				// when too many tries were made.
 				IResult error = (clientEvent.NextTryDT == 0UL)
 						? (verRequired.IsEmpty && verRecommended.IsEmpty) ? result.CreateError() : result.CreateError(verRequired, verRecommended)
-						: (clientEvent.AntiBruteForceFailReason == eAntiBruteForceFailReason.countOfTryExceeded) 
+						: (clientEvent.AntiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK) 
 							? result.CreateError(clientEvent.AntiBruteForceFailReason, clientEvent.NextTryDT.AsDateTime()) : result.CreateError(clientEvent.NextTryDT.AsDateTime());
 				RaiseFailed(error);
 			}
@@ -120,7 +120,7 @@ namespace ClientAPI.StatusMachines
 			eAuthRestoreStartResult result = clientEvent.Result();
 			// On failure the error is recorded with SetResult and the machine is not failed here;
 			// the status flow decides what happens next.
-			if (result != eAuthRestoreStartResult.succeed)
+			if (result != eAuthRestoreStartResult.SUCCESS_APPROVE_CODE_SENT)
 			{
 				eAntiBruteForceFailReason failReason = clientEvent.AntiBruteForceFailReason();
 				ulong nextTryDT = clientEvent.NextTryAvailableDateTime();

@@ -80,7 +80,7 @@ namespace ClientAPI.StatusMachines
                 {
                     var antiBruteForceFailReason = clientEvent.AntiBruteForceFailReason;
                     // Only a Blocked reason is included alongside the retry time.
-                    error = (antiBruteForceFailReason == eAntiBruteForceFailReason.eAntiBruteForceFailReason_Blocked)
+                    error = (antiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK)
                         ? TypesExt.CreateError(result, antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime())
                         : TypesExt.CreateError(result, nextTryAvailableDateTime.AsDateTime());
                 }
@@ -132,7 +132,7 @@ namespace ClientAPI.StatusMachines
                     SetResult(TypesExt.CreateError(resultMessage, antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime()));
                 }
             }
-            else if (resultMessage == eAuthCheckResult.eAuthCheckResult_PasswordIsObsolete
+            else if (resultMessage == eAuthCheckResult.SUCCESS_WITH_AUTH_OBSOLETE
                 && startSetObsoletePassword == null)
             {
                 RaiseFailed(TypesExt.CreateError("Password is Obsolete. Please use login with posibility to set obsolete password."));
@@ -237,6 +237,11 @@ namespace ClientAPI.StatusMachines
         public override string ToString()
         {
             return "Logout";
+        }
+
+        void IStatusMachine.Start()
+        {
+            StartMethod(client.Client.Logout);
         }
 
         void IEventHandler<eEventRequestStartResultLogout>.HandleEvent(eEventRequestStartResultLogout clientEvent)

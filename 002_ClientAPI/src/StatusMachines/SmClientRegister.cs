@@ -95,15 +95,15 @@ namespace ClientAPI.StatusMachines
                 // non-zero one is attached, and a zero time means no wait applies.
                 if (clientEvent.NextTryAntiBruteForceDT != 0)
                 {
-                    // The grace-period reason is passed only when a retry time exists, placed
+                    // The block reason is passed only when a retry time exists, placed
                     // before the date so the error's extra values read as reason then time.
-                    if (antiBruteForceFailReason == eAntiBruteForceFailReason.DURING_GRACE_PERIOD)
+                    if (antiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK)
                         additional.Add(antiBruteForceFailReason);
                     additional.Add(clientEvent.NextTryAntiBruteForceDT.AsDateTime());
                 }
                 else if (clientEvent.NextTryApproveCodeResendDT != 0)
                 {
-                    if (antiBruteForceFailReason == eAntiBruteForceFailReason.DURING_GRACE_PERIOD)
+                    if (antiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK)
                         additional.Add(antiBruteForceFailReason);
                     additional.Add(clientEvent.NextTryApproveCodeResendDT.AsDateTime());
                 }

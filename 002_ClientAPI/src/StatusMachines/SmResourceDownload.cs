@@ -123,6 +123,18 @@ namespace ClientAPI.StatusMachines
             return string.Format("Download(from: {{{0}}}, link:{1}, fileName:{2})", senderEmail, CurrentLink, fileName);
 		}
 
+        void IStatusMachine.Start()
+        {
+            if (fileName == null)
+            {
+                StartMethod(client.Client.ResourceDownloadingStart, senderEmail, currentLink);
+            }
+            else
+            {
+                StartMethod(client.Client.ResourceDownloadingStart, senderEmail, currentLink, fileName);
+            }
+        }
+
         void IEventHandler<eEventRequestStartResultResourceDownloadStart>.HandleEvent(eEventRequestStartResultResourceDownloadStart clientEvent)
         {
             if (clientEvent.RequestId() != RequestId) { return; }
@@ -142,8 +154,8 @@ namespace ClientAPI.StatusMachines
             if (clientEvent.RequestId() != RequestId) { return; }
 
             eResourceDownloadStartResult result = clientEvent.Result();
-            // A prolonged start counts as success and also begins progress polling.
-            if (result == eResourceDownloadStartResult.RDSTART_SUCCESS || result == eResourceDownloadStartResult.RDSTART_SUCCESS_PROLONG)
+            // A started download begins progress polling.
+            if (result == eResourceDownloadStartResult.SUCCESS)
             {
                 NextStatus(OperationStatusEnum.Processing);
                 StartProcessingListener();
@@ -172,9 +184,9 @@ namespace ClientAPI.StatusMachines
             if (!clientEvent.IsStarted())
             {
                 var state = client.State;
-                // In the intercept-required state a refused poll is not fatal: resetting the id to
-                // -1 lets the next timer tick send a new request.
-                if (state == ClientStateEnum.RESOURCE_INTERCEPT_REQUIRED)
+                // While the client reconnects a refused poll is not fatal: resetting the id to -1
+                // lets the next timer tick send a new request.
+                if (state == ClientStateEnum.Reconnecting)
                 {
                     lock (lockProcessingTimer)
                     {
@@ -206,9 +218,9 @@ namespace ClientAPI.StatusMachines
 
             eResourceStateDownload stateDownload = resource.DownloadState;
             float processedRate = resource.ProcessedRate;
-            // Polling stops once the resource is READY at a rate of exactly 1.0; otherwise the id
+            // Polling stops once the state is back to NONE at a rate of exactly 1.0; otherwise the id
             // is reset so the timer issues another request.
-            if (stateDownload == eResourceStateDownload.READY && processedRate == 1.0f)
+            if (stateDownload == eResourceStateDownload.NONE && processedRate == 1.0f)
             {
                 StopProcessingListener();
             }
@@ -229,7 +241,7 @@ namespace ClientAPI.StatusMachines
 			eResourceDownloadResult result = clientEvent.Result();
 			eResourceStateDownload stateDownload = resource.DownloadState;
 			// On failure the download state is attached to the error alongside the result code.
-			if (result != eResourceDownloadResult.DOWNLOAD_SUCCESS)
+			if (result != eResourceDownloadResult.SUCCESS)
 			{
 				RaiseFailed(TypesExt.CreateError(result, stateDownload));
 			}
@@ -325,8 +337,8 @@ namespace ClientAPI.StatusMachines
 		{
 			eResourceStateDownload stateDownload = resource.DownloadState;
 			float processedRate = resource.ProcessedRate;
-			// DownloadStateEnum.None is passed as the fallback when the state cannot be converted.
-			downloading(TypesExt.CreateProcessing(stateDownload.ConvertEnumTo(processedRate, DownloadStateEnum.None), processedRate));
+			// DownloadStateEnum.Initializing is passed as the fallback when the state cannot be converted.
+			downloading(TypesExt.CreateProcessing(stateDownload.ConvertEnumTo(processedRate, DownloadStateEnum.Initializing), processedRate));
 		}
 
 		private void RaiseSucceed(ICryptocontent result)

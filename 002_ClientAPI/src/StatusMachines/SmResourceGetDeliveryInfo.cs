@@ -36,6 +36,11 @@ namespace ClientAPI.StatusMachines
 			return string.Format("GetDeliveryInfo({0})", SourceLink);
         }
 
+		void IStatusMachine.Start()
+		{
+			StartMethod(client.Client.ResourceDeliveryInfosGet, sourceLink);
+		}
+
 		// IEventHandler ---------------------------------------------------------
 		void IEventHandler<eEventRequestStartResultResourceInfosGet>.HandleEvent(eEventRequestStartResultResourceInfosGet clientEvent)
         {

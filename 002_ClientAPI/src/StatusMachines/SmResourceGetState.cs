@@ -36,6 +36,11 @@ namespace ClientAPI.StatusMachines
 			return string.Format("GetState({0})", SourceLink);
         }
 
+		void IStatusMachine.Start()
+		{
+			StartMethod(client.Client.ResourceGetState, sourceLink);
+		}
+
 		// IEventHandler ---------------------------------------------------------
 		void IEventHandler<eEventRequestStartResultResourceGetState>.HandleEvent(eEventRequestStartResultResourceGetState clientEvent)
         {

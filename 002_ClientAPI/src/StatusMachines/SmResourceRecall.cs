@@ -56,6 +56,12 @@ namespace ClientAPI.StatusMachines
 			return string.Format("Recall({0}{1})", sourceLink, scheduledDatePart);
 		}
 
+		void IStatusMachine.Start()
+		{
+			ulong delayedDateTime = scheduledDate == DateTime.MinValue ? 0UL : scheduledDate.AsNativeDateTime();
+			StartMethod(client.Client.ResourceRecall, new eLink(sourceLink), delayedDateTime);
+		}
+
 		// IEventHandler ---------------------------------------------------------
 		void IEventHandler<eEventRequestStartResultResourceRecall>.HandleEvent(eEventRequestStartResultResourceRecall clientEvent)
 		{

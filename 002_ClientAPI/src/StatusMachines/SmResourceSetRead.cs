@@ -33,5 +33,10 @@ namespace ClientAPI.StatusMachines
 			return string.Format("SetRead({0})",  sourceLink);
 		}
 
+		void IStatusMachine.Start()
+		{
+			StartMethod(client.Client.ResourceSetReadStatus, new xClientAPI.eLink(sourceLink));
+		}
+
 	}
 }

@@ -86,6 +86,20 @@ namespace ClientAPI.StatusMachines
         }
 
         public event EventHandler Finish;
+
+        void IStatusMachine.Start()
+        {
+            var addressees = addresses?.Select(a => a.ToString()).ToArray();
+            if (content != null)
+            {
+                StartMethod(client.Client.ResourceUploadingStart, content, (ulong)content.Length, addressees, restrictions.AsRestrictions());
+            }
+            else
+            {
+                StartMethod(client.Client.ResourceUploadingStart, filePath, addressees, restrictions.AsRestrictions());
+            }
+        }
+
         protected override void Dispose(bool disposing)
         {
             // Stops the poll timer so no ResourceGetState is issued after disposal.
@@ -186,9 +200,9 @@ namespace ClientAPI.StatusMachines
             var state = resource.UploadState;
             var processedRate = resource.ProcessedRate;
 
-            // Polling stops only when the state is Uploaded and the rate is exactly 1. Any other
+            // Polling stops only when the state is back to NONE and the rate is exactly 1. Any other
             // state keeps the timer running.
-            if (state == eResourceStateUpload.eResourceStateUpload_Uploaded && processedRate == 1f)
+            if (state == eResourceStateUpload.NONE && processedRate == 1f)
             {
                 StopProcessingListener();
                 return;
@@ -207,7 +221,7 @@ namespace ClientAPI.StatusMachines
             if (clientEvent.RequestId() != RequestId) return;
 
             var result = clientEvent.Result();
-            if (result == eResourceUploadResult.eResourceUploadResult_Ok)
+            if (result == eResourceUploadResult.SUCCESS)
             {
                 RaiseSuccess();
             }
@@ -298,7 +312,7 @@ namespace ClientAPI.StatusMachines
 
             var processing = TypesExt.CreateProcessing(
                 ObtainedLink,
-                state.ConvertEnumTo(UploadStateEnum.Undefinded),
+                state.ConvertEnumTo(UploadStateEnum.Initializing),
                 processedRate);
             // Repeated identical states from polling and push updates are dropped. The callback
             // fires only when the state or rate changes.

@@ -34,14 +34,19 @@ namespace ClientAPI.StatusMachines
             return $"UserCheck({userLogin})";
         }
 
+        void IStatusMachine.Start()
+        {
+            StartMethod(client.Client.UserCheck, userLogin);
+        }
+
         void IEventHandler<eEventRequestStartResultUserCheck>.HandleEvent(eEventRequestStartResultUserCheck clientEvent)
         {
             var requestId = clientEvent.RequestId();
-            // A request that did not start fails with ClientToolkitFail, since no server answer
-            // will follow.
+            // A request that did not start fails with Undefined, since no server answer will
+            // follow.
             if (!clientEvent.IsStarted())
             {
-                RaiseFailed(TypesExt.CreateError(requestId, RequestId).Cast(UserCheckResultEnum.ClientToolkitFail));
+                RaiseFailed(TypesExt.CreateError(requestId, RequestId).Cast(UserCheckResultEnum.Undefined));
                 return;
             }
 
@@ -50,7 +55,7 @@ namespace ClientAPI.StatusMachines
         void IEventHandler<eEventResultUserCheck>.HandleEvent(eEventResultUserCheck clientEvent)
         {
             var result = clientEvent.Result();
-            var resultMessage = result.ConvertEnumTo(UserCheckResultEnum.Unknown);
+            var resultMessage = result.ConvertEnumTo(UserCheckResultEnum.Undefined);
             // Negative native codes are failures. Zero and positive codes are valid check
             // outcomes, such as whether the user exists.
             if (result < 0)

@@ -55,14 +55,19 @@ namespace ClientAPI.StatusMachines
         }
 
 
+        void IStatusMachine.Start()
+        {
+            StartMethod(client.Client.UserPhoneNumberSet, login, phone);
+        }
+
         // IEventHandler ---------------------------------------------------------
         void IEventHandler<eEventRequestStartResultUserPhoneSet>.HandleEvent(eEventRequestStartResultUserPhoneSet clientEvent)
         {
 			int iRequestId = clientEvent.RequestId();
 			if (!clientEvent.IsStarted())
 			{
-				// NotSet is used as the typed value of the error when the request fails to start.
-				RaiseFailed(iRequestId.CreateError(RequestId).Cast(UserSetResultEnum.NotSet));
+				// Undefined is used as the typed value of the error when the request fails to start.
+				RaiseFailed(iRequestId.CreateError(RequestId).Cast(UserSetResultEnum.Undefined));
 				return;
 			}
 			NextStatus(OperationStatusEnum.Started);
@@ -70,10 +75,10 @@ namespace ClientAPI.StatusMachines
 
 		void IEventHandler<eEventResultUserPhoneNumberSet>.HandleEvent(eEventResultUserPhoneNumberSet clientEvent)
         {
-			// A result that cannot be converted falls back to NotSet, and any value other than
-			// Succeed is reported as a failure that carries that value.
-			UserSetResultEnum UserSetResult = clientEvent.Result().ConvertEnumTo(UserSetResultEnum.NotSet);
-			if (UserSetResult != UserSetResultEnum.Succeed)
+			// A result that cannot be converted falls back to Undefined, and any value other than
+			// Success is reported as a failure that carries that value.
+			UserSetResultEnum UserSetResult = clientEvent.Result().ConvertEnumTo(UserSetResultEnum.Undefined);
+			if (UserSetResult != UserSetResultEnum.Success)
 				RaiseFailed(UserSetResult.CreateError(RequestId).Cast(UserSetResult));
 			else
 				RaiseSucceed(UserSetResult.CreateResult());

@@ -1,0 +1,214 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using ClientAPI.Interfaces;
+using ClientAPI.StatusMachines;
+using ClientTypes;
+using xClientAPI;
+using ILogger = NLog.ILogger;
+
+namespace ClientAPI
+{
+    /// <summary>
+    /// Base of the status machines. Once the machine starts its first request, every event its dispatcher hands
+    /// out goes to the machine's IEventHandler&lt;T&gt; for the event's type; an event that carries a request id
+    /// reaches it only when the machine started that request, unless IsEventsFilteredByRequestId is off.
+    /// A finished machine gets no more events.
+    /// </summary>
+    internal abstract class EventRouter : IDisposable
+    {
+        private readonly RequestDispatcher dispatcher;
+        /// <summary>
+        /// The requests this machine started; the first one is RequestId.
+        /// </summary>
+        private readonly List<int> requestIds = new List<int>();
+        private OperationStatusEnum status;
+
+        protected EventRouter(RequestDispatcher dispatcher)
+        {
+            this.dispatcher = dispatcher;
+        }
+
+        public int RequestId { get; private set; }
+
+        /// <summary>
+        /// The request id while the operation runs, the error once it failed.
+        /// </summary>
+        public IResult Result { get; private set; }
+        public bool IsDisposed { get; private set; }
+
+        public event EventHandler StartRequest;
+        public event EventHandler ResultChanged;
+
+        internal ILogger Logger => dispatcher.Logger;
+
+        protected virtual bool IsEventsFilteredByRequestId
+        {
+            get { return true; }
+        }
+
+        public void Cancel()
+        {
+            if (status >= OperationStatusEnum.Undefined)
+            {
+                FailStatus();
+                SetFinish(TypesExt.ErrCancelled);
+            }
+        }
+
+        protected void NextStatus(OperationStatusEnum nextStatus)
+        {
+            status = nextStatus;
+        }
+
+        protected void FailStatus()
+        {
+            status = OperationStatusEnum.Failed;
+        }
+
+        protected void SetResult(IResult result)
+        {
+            Result = result;
+            ResultChanged?.Invoke(this, EventArgs.Empty);
+        }
+
+        protected void SetFinish(IResult result)
+        {
+            SetResult(result);
+        }
+
+        protected IResult StartMethod(StartMethodDelegate method)
+        {
+            Listen();
+            return Started(method());
+        }
+
+        protected IResult StartMethod<A1>(StartMethodDelegate<A1> method, A1 a1)
+        {
+            Listen();
+            return Started(method(a1));
+        }
+
+        protected IResult StartMethod<A1, A2>(StartMethodDelegate<A1, A2> method, A1 a1, A2 a2)
+        {
+            Listen();
+            return Started(method(a1, a2));
+        }
+
+        protected IResult StartMethod<A1, A2, A3>(StartMethodDelegate<A1, A2, A3> method, A1 a1, A2 a2, A3 a3)
+        {
+            Listen();
+            return Started(method(a1, a2, a3));
+        }
+
+        protected IResult StartMethod<A1, A2, A3, A4>(StartMethodDelegate<A1, A2, A3, A4> method, A1 a1, A2 a2, A3 a3, A4 a4)
+        {
+            Listen();
+            return Started(method(a1, a2, a3, a4));
+        }
+
+        private void Listen()
+        {
+            if (requestIds.Count == 0)
+            {
+                dispatcher.ClientEvent -= Dispatcher_ClientEvent;
+                dispatcher.ClientEvent += Dispatcher_ClientEvent;
+            }
+        }
+
+        /// <summary>
+        /// A request id is positive; else it is the eRequestStartResult of a request that did not start, which
+        /// fails the machine when it was its first request. Null when the request started.
+        /// </summary>
+        private IResult Started(int requestId)
+        {
+            if (requestId <= 0)
+            {
+                var error = ((eRequestStartResult)requestId).CreateError(RequestId);
+                if (RequestId == 0)
+                {
+                    FailStatus();
+                    SetFinish(error);
+                }
+                return error;
+            }
+            requestIds.Add(requestId);
+            if (RequestId == 0)
+            {
+                RequestId = requestId;
+                SetResult(requestId.CreateResult());
+                StartRequest?.Invoke(this, EventArgs.Empty);
+            }
+            return null;
+        }
+
+        private void Dispatcher_ClientEvent(object sender, EventArgs<eClientEvent> e)
+        {
+            var clientEvent = e.Value;
+            if (IsDisposed || status < OperationStatusEnum.Undefined)
+            {
+                return;
+            }
+            var requestId = clientEvent.GetType().GetMethod("RequestId", Type.EmptyTypes);
+            if (IsEventsFilteredByRequestId && requestId != null && !requestIds.Contains((int)requestId.Invoke(clientEvent, null)))
+            {
+                return;
+            }
+            var handler = typeof(IEventHandler<>).MakeGenericType(clientEvent.GetType());
+            if (!handler.IsInstanceOfType(this))
+            {
+                return;
+            }
+            try
+            {
+                handler.GetMethod(nameof(IEventHandler<eClientEvent>.HandleEvent)).Invoke(this, new object[] { clientEvent });
+            }
+            catch (TargetInvocationException ex)
+            {
+                ExceptionDispatchInfo.Capture(ex.InnerException).Throw();
+            }
+        }
+
+        protected virtual void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                dispatcher.ClientEvent -= Dispatcher_ClientEvent;
+            }
+            IsDisposed = true;
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+
+    /// <summary>
+    /// Base of the status machines of a client.
+    /// </summary>
+    internal abstract class ClientEventRouter : EventRouter
+    {
+        protected readonly RdClientImpl client;
+
+        protected ClientEventRouter(RdClientImpl client) : base(client)
+        {
+            this.client = client;
+        }
+    }
+
+    /// <summary>
+    /// Base of the status machines of the client manager.
+    /// </summary>
+    internal abstract class ManagerEventRouter : EventRouter
+    {
+        protected readonly RdClientManagerImpl manager;
+
+        protected ManagerEventRouter(RdClientManagerImpl manager) : base(manager)
+        {
+            this.manager = manager;
+        }
+    }
+}
