@@ -110,7 +110,7 @@ namespace ClientAPI
 
         private void Listen()
         {
-            if (requestIds.Count == 0)
+            if (RequestId == 0)
             {
                 dispatcher.ClientEvent -= Dispatcher_ClientEvent;
                 dispatcher.ClientEvent += Dispatcher_ClientEvent;
@@ -133,7 +133,10 @@ namespace ClientAPI
                 }
                 return error;
             }
-            requestIds.Add(requestId);
+            lock (requestIds)
+            {
+                requestIds.Add(requestId);
+            }
             if (RequestId == 0)
             {
                 RequestId = requestId;
@@ -141,6 +144,14 @@ namespace ClientAPI
                 StartRequest?.Invoke(this, EventArgs.Empty);
             }
             return null;
+        }
+
+        private bool IsMine(int requestId)
+        {
+            lock (requestIds)
+            {
+                return requestIds.Contains(requestId);
+            }
         }
 
         private void Dispatcher_ClientEvent(object sender, EventArgs<eClientEvent> e)
@@ -151,7 +162,7 @@ namespace ClientAPI
                 return;
             }
             var requestId = clientEvent.GetType().GetMethod("RequestId", Type.EmptyTypes);
-            if (IsEventsFilteredByRequestId && requestId != null && !requestIds.Contains((int)requestId.Invoke(clientEvent, null)))
+            if (IsEventsFilteredByRequestId && requestId != null && !IsMine((int)requestId.Invoke(clientEvent, null)))
             {
                 return;
             }
@@ -196,6 +207,35 @@ namespace ClientAPI
         protected ClientEventRouter(RdClientImpl client) : base(client)
         {
             this.client = client;
+        }
+
+        /// <summary>
+        /// Starts a lobby step with the code or password the user gave; pending tells whether its result is due.
+        /// </summary>
+        protected IResult Apply(IResult<string> value, StartMethodDelegate<string> method, Action<bool> pending, Action<IResult> failed)
+        {
+            if (value.IsError())
+            {
+                Prompted(value, failed);
+                return null;
+            }
+            pending(true);
+            SetResult(RequestId.CreateResult());
+            var started = StartMethod(method, value.Value);
+            pending(!started.IsError());
+            return started;
+        }
+
+        /// <summary>
+        /// A prompt answered with an error (cancelled) logs the client out and ends the flow as failed.
+        /// </summary>
+        protected void Prompted(IResult prompted, Action<IResult> failed)
+        {
+            if (prompted.IsError())
+            {
+                client.Client.Logout();
+                failed(prompted);
+            }
         }
     }
 

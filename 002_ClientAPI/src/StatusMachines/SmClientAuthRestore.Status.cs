@@ -39,11 +39,11 @@ namespace ClientAPI.StatusMachines
 					break;
 				case eClientState.WAIT_APPROVE_CODE:
 					NextStatus(OperationStatusEnum.RequestedApproveCode);
-					Prompted(startCheckApproveCode(restorePhoneHint, code => Apply(code, client.Client.ApproveCode, pending => isApproveCheck = !pending), prev));
+					Prompted(startCheckApproveCode(restorePhoneHint, code => Apply(code, client.Client.ApproveCode, pending => isApproveCheck = !pending, RaiseFailed), prev), RaiseFailed);
 					break;
 				case eClientState.WAIT_AUTH_SET:
 					NextStatus(OperationStatusEnum.RequestedNewPassword);
-					Prompted(startSetPasswordHandler(password => Apply(password, client.Client.AuthSet, pending => isAuthSet = !pending)));
+					Prompted(startSetPasswordHandler(password => Apply(password, client.Client.AuthSet, pending => isAuthSet = !pending, RaiseFailed)), RaiseFailed);
 					break;
 				case eClientState.ENTERED:
 					RaiseSucceed();
@@ -52,31 +52,6 @@ namespace ClientAPI.StatusMachines
 				case eClientState.CONNECT_FAIL:
 					RaiseFailed(prev ?? TypesExt.ErrConnectFail);
 					break;
-			}
-		}
-
-		/// <summary>Starts the step with the code or password the user gave; pending tells whether its result is due.</summary>
-		private IResult Apply(IResult<string> value, StartMethodDelegate<string> method, System.Action<bool> pending)
-		{
-			if (value.IsError())
-			{
-				Prompted(value);
-				return null;
-			}
-			pending(true);
-			SetResult(RequestId.CreateResult());
-			IResult started = StartMethod(method, value.Value);
-			pending(!started.IsError());
-			return started;
-		}
-
-		/// <summary>A prompt answered with an error (cancelled) logs the client out and ends the restore.</summary>
-		private void Prompted(IResult prompted)
-		{
-			if (prompted.IsError())
-			{
-				client.Client.Logout();
-				RaiseFailed(prompted);
 			}
 		}
 	}

@@ -31,11 +31,11 @@ namespace ClientAPI.StatusMachines
             {
                 case eClientState.WAIT_AUTH_CHECK:
                     NextStatus(OperationStatusEnum.RequestedPassword);
-                    Prompted(startCheckPassword(password => ApplyPassword(password, client.Client.AuthCheck), Result.IsError() ? Result : null));
+                    Prompted(startCheckPassword(password => Apply(password, client.Client.AuthCheck, pending => isAuthChecked = !pending, RaiseFailed), Result.IsError() ? Result : null), RaiseFailed);
                     break;
                 case eClientState.WAIT_AUTH_SET:
                     NextStatus(OperationStatusEnum.RequestedNewPassword);
-                    Prompted(startSetObsoletePassword(password => ApplyPassword(password, client.Client.AuthSet)));
+                    Prompted(startSetObsoletePassword(password => Apply(password, client.Client.AuthSet, pending => isAuthChecked = !pending, RaiseFailed)), RaiseFailed);
                     break;
                 case eClientState.ENTERED:
                     RaiseSucceed();
@@ -44,32 +44,6 @@ namespace ClientAPI.StatusMachines
                 case eClientState.CONNECT_FAIL:
                     RaiseFailed(Result.IsError() ? Result : TypesExt.ErrConnectFail);
                     break;
-            }
-        }
-
-        /// <summary>
-        /// Checks or sets the password the user gave; a cancelled prompt logs the client out and ends the login.
-        /// </summary>
-        private IResult ApplyPassword(IResult<string> password, StartMethodDelegate<string> method)
-        {
-            if (password.IsError())
-            {
-                Prompted(password);
-                return null;
-            }
-            isAuthChecked = false;
-            SetResult(RequestId.CreateResult());
-            var started = StartMethod(method, password.Value);
-            isAuthChecked = started.IsError();
-            return started;
-        }
-
-        private void Prompted(IResult prompted)
-        {
-            if (prompted.IsError())
-            {
-                client.Client.Logout();
-                RaiseFailed(prompted);
             }
         }
     }

@@ -34,15 +34,15 @@ namespace ClientAPI.StatusMachines
             {
                 case eClientState.WAIT_APPROVE_CODE:
                     NextStatus(OperationStatusEnum.RequestedApproveCode);
-                    Prompted(startCheckApproveCode(phoneMask, ApplyApproveCode, prev));
+                    Prompted(startCheckApproveCode(phoneMask, code => Apply(code, client.Client.ApproveCode, pending => isApproveCodeChecked = !pending, RaiseFailed), prev), RaiseFailed);
                     break;
                 case eClientState.WAIT_AUTH_CHECK:
                     NextStatus(OperationStatusEnum.RequestedPassword);
-                    Prompted(startCheckPassword(password => ApplyPassword(password, client.Client.AuthCheck), prev));
+                    Prompted(startCheckPassword(password => Apply(password, client.Client.AuthCheck, pending => isAuthChecked = !pending, RaiseFailed), prev), RaiseFailed);
                     break;
                 case eClientState.WAIT_AUTH_SET:
                     NextStatus(OperationStatusEnum.RequestedNewPassword);
-                    Prompted(startSetPasswordHandler(password => ApplyPassword(password, client.Client.AuthSet)));
+                    Prompted(startSetPasswordHandler(password => Apply(password, client.Client.AuthSet, pending => isAuthChecked = !pending, RaiseFailed)), RaiseFailed);
                     break;
                 case eClientState.ENTERED:
                     RaiseSucceed();
@@ -51,46 +51,6 @@ namespace ClientAPI.StatusMachines
                 case eClientState.CONNECT_FAIL:
                     RaiseFailed(prev ?? TypesExt.ErrConnectFail);
                     break;
-            }
-        }
-
-        private IResult ApplyApproveCode(IResult<string> approveCode)
-        {
-            if (approveCode.IsError())
-            {
-                Prompted(approveCode);
-                return null;
-            }
-            isApproveCodeChecked = false;
-            SetResult(RequestId.CreateResult());
-            var started = StartMethod(client.Client.ApproveCode, approveCode.Value);
-            isApproveCodeChecked = started.IsError();
-            return started;
-        }
-
-        private IResult ApplyPassword(IResult<string> password, StartMethodDelegate<string> method)
-        {
-            if (password.IsError())
-            {
-                Prompted(password);
-                return null;
-            }
-            isAuthChecked = false;
-            SetResult(RequestId.CreateResult());
-            var started = StartMethod(method, password.Value);
-            isAuthChecked = started.IsError();
-            return started;
-        }
-
-        /// <summary>
-        /// A prompt answered with an error (cancelled) logs the client out and ends the registration.
-        /// </summary>
-        private void Prompted(IResult prompted)
-        {
-            if (prompted.IsError())
-            {
-                client.Client.Logout();
-                RaiseFailed(prompted);
             }
         }
     }
