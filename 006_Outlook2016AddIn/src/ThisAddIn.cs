@@ -1901,12 +1901,12 @@ namespace Outlook2016AddIn
             {
                 if (curView != null)
                 {
-                    OutlookMarshal.ReleaseComObject(curView);
+                    curView.ReleaseComObject(null);
                     curView = null;
                 }
                 if (explorer != null)
                 {
-                    OutlookMarshal.ReleaseComObject(explorer);
+                    explorer.ReleaseComObject(null);
                     explorer = null;
                 }
             }
@@ -1943,12 +1943,12 @@ namespace Outlook2016AddIn
             {
                 if (curView != null)
                 {
-                    OutlookMarshal.ReleaseComObject(curView);
+                    curView.ReleaseComObject(null);
                     curView = null;
                 }
                 if (explorer != null)
                 {
-                    OutlookMarshal.ReleaseComObject(explorer);
+                    explorer.ReleaseComObject(null);
                     explorer = null;
                 }
             }
