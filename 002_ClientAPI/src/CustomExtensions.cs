@@ -588,7 +588,8 @@ namespace ClientAPI
 
         /// <summary>
         /// Upload takes precedence over download when both states are set. The initial rseNew
-        /// value is always overwritten, so this method never returns rseNew.
+        /// value is always overwritten, so this method never returns rseNew. A resource at rest is
+        /// actual here once it is fully processed (sent or downloaded), else stored on the service.
         /// </summary>
         private static ResourceStatusEnum GetStatus(this eResource resource)
         {
@@ -598,7 +599,7 @@ namespace ClientAPI
             else if (resource.DownloadState != eResourceStateDownload.NONE)
                 result = ResourceStatusEnum.rseDownloading;
             else
-                result = ResourceStatusEnum.rseActual;
+                result = resource.ProcessedRate >= 1 ? ResourceStatusEnum.rseActual : ResourceStatusEnum.rseStored;
             return result;
         }
 

@@ -264,6 +264,47 @@ namespace ClientAPI {
             return Object.Equals(successValue, checkValue);
         }
 
+        /// <summary>
+        /// The native results that the add-in knows by a ResultsEnum code. A name means the same in every
+        /// native result enum; a recalled or lost resource is one the add-in cannot find any more.
+        /// </summary>
+        private static readonly Dictionary<string, ResultsEnum> resultCodes = new Dictionary<string, ResultsEnum> {
+            { "HAS_INVALID_PARAMS", ResultsEnum.Err_InvalidParams },
+            { "FAILED", ResultsEnum.Err_Failed },
+            { "FAIL_BY_SERVICE_TEMPORARY_INVALID", ResultsEnum.Err_Failed },
+            { "FAIL_BY_SERVICE_TEMPORARY_NOT_VALID", ResultsEnum.Err_Failed },
+            { "FAIL_BY_SERVICE_TEMPORARY_UNAVAILABLE", ResultsEnum.Err_ConnectFail },
+            { "FAIL_BY_USER_CANCELED", ResultsEnum.Err_Cancelled },
+            { "FAIL_BY_TIMEOUT", ResultsEnum.Err_ByTimeout },
+            { "FAIL_BY_BRUTE_FORCE_CHECK", ResultsEnum.Err_BruteForceCheck },
+            { "FAIL_BY_USER_ANTIBRUTEFORCE_CHECK_NOT_ALLOWED", ResultsEnum.Err_BruteForceCheck },
+            { "FAIL_BY_USER_BLOCKED", ResultsEnum.Err_ByBlock },
+            { "FAIL_BY_USER_DEVICE_INVALID", ResultsEnum.Err_DeviceInvalid },
+            { "FAIL_BY_USER_DEVICE_BLOCKED", ResultsEnum.Err_DeviceInvalid },
+            { "FAIL_BY_USER_NOT_FOUND", ResultsEnum.Err_UserInvalid },
+            { "FAIL_BY_USER_NOT_REGISTERED", ResultsEnum.Err_EmptyPassword },
+            { "FAIL_BY_USER_PHONE_NUMBER_INVALID", ResultsEnum.Err_PhoneInvalid },
+            { "FAIL_LOGIN_EMAIL_INVALID", ResultsEnum.Err_EmailInvalid },
+            { "FAIL_SERVICE_ID_INVALID", ResultsEnum.Err_ServiceNotFound },
+            { "FAIL_BY_SERVICE_ID_INVALID", ResultsEnum.Err_ServiceNotFound },
+            { "FAIL_BY_SERVICE_NOT_FOUND", ResultsEnum.Err_ServiceNotFound },
+            { "FAIL_BY_VERSION_NOT_SUPPORTED", ResultsEnum.Err_VersionInvalid },
+            { "FAIL_BY_RESOURCE_STATUS", ResultsEnum.Err_ByResourceStatus },
+            { "FAIL_BY_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
+            { "FAIL_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
+            { "FAIL_BY_SERVICE_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
+            { "FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER", ResultsEnum.Err_ResourceNotFound },
+            { "FAIL_BY_SERVICE_RESOURCE_LOST", ResultsEnum.Err_ResourceNotFound },
+        };
+
+        /// <summary>
+        /// The error code of a native result as the add-in reads it: its ResultsEnum code, else the native
+        /// value itself, whose name is the code.
+        /// </summary>
+        public static object AsResultCode<T>(this T result) where T : struct {
+            return resultCodes.TryGetValue(result.ToString(), out var code) ? (object)code : result;
+        }
+
         public static bool IsInternal(this eUserType userType) {
             return userType == eUserType.INTERNAL;
         }

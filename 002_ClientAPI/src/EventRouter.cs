@@ -125,7 +125,7 @@ namespace ClientAPI
         {
             if (requestId <= 0)
             {
-                var error = ((eRequestStartResult)requestId).CreateError(RequestId);
+                var error = ((eRequestStartResult)requestId).AsResultCode().CreateError(RequestId);
                 if (RequestId == 0)
                 {
                     FailStatus();

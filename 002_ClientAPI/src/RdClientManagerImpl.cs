@@ -89,7 +89,7 @@ namespace ClientAPI
             logger.Info($"CreateClient({key.GetKey()}) => {result}");
             if (result != eClientCreateResult.SUCCESS)
             {
-                return result.CreateError(key.GetKey()).Cast<IRdClient>();
+                return result.AsResultCode().CreateError(key.GetKey()).Cast<IRdClient>();
             }
             var rdClient = new RdClientImpl(this, key, client);
             lock (clients)

@@ -52,15 +52,15 @@ namespace Tests.ClientAPI
 					},
 					(apply, prev) => null, apply => apply(ClientManagerFixture.Password.CreateResult()), done));
 				Assert.False(result.IsError(), result?.ToString());
-				Assert.Equal("FAIL_BY_BRUTE_FORCE_CHECK", prevs[1].ErrorCode);
+				Assert.Equal("Err_BruteForceCheck", prevs[1].ErrorCode);
 				f.Run(done => client.Logout(done));
 
 				var blocked = f.Login(client, "wrong1", "wrong2", "wrong3");
-				Assert.Equal("FAIL_BY_BRUTE_FORCE_CHECK", blocked.ErrorCode);
+				Assert.Equal("Err_BruteForceCheck", blocked.ErrorCode);
 				Assert.Contains(blocked.Arguments, a => a is DateTime next && next > DateTime.Now);
 
 				var refused = f.Login(client, ClientManagerFixture.Password);
-				Assert.Equal("FAIL_BY_USER_ANTIBRUTEFORCE_CHECK_NOT_ALLOWED", refused.ErrorCode);
+				Assert.Equal("Err_BruteForceCheck", refused.ErrorCode);
 				Assert.Contains(refused.Arguments, a => a is DateTime);
 			}
 		}
@@ -81,7 +81,7 @@ namespace Tests.ClientAPI
 				var changed = f.Run(done => client.ChangePassword((apply, prev) => apply("restored1".CreateResult()), apply => apply("changed1".CreateResult()), done));
 				Assert.False(changed.IsError(), changed?.ToString());
 				var wrongOld = f.Run(done => client.ChangePassword((apply, prev) => apply("restored1".CreateResult()), apply => apply("other1".CreateResult()), done));
-				Assert.Equal("FAIL_BY_BRUTE_FORCE_CHECK", wrongOld.ErrorCode);
+				Assert.Equal("Err_BruteForceCheck", wrongOld.ErrorCode);
 
 				f.Run(done => client.Logout(done));
 				Assert.False(f.Login(client, "changed1").IsError());
@@ -133,7 +133,9 @@ namespace Tests.ClientAPI
 				alice.DeliveryUpdate += (s, e) => updates.Add(e.SecondValue);
 				var link = f.Upload(alice, new byte[] { 1 }, "bob@example.com", "carol@example.com");
 
+				Assert.Equal(ResourceStatusEnum.rseStored, f.Run<ResourceStatusInfo>(done => bob.GetResourceStatus(link, done)).Value.Status);
 				f.Download(bob, link, "alice@example.com");
+				Assert.Equal(ResourceStatusEnum.rseActual, f.Run<ResourceStatusInfo>(done => bob.GetResourceStatus(link, done)).Value.Status);
 				Assert.False(bob.SetRead(link).IsError());
 				f.WaitFor(() => updates.Any(u => u.Status == DeliveryStatusEnum.Read));
 
@@ -159,12 +161,12 @@ namespace Tests.ClientAPI
 				var recalled = f.Run<DateTime>(done => alice.StartRecall(now, done));
 				Assert.False(recalled.IsError(), recalled?.ToString());
 				f.WaitFor(() => destroyed.Contains(now));
-				Assert.Equal("FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER", f.Download(bob, now, "alice@example.com").ErrorCode);
+				Assert.Equal("Err_ResourceNotFound", f.Download(bob, now, "alice@example.com").ErrorCode);
 
 				Assert.False(f.Run(done => alice.StartRecall(later, DateTime.Now.AddMilliseconds(300), done)).IsError());
 				Assert.False(f.Download(bob, later, "alice@example.com").IsError());
 				f.WaitFor(() => destroyed.Contains(later));
-				Assert.Equal("FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER", f.Download(bob, later, "alice@example.com").ErrorCode);
+				Assert.Equal("Err_ResourceNotFound", f.Download(bob, later, "alice@example.com").ErrorCode);
 			}
 		}
 

@@ -110,11 +110,11 @@ namespace ClientAPI.StatusMachines
                 // another try is allowed.
                 if (nextTryAvailableDateTime == 0)
                 {
-                    RaiseFailed(TypesExt.CreateError(result, antiBruteForceFailReason));
+                    RaiseFailed(TypesExt.CreateError(result.AsResultCode(), antiBruteForceFailReason));
                 }
                 else
                 {
-                    RaiseFailed(TypesExt.CreateError(result, antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime()));
+                    RaiseFailed(TypesExt.CreateError(result.AsResultCode(), antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime()));
                 }
                 return;
             }
@@ -139,7 +139,7 @@ namespace ClientAPI.StatusMachines
             var result = clientEvent.Result();
             if (!result.IsSuccess())
             {
-                RaiseFailed(TypesExt.CreateError(result));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode()));
                 return;
             }
 

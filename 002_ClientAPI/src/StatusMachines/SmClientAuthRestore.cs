@@ -82,9 +82,9 @@ namespace ClientAPI.StatusMachines
 				// Otherwise the error carries the next-try time, plus the anti-brute-force reason
 				// when too many tries were made.
 				IResult error = (clientEvent.NextTryDT == 0UL)
-						? (verRequired.IsEmpty && verRecommended.IsEmpty) ? result.CreateError() : result.CreateError(verRequired, verRecommended)
+						? (verRequired.IsEmpty && verRecommended.IsEmpty) ? result.AsResultCode().CreateError() : result.AsResultCode().CreateError(verRequired, verRecommended)
 						: (clientEvent.AntiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK) 
-							? result.CreateError(clientEvent.AntiBruteForceFailReason, clientEvent.NextTryDT.AsDateTime()) : result.CreateError(clientEvent.NextTryDT.AsDateTime());
+							? result.AsResultCode().CreateError(clientEvent.AntiBruteForceFailReason, clientEvent.NextTryDT.AsDateTime()) : result.AsResultCode().CreateError(clientEvent.NextTryDT.AsDateTime());
 				RaiseFailed(error);
 			}
 			else
@@ -127,9 +127,9 @@ namespace ClientAPI.StatusMachines
 				// A next-try time of 0 means no retry time is known, so it is left out of the
 				// error.
 				if (nextTryDT > 0)
-					SetResult(result.CreateError(failReason, nextTryDT.AsDateTime()));
+					SetResult(result.AsResultCode().CreateError(failReason, nextTryDT.AsDateTime()));
 				else
-					SetResult(result.CreateError(failReason));
+					SetResult(result.AsResultCode().CreateError(failReason));
 			}
 			else
 				restorePhoneHint = clientEvent.PhoneNumberMask();
@@ -158,9 +158,9 @@ namespace ClientAPI.StatusMachines
 				eAntiBruteForceFailReason failReason = clientEvent.AntiBruteForceFailReason();
 				ulong nextTryDT = clientEvent.NextTryAvailableDateTime();
 				if (nextTryDT == 0)
-					SetResult(result.CreateError(failReason));
+					SetResult(result.AsResultCode().CreateError(failReason));
 				else
-					SetResult(result.CreateError(failReason, nextTryDT.AsDateTime()));
+					SetResult(result.AsResultCode().CreateError(failReason, nextTryDT.AsDateTime()));
 			}
 
 			isApproveCheck = true;
@@ -184,7 +184,7 @@ namespace ClientAPI.StatusMachines
 		{
 			eAuthSetResult result = clientEvent.Result();
 			if (!result.IsSuccess())
-				RaiseFailed(result.CreateError());
+				RaiseFailed(result.AsResultCode().CreateError());
 			else
 				NextStatus(OperationStatusEnum.Completing);
 

@@ -73,16 +73,16 @@ namespace ClientAPI.StatusMachines
                     // Without a retry time, version info is attached only when the server sent
                     // some.
                     error = verRequired.IsEmpty && verRecommended.IsEmpty
-                        ? TypesExt.CreateError(result)
-                        : TypesExt.CreateError(result, verRequired, verRecommended);
+                        ? TypesExt.CreateError(result.AsResultCode())
+                        : TypesExt.CreateError(result.AsResultCode(), verRequired, verRecommended);
                 }
                 else
                 {
                     var antiBruteForceFailReason = clientEvent.AntiBruteForceFailReason;
                     // Only a Blocked reason is included alongside the retry time.
                     error = (antiBruteForceFailReason == eAntiBruteForceFailReason.FAIL_BY_BLOCK)
-                        ? TypesExt.CreateError(result, antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime())
-                        : TypesExt.CreateError(result, nextTryAvailableDateTime.AsDateTime());
+                        ? TypesExt.CreateError(result.AsResultCode(), antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime())
+                        : TypesExt.CreateError(result.AsResultCode(), nextTryAvailableDateTime.AsDateTime());
                 }
                 RaiseFailed(error);
             }
@@ -125,11 +125,11 @@ namespace ClientAPI.StatusMachines
                 {
                     // A failed check is stored, not raised, so the state flow can react to it, for
                     // example by asking for the password again.
-                    SetResult(TypesExt.CreateError(resultMessage, antiBruteForceFailReason));
+                    SetResult(TypesExt.CreateError(resultMessage.AsResultCode(), antiBruteForceFailReason));
                 }
                 else
                 {
-                    SetResult(TypesExt.CreateError(resultMessage, antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime()));
+                    SetResult(TypesExt.CreateError(resultMessage.AsResultCode(), antiBruteForceFailReason, nextTryAvailableDateTime.AsDateTime()));
                 }
             }
             else if (resultMessage == eAuthCheckResult.SUCCESS_WITH_AUTH_OBSOLETE
@@ -162,7 +162,7 @@ namespace ClientAPI.StatusMachines
             var result = clientEvent.Result();
             if (!result.IsSuccess())
             {
-                RaiseFailed(TypesExt.CreateError(result, RequestId));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode(), RequestId));
             }
             else
             {

@@ -114,7 +114,7 @@ namespace ClientAPI.StatusMachines
                     if (!verRequired.IsEmpty) additional.Add(verRequired);
                     if (!verRecommended.IsEmpty) additional.Add(verRecommended);
                 }
-                IResult error = TypesExt.CreateError(result, additional.ToArray());
+                IResult error = TypesExt.CreateError(result.AsResultCode(), additional.ToArray());
                 RaiseFailed(error);
             }
             else
@@ -152,9 +152,9 @@ namespace ClientAPI.StatusMachines
                 // A zero retry time means the server gave none; the error then carries only the
                 // reason, without a date.
                 if (nextTryDate == 0)
-                    SetResult(TypesExt.CreateError(result, antiBruteForceFailReason));
+                    SetResult(TypesExt.CreateError(result.AsResultCode(), antiBruteForceFailReason));
                 else
-                    SetResult(TypesExt.CreateError(result, antiBruteForceFailReason, nextTryDate.AsDateTime()));
+                    SetResult(TypesExt.CreateError(result.AsResultCode(), antiBruteForceFailReason, nextTryDate.AsDateTime()));
             }
             // The check is marked done whether or not the code was accepted; a rejected code only
             // records the result and does not end the workflow here.
@@ -192,9 +192,9 @@ namespace ClientAPI.StatusMachines
                 ulong nextTryDate = clientEvent.NextTryAvailableDateTime();
 
                 if (nextTryDate == 0)
-                    SetResult(TypesExt.CreateError(result, abff_reason));
+                    SetResult(TypesExt.CreateError(result.AsResultCode(), abff_reason));
                 else
-                    SetResult(TypesExt.CreateError(result, abff_reason, nextTryDate.AsDateTime()));
+                    SetResult(TypesExt.CreateError(result.AsResultCode(), abff_reason, nextTryDate.AsDateTime()));
             }
             isAuthChecked = true;
             CheckContinueWithStatus();
@@ -218,7 +218,7 @@ namespace ClientAPI.StatusMachines
             eAuthSetResult result = clientEvent.Result();
             if (!result.IsSuccess())
             {
-                RaiseFailed(TypesExt.CreateError(result, RequestId));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode(), RequestId));
             }
             else
             {

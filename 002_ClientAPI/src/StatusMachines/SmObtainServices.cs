@@ -44,7 +44,7 @@ namespace ClientAPI.StatusMachines {
         void IEventHandler<eEventResultServiceIds>.HandleEvent(eEventResultServiceIds clientEvent){
             var clientResult = clientEvent.Result();
             if (!clientResult.IsSuccess()) {
-                RaiseFailed(ClientTypes.TypesExt.Cast(clientResult.CreateError(RequestId), DateTime.MinValue));
+                RaiseFailed(ClientTypes.TypesExt.Cast(clientResult.AsResultCode().CreateError(RequestId), DateTime.MinValue));
                 return;
             }
 

@@ -162,7 +162,7 @@ namespace ClientAPI.StatusMachines
             }
             else
             {
-                RaiseFailed(TypesExt.CreateError(result, RequestId));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode(), RequestId));
             }
         }
 
@@ -243,7 +243,7 @@ namespace ClientAPI.StatusMachines
 			// On failure the download state is attached to the error alongside the result code.
 			if (result != eResourceDownloadResult.SUCCESS)
 			{
-				RaiseFailed(TypesExt.CreateError(result, stateDownload));
+				RaiseFailed(TypesExt.CreateError(result.AsResultCode(), stateDownload));
 			}
 			else
 			{

@@ -67,7 +67,7 @@ namespace ClientAPI.StatusMachines
 			eResourceInfosGetResult infosResult = clientEvent.Result();
 			if (!infosResult.IsSuccess())
 			{
-				RaiseFailed(infosResult.CreateError(SourceLink));
+				RaiseFailed(infosResult.AsResultCode().CreateError(SourceLink));
 				return;
 			}
 

@@ -66,7 +66,7 @@ namespace ClientAPI.StatusMachines
 			if (result.IsSuccess())
 				RaiseSucceed(clientEvent.Resource().AsResourceInfo().CreateResult());
 			else
-				RaiseFailed(result.CreateError(RequestId));
+				RaiseFailed(result.AsResultCode().CreateError(RequestId));
 		}
 
 		//  Service Methods ----------------------------------------------------------

@@ -83,7 +83,7 @@ namespace ClientAPI.StatusMachines
 			eResourceRecallResult result = clientEvent.Result();
 			if (!result.IsSuccess())
 			{
-				RaiseFailed(result.CreateError(RequestId).Cast(DateTime.MinValue));
+				RaiseFailed(result.AsResultCode().CreateError(RequestId).Cast(DateTime.MinValue));
 				return;
 			}
 

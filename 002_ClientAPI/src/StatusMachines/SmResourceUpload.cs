@@ -152,7 +152,7 @@ namespace ClientAPI.StatusMachines
             }
             else
             {
-                RaiseFailed(TypesExt.CreateError(result, RequestId));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode(), RequestId));
             }
         }
 
@@ -227,7 +227,7 @@ namespace ClientAPI.StatusMachines
             }
             else
             {
-                RaiseFailed(TypesExt.CreateError(result));
+                RaiseFailed(TypesExt.CreateError(result.AsResultCode()));
             }
         }
 

@@ -92,6 +92,8 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_Err_AttachOutLimit => ResourceManager.GetString("Err_Err_AttachOutLimit", resourceCulture);
         internal static string Err_Err_BodyOutLimit => ResourceManager.GetString("Err_Err_BodyOutLimit", resourceCulture);
         internal static string Err_Err_BruteForceCheck => ResourceManager.GetString("Err_Err_BruteForceCheck", resourceCulture);
+        internal static string Err_Err_BruteForceCheck_1 => ResourceManager.GetString("Err_Err_BruteForceCheck_1", resourceCulture);
+        internal static string Err_Err_BruteForceCheck_2 => ResourceManager.GetString("Err_Err_BruteForceCheck_2", resourceCulture);
         internal static string Err_Err_ByBlock => ResourceManager.GetString("Err_Err_ByBlock", resourceCulture);
         internal static string Err_Err_ByCheck => ResourceManager.GetString("Err_Err_ByCheck", resourceCulture);
         internal static string Err_Err_ByResourceStatus => ResourceManager.GetString("Err_Err_ByResourceStatus", resourceCulture);
@@ -121,7 +123,9 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_errInvalidClientStateForOperation => ResourceManager.GetString("Err_errInvalidClientStateForOperation", resourceCulture);
         internal static string Err_errInvalidData => ResourceManager.GetString("Err_errInvalidData", resourceCulture);
         internal static string Err_errPasswordNotSet => ResourceManager.GetString("Err_errPasswordNotSet", resourceCulture);
+        internal static string Err_FAIL_BY_SERVICE_HAS_NO_RIGHTS => ResourceManager.GetString("Err_FAIL_BY_SERVICE_HAS_NO_RIGHTS", resourceCulture);
         internal static string Err_FAIL_BY_SERVICE_RESOURCE_NOT_FOUND_1 => ResourceManager.GetString("Err_FAIL_BY_SERVICE_RESOURCE_NOT_FOUND_1", resourceCulture);
+        internal static string Err_FAIL_BY_SERVICE_SENDER_MISMATCH => ResourceManager.GetString("Err_FAIL_BY_SERVICE_SENDER_MISMATCH", resourceCulture);
         internal static string Err_FAIL_BY_USER_ADD_EXTERNAL_1 => ResourceManager.GetString("Err_FAIL_BY_USER_ADD_EXTERNAL_1", resourceCulture);
         internal static string Err_FAIL_RESOURCE_ALREADY_LOST => ResourceManager.GetString("Err_FAIL_RESOURCE_ALREADY_LOST", resourceCulture);
         internal static string Err_FAIL_RESOURCE_NOT_FOUND => ResourceManager.GetString("Err_FAIL_RESOURCE_NOT_FOUND", resourceCulture);
