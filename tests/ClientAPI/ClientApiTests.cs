@@ -57,11 +57,11 @@ namespace Tests.ClientAPI
 
 				var blocked = f.Login(client, "wrong1", "wrong2", "wrong3");
 				Assert.Equal("Err_BruteForceCheck", blocked.ErrorCode);
-				Assert.Contains(blocked.Arguments, a => a is DateTime next && next > DateTime.Now);
+				Assert.True(blocked.Arguments[1] is DateTime next && next > DateTime.Now);
 
 				var refused = f.Login(client, ClientManagerFixture.Password);
 				Assert.Equal("Err_BruteForceCheck", refused.ErrorCode);
-				Assert.Contains(refused.Arguments, a => a is DateTime);
+				Assert.IsType<DateTime>(refused.Arguments[1]);
 			}
 		}
 
