@@ -14,22 +14,6 @@ using System.Windows.Forms;
 namespace Outlook2016AddIn.Controls
 {
     /// <summary>
-    /// Raised before an attachment becomes the selected one: Cancel keeps the current selection,
-    /// ShowDropDown opens the item's menu instead.
-    /// </summary>
-    public class SelectChangingEventAgrs : CancelEventArgs
-    {
-        public SelectChangingEventAgrs(ScAttachmentItem selectionItem)
-        {
-            SelectionItem = selectionItem;
-        }
-
-        public ScAttachmentItem SelectionItem { get; }
-
-        public bool ShowDropDown { get; set; }
-    }
-
-    /// <summary>
     /// The attachment strip of the mail viewer: one ScAttachmentItem per resource (Tag is the
     /// RdResource, Name its key), one selected at a time, and a menu per item to open, save,
     /// copy or download it.
@@ -242,5 +226,21 @@ namespace Outlook2016AddIn.Controls
         {
             ShowMenu((ScAttachmentItem)sender);
         }
+    }
+
+    /// <summary>
+    /// Raised before an attachment becomes the selected one: Cancel keeps the current selection,
+    /// ShowDropDown opens the item's menu instead.
+    /// </summary>
+    public class SelectChangingEventAgrs : CancelEventArgs
+    {
+        public SelectChangingEventAgrs(ScAttachmentItem selectionItem)
+        {
+            SelectionItem = selectionItem;
+        }
+
+        public ScAttachmentItem SelectionItem { get; }
+
+        public bool ShowDropDown { get; set; }
     }
 }
