@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using ControlsLibrary;
 using ControlsLibrary.Interfaces;
@@ -20,7 +21,9 @@ namespace Outlook2016AddIn.Utils
         private int lastIndex;
         private bool hiding;
 
-        private static CustomTaskPaneCollection TaskPanes => Globals.ThisAddIn.CustomTaskPanes;
+        // Not inlined: Mono's arm64 JIT fails (SIGSEGV) when this field read of the add-in (a MarshalByRefObject)
+        // is inlined into the shared generic Create<T>.
+        private static CustomTaskPaneCollection TaskPanes { [MethodImpl(MethodImplOptions.NoInlining)] get => Globals.ThisAddIn.CustomTaskPanes; }
 
         private static IEnumerable<IBasePane> Panes => TaskPanes.Select(p => p.Control).OfType<IBasePane>().Where(p => !p.IsDisposed).ToList();
 
