@@ -41,7 +41,8 @@ namespace Outlook2016AddIn
         {
             this.registration = registration;
             InitializeComponent();
-            BackColor = SettingsManager.Clr_Theme_Background;
+            // The pages draw with the plain (not themed) text colours, so they sit on a window-coloured ground.
+            BackColor = SystemColors.Window;
             Font = SettingsManager.Font_Base;
             registration.ServicesReceived += Registration_ServicesReceived;
         }
@@ -110,6 +111,7 @@ namespace Outlook2016AddIn
             page.Stage = stage;
             var control = (Control)page;
             control.Dock = DockStyle.Fill;
+            control.BackColor = BackColor;
             page.ScaleFactor = ScaleFactor;
 
             var previous = current;

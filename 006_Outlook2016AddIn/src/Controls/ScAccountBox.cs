@@ -199,6 +199,7 @@ namespace Outlook2016AddIn.Controls
 
                     switch (accountInfo.ClientState)
                     {
+                        case ClientStateEnum.Unregistered:
                         case ClientStateEnum.Connected:
                         case ClientStateEnum.Disconnected:
                         case ClientStateEnum.ConnectFail:
