@@ -54,7 +54,7 @@ namespace ClientTypes
 		public static bool operator ==(StealthLink left, StealthLink right) { return left.Equals(right); }
 		public static bool operator !=(StealthLink left, StealthLink right) { return !left.Equals(right); }
 
-		public static explicit operator StealthLink(string link) { return new StealthLink(link); }
+		public static implicit operator StealthLink(string link) { return new StealthLink(link); }
 		public static implicit operator string(StealthLink link) { return link.Link; }
 
 		XmlSchema IXmlSerializable.GetSchema() { return null; }

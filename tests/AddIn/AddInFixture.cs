@@ -1,7 +1,10 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
+using ClientTypes;
+using ControlsLibrary.Interfaces;
 using Outlook2016AddIn;
 using OutlookHost;
 using Xunit;
@@ -44,6 +47,52 @@ namespace Tests.AddIn
 				Thread.Sleep(20);
 			}
 			return until();
+		}
+
+		public const string Password = "secret1";
+
+		/// <summary>
+		/// The account registered (with the texted approve code) or logged in with Password through the add-in's
+		/// RegistrationHelper (service "example" of the service stand-in's directory), stage by stage as its wizard runs them, then handed to the add-in as RegisterAndAddAccount does.
+		/// An account that is already connected is returned as it is.
+		/// </summary>
+		public IAccountInfo Connected(string login)
+		{
+			var addIn = AddIn;
+			var flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			var getAccount = typeof(ThisAddIn).GetMethod("GetAccount", flags, null, new[] { typeof(EmailAddress), typeof(bool), typeof(bool) }, null);
+			if (getAccount.Invoke(addIn, new object[] { (EmailAddress)login, true, true }) is IAccountInfo connected)
+				return connected;
+
+			var asm = typeof(ThisAddIn).Assembly;
+			var registrationType = asm.GetType("Outlook2016AddIn.Interfaces.IRegistration");
+			var stageType = asm.GetType("Outlook2016AddIn.Interfaces.StageEnum");
+			var registration = Activator.CreateInstance(asm.GetType("Outlook2016AddIn.Helpers.RegistrationHelper"));
+			registration.GetType().GetProperty("Account").SetValue(registration, (EmailAddress)login);
+			registration.GetType().GetProperty("ServiceId").SetValue(registration, "example");
+			var stage = Enum.Parse(stageType, "seEnterCredentials");
+			while (stage.ToString() != "seFinished")
+			{
+				if (stage.ToString() == "seRegtrApproveCode")
+				{
+					var sms = Path.Combine(Root, "data", "Outlook2016AddIn", "service", "sms", login + ".txt");
+					registration.GetType().GetProperty("ApproveCode").SetValue(registration, File.ReadAllText(sms).Trim().Split(' ').Last());
+				}
+				registration.GetType().GetProperty("Password").SetValue(registration, Password);
+				var current = stage;
+				var run = System.Threading.Tasks.Task.Run(() => (IResult)registrationType.GetMethod("CheckNextStage").Invoke(registration, new[] { current }));
+				Pump(() => run.IsCompleted, 60);
+				Assert.False(run.Result.IsError(), $"{current}: {run.Result}");
+				stage = run.Result.GetType().GetProperty("Value").GetValue(run.Result);
+				Assert.NotEqual("seUnknown", stage.ToString());
+			}
+			var client = registrationType.GetMethod("WithdrawClientValue").Invoke(registration, null);
+			((IDisposable)registration).Dispose();
+			typeof(ThisAddIn).GetMethod("AddAccount", flags).Invoke(addIn, new[] { client });
+			var info = (IAccountInfo)client.GetType().GetProperty("Key").GetValue(client);
+			typeof(ThisAddIn).GetMethod("StateChangedUpdatables", flags).Invoke(addIn, new object[] { info });
+			typeof(ThisAddIn).GetMethod("SaveAccountsSettings", flags).Invoke(addIn, null);
+			return info;
 		}
 
 		public void Dispose() => Session.Close();

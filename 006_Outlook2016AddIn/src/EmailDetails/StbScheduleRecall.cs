@@ -251,7 +251,8 @@ namespace Outlook2016AddIn.EmailDetails
             if (SelectedDate != null && SelectedDate < minDate)
                 SelectedDate = minDate;
 
-            monthCalendarItem.MinDate = minDate;
+            // The calendar picks days (Mono refuses a minimum with a time of day above the selected day).
+            monthCalendarItem.MinDate = minDate.Date;
             dtpDate.MinDate = minDate;
             dtpTime.MinDate = minDate;
         }

@@ -413,7 +413,7 @@ namespace Outlook2016AddIn.Helpers
             {
                 switch (client.State)
                 {
-                    case ClientStateEnum.csApproveCode:
+                    case ClientStateEnum.esPasswordChange:
                         approveCodeResult = StageEnum.seRegtrNewPassword;
                         break;
                     case ClientStateEnum.csCheckPassword:
@@ -446,11 +446,11 @@ namespace Outlook2016AddIn.Helpers
                 passwordCheckedEvent = null;
             }
             if (clientOperationResult.IsError()) { return clientOperationResult; }
-            // A client back in csApproveCode means the password is obsolete and a new one must be
-            // set. Connected means registration is complete.
+            // A client waiting for a new password means the password is obsolete and a new one must
+            // be set. Connected means registration is complete.
             if (checkPasswordResult == StageEnum.seUnknown)
             {
-                if(client.State == ClientStateEnum.csApproveCode)
+                if(client.State == ClientStateEnum.esPasswordChange)
                 {
                     checkPasswordResult = StageEnum.seRegtrObsoletePassword;
                 }
@@ -690,6 +690,7 @@ namespace Outlook2016AddIn.Helpers
             MessageHelper.TryParseError(result, out clientOperationResult, out bool accessDied);
 
             registerStartedEvent?.Set(); 
+            loginStartedEvent?.Set();
             approveCodeCheckedEvent?.Set();
             passwordCheckedEvent?.Set();
             passwordSetEvent?.Set();

@@ -107,6 +107,7 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_Err_Failed => ResourceManager.GetString("Err_Err_Failed", resourceCulture);
         internal static string Err_Err_InvalidCode => ResourceManager.GetString("Err_Err_InvalidCode", resourceCulture);
         internal static string Err_Err_InvalidParams => ResourceManager.GetString("Err_Err_InvalidParams", resourceCulture);
+        internal static string Err_Err_InvalidParams_2 => ResourceManager.GetString("Err_Err_InvalidParams_2", resourceCulture);
         internal static string Err_Err_NotMatchPassword => ResourceManager.GetString("Err_Err_NotMatchPassword", resourceCulture);
         internal static string Err_Err_ObtainedLinkInvalid => ResourceManager.GetString("Err_Err_ObtainedLinkInvalid", resourceCulture);
         internal static string Err_Err_PhoneInvalid => ResourceManager.GetString("Err_Err_PhoneInvalid", resourceCulture);
