@@ -513,7 +513,8 @@ namespace ResourceDownload
 		}
 
 		/// <summary>
-		/// The sender's delivery infos: each addressee's devices, INVALID for an addressee with none yet.
+		/// The sender's delivery infos: each addressee's devices, INVALID (sent, not yet fetched) at the time the resource
+		/// was stored for an addressee with none yet.
 		/// </summary>
 		internal string DeliveryInfos(Resource resource, string login, out iDeliveryInfo[] infos)
 		{
@@ -528,7 +529,7 @@ namespace ResourceDownload
 			}
 			infos = resource.Addressees
 				.Where(a => !resource.Deliveries.Any(d => Same(d.Addressee, a)))
-				.Select(a => new iDeliveryInfo { Addressee = a, DeviceInfo = "", Location = "", Status = "INVALID", AppType = "INVALID" })
+				.Select(a => new iDeliveryInfo { Addressee = a, DeviceInfo = "", Location = "", Status = "INVALID", AppType = "INVALID", DateTime = resource.Created })
 				.Concat(resource.Deliveries.Select(d => d.Copy()))
 				.ToArray();
 			return "SUCCESS";

@@ -606,7 +606,7 @@ namespace Outlook2016AddIn.ContentManagers
         void IResourceDestroyListener.Destroy(ResourceKey key, DateTime destroyDate)
         {
             // Email-адреса не совпадают (на всяких случай - уже проверяется)
-            if (key.Client != resourceKey.Client)
+            if (!key.Client.EqualTo(resourceKey.Client))
             {
                 return;
             }
