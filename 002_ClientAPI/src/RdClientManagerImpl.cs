@@ -126,14 +126,15 @@ namespace ClientAPI
 
         /// <summary>
         /// The table that stands in a secured message's body: the logo, what the message is, its link, where
-        /// to read about it and get a viewer, and the add-in version that sent it.
+        /// to read about it and get a viewer, and the add-in version that sent it. Its text is the area named _original_area
+        /// that a secured reply replaces with the original content.
         /// </summary>
         public string EmailHTMLTable(AppVersion version, StealthLink link, string logoCid, string httpLinkHelp, string httpLinkProject, string httpLinkApp)
         {
             return "<table cellpadding=\"8\" style=\"border:1px solid #c0c0c0;font-family:Segoe UI,Arial,sans-serif;font-size:10pt\">"
                 + $"<tr><td><img src=\"cid:{logoCid.AddEscapeChars()}\" alt=\"\" /></td>"
-                + "<td>This message is secured: its content is kept by the secure-mail service and opens in Outlook with Outlook2016AddIn.<br />"
-                + $"Link: {((string)link).AddEscapeChars()}<br />"
+                + "<td><a name=\"_original_area\">This message is secured: its content is kept by the secure-mail service and opens in Outlook with Outlook2016AddIn.<br />"
+                + $"Link: {((string)link).AddEscapeChars()}</a><br />"
                 + $"<a href=\"{httpLinkHelp.AddEscapeChars()}\">How to read it</a> | <a href=\"{httpLinkProject.AddEscapeChars()}\">About</a> | <a href=\"{httpLinkApp.AddEscapeChars()}\">Get the viewer</a></td></tr>"
                 + $"<tr><td colspan=\"2\" style=\"color:#808080;font-size:8pt\">Outlook2016AddIn {version}</td></tr>"
                 + "</table>";

@@ -76,7 +76,7 @@ namespace Tests.AddIn
 				if (stage.ToString() == "seRegtrApproveCode")
 				{
 					var sms = Path.Combine(Root, "data", "Outlook2016AddIn", "service", "sms", login + ".txt");
-					registration.GetType().GetProperty("ApproveCode").SetValue(registration, File.ReadAllText(sms).Trim().Split(' ').Last());
+					registration.GetType().GetProperty("ApproveCode").SetValue(registration, System.IO.File.ReadAllText(sms).Trim().Split(' ').Last());
 				}
 				registration.GetType().GetProperty("Password").SetValue(registration, Password);
 				var current = stage;
@@ -93,6 +93,49 @@ namespace Tests.AddIn
 			typeof(ThisAddIn).GetMethod("StateChangedUpdatables", flags).Invoke(addIn, new object[] { info });
 			typeof(ThisAddIn).GetMethod("SaveAccountsSettings", flags).Invoke(addIn, null);
 			return info;
+		}
+
+		/// <summary>
+		/// A secure mail from alice to the addressee, composed in the host's New Mail inspector (where ThisAddIn gives it its
+		/// compose controller) with the body and the files attached, and sent; the copy that arrived in the addressee's Inbox.
+		/// </summary>
+		public HostMailItem SecureMail(string to, string subject, string body, params string[] files)
+		{
+			Connected(Alice);
+			var mail = Session.Application.CreateMail(Session.Application.HostSession.FindAccount(Alice));
+			mail.To = to;
+			mail.Subject = subject;
+			mail.HTMLBody = body;
+			foreach (var file in files)
+				mail.Attachments.Add(file);
+			mail.Display();
+			Assert.True(Pump(() => ComposeController(mail) is object c && c.GetType().GetField("emailDetailsPane", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c) != null, 10));
+			mail.Send();
+			var inbox = Session.Application.HostSession.FindAccount(to).Inbox;
+			Assert.True(Pump(() => inbox.Items.Any(m => m.Subject == subject), 30), subject + " not delivered");
+			return inbox.Items.Single(m => m.Subject == subject);
+		}
+
+		/// <summary>The compose controller that ThisAddIn keeps for the mail, if any.</summary>
+		public Outlook2016AddIn.Controllers.EmailComposeController ComposeController(HostMailItem mail) =>
+			((System.Collections.Generic.IEnumerable<Outlook2016AddIn.Controllers.EmailComposeController>)typeof(ThisAddIn)
+				.GetMethod("GetWrappersList", BindingFlags.Instance | BindingFlags.NonPublic)
+				.MakeGenericMethod(typeof(Outlook2016AddIn.Controllers.EmailComposeController)).Invoke(AddIn, null))
+				.FirstOrDefault(c => c.GetType().GetField("mailItem", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(c) == mail);
+
+		/// <summary>The add-in's client of the account.</summary>
+		public IRdClient Client(string login) =>
+			((System.Collections.Generic.IDictionary<ClientKey, System.Collections.Generic.KeyValuePair<IAccountInfo, IRdClient>>)typeof(ThisAddIn)
+				.GetProperty("Clients", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AddIn))
+				.Values.Single(c => c.Key.Account == (EmailAddress)login).Value;
+
+		/// <summary>A file of that name and text in a folder of its own.</summary>
+		public string File(string name, string content)
+		{
+			var path = Path.Combine(Root, Guid.NewGuid().ToString("N"), name);
+			Directory.CreateDirectory(Path.GetDirectoryName(path));
+			System.IO.File.WriteAllText(path, content);
+			return path;
 		}
 
 		public void Dispose() => Session.Close();

@@ -176,6 +176,9 @@ namespace Outlook2016AddIn.Controllers
                 }
 
                 window = null;
+                ((ItemEvents_10_Event)mailItem).Reply -= MailItem_Reply;
+                ((ItemEvents_10_Event)mailItem).ReplyAll -= MailItem_ReplyAll;
+                ((ItemEvents_10_Event)mailItem).Forward -= MailItem_Forward;
                 mailItem = null;
 
                 if (securityBar != null)
@@ -258,6 +261,9 @@ namespace Outlook2016AddIn.Controllers
             mailViewer.ShowSecuredContent += mailViewer_ShowSecuredContent;
             mailViewer.Read += mailViewer_Read;
             mailViewer.Recall += MailViewer_Recall;
+            ((ItemEvents_10_Event)mailItem).Reply += MailItem_Reply;
+            ((ItemEvents_10_Event)mailItem).ReplyAll += MailItem_ReplyAll;
+            ((ItemEvents_10_Event)mailItem).Forward += MailItem_Forward;
         }
 
         private bool GetDetailsVisibled() => detailsPane != null && detailsPane.Visible;
@@ -675,6 +681,28 @@ namespace Outlook2016AddIn.Controllers
                 }
             }
             Logger.Info($"Read({client}, Links[{e.Value.Count()}]) > {check}");
+        }
+
+        private void MailItem_Reply(object response, ref bool cancel) => InitResponce(response, ResponceTypeEnum.Reply);
+
+        private void MailItem_ReplyAll(object response, ref bool cancel) => InitResponce(response, ResponceTypeEnum.ReplyAll);
+
+        private void MailItem_Forward(object forward, ref bool cancel) => InitResponce(forward, ResponceTypeEnum.Forward);
+
+        /// <summary>
+        /// The reply or forward gets its compose controller before its window opens, so it opens in Decrypting with the
+        /// original content spliced in; the recipients it starts with are the ones a reply must keep, the originator entry
+        /// the account it must be sent from. Several viewers of one mail create it once.
+        /// </summary>
+        private void InitResponce(object item, ResponceTypeEnum type)
+        {
+            var response = (MailItem)item;
+            if (isDisposed || accountInfo == null || EmailControllersManager.FindComposeController(response) != null)
+                return;
+            var info = new ResponceInfo { Type = type, Subject = mailItem.Subject, OriginalId = mailItem.EntryID, OriginalSender = SenderAddress, OriginalLink = Link };
+            info.Recipients.AddRange(response.ParseRecipients());
+            info.Recipients.Add(new RecipientInfo { Type = (int)OlMailRecipientType.olOriginator, Address = accountInfo.Account });
+            EmailControllersManager.CreateComposeController<EmailComposeController>(response).InitInfo(info);
         }
 
         private void MailViewer_Recall(object sender, EventArgs<StealthLink> e)

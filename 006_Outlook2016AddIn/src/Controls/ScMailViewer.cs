@@ -657,7 +657,7 @@ namespace Outlook2016AddIn.Controls
         {
             try
             {
-                ((_MailItem)this.mailItem).Reply();
+                ((_MailItem)this.mailItem).Reply()?.Display();
             }
             catch (System.Runtime.InteropServices.COMException)
             { }
@@ -667,7 +667,7 @@ namespace Outlook2016AddIn.Controls
         {
             try
             {
-                ((_MailItem)this.mailItem).ReplyAll();
+                ((_MailItem)this.mailItem).ReplyAll()?.Display();
             }
             catch (System.Runtime.InteropServices.COMException)
             { }
@@ -677,7 +677,7 @@ namespace Outlook2016AddIn.Controls
         {
             try
             {
-                ((_MailItem)this.mailItem).Forward();
+                ((_MailItem)this.mailItem).Forward()?.Display();
             }
             catch (System.Runtime.InteropServices.COMException)
             { }

@@ -260,6 +260,8 @@ namespace OutlookHost
                     continue;
                 if (factory.CreateFormRegion(new HostFormRegion(item)) is FormRegionBase region)
                 {
+                    // The region's control is created (its Load runs) before Showing, as Outlook hosts it before it shows it.
+                    region.CreateControl();
                     region.RaiseShowing();
                     shown.Add(region);
                 }

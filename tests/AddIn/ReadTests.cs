@@ -1,0 +1,117 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using ClientTypes;
+using ControlsLibrary.Controls;
+using Microsoft.Office.Interop.Outlook;
+using Microsoft.Office.Tools.Outlook;
+using Outlook2016AddIn;
+using Outlook2016AddIn.EmailDetails;
+using Outlook2016AddIn.Utils;
+using OutlookHost;
+using Xunit;
+
+namespace Tests.AddIn
+{
+	/// <summary>
+	/// Job 9: bob reads alice's secure mail in the reading pane, where the host shows the SMReadingPane form region and the
+	/// region's EmailViewController downloads the content for its ScReadingSecurityBar and ScMailViewer.
+	/// </summary>
+	[Collection("AddIn")]
+	public class ReadTests
+	{
+		private const BindingFlags Members = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+		private const string Body = "<html><body><p>the secret body</p></body></html>";
+		private readonly AddInFixture fixture;
+
+		public ReadTests(AddInFixture fixture) => this.fixture = fixture;
+
+		[Fact]
+		public void TheReadingPaneShowsTheBodyAndAttachmentsAndTheServiceRecordsTheRead()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var received = fixture.SecureMail(AddInFixture.Bob, "read in the pane", Body, fixture.File("report.txt", "quarterly numbers"));
+			var region = ReadingPane(received);
+			var viewer = Field(region, "mailViewer");
+
+			Assert.True(fixture.Pump(() => (string)Field(viewer, "bodyHtmlText") == Body));
+			Assert.True(fixture.Pump(() => Attachments(viewer).SequenceEqual(new[] { "report.txt" })));
+			Assert.Equal(SecureMailStateEnum.smsInfo, Field(Field(region, "securityBar"), "secureMailState"));
+			Assert.True(fixture.Pump(() => Deliveries(received).Any(d => d.Address == (EmailAddress)AddInFixture.Bob && d.Status == DeliveryStatusEnum.Read)));
+			Close(region);
+		}
+
+		[Fact]
+		public void AReplyFromTheViewerCarriesTheOriginalContent()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var received = fixture.SecureMail(AddInFixture.Bob, "reply to me", Body);
+			var region = ReadingPane(received);
+			var viewer = Field(region, "mailViewer");
+			Assert.True(fixture.Pump(() => Field(viewer, "bodyHtmlText") != null));
+
+			var header = Field(viewer, "mailHeader");
+			header.GetType().GetMethod("btnReply_Click", Members).Invoke(header, new object[] { null, EventArgs.Empty });
+			var reply = (HostMailItem)fixture.Session.Application.HostInspectors.Cast<Inspector>().Last().CurrentItem;
+			Assert.Equal("RE: reply to me", reply.Subject);
+			Assert.True(fixture.Pump(() => reply.HTMLBody.Contains("<p>the secret body</p>")
+				&& ((ScComposingSecurityBar)Field(fixture.ComposeController(reply), "securityBar")).CryptoMode == SecureModeEnum.Secured));
+			Close(region);
+
+			reply.Send();
+			var inbox = fixture.Session.Application.HostSession.FindAccount(AddInFixture.Alice).Inbox;
+			Assert.True(fixture.Pump(() => inbox.Items.Any(m => m.Subject == reply.Subject)));
+		}
+
+		/// <summary>A copy of a secure mail to carol that reached bob: the service refuses him the content.</summary>
+		[Fact]
+		public void AnAccountThatIsNotAnAddresseeIsRefusedTheContent()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var toCarol = fixture.SecureMail(AddInFixture.Carol, "not for bob", Body);
+			var copy = (HostMailItem)typeof(HostMailItem).GetMethod("Copy", Members).Invoke(toCarol, null);
+			typeof(HostFolder).GetMethod("Add", Members).Invoke(fixture.Session.Application.HostSession.FindAccount(AddInFixture.Bob).Inbox, new object[] { copy });
+			var region = ReadingPane(copy);
+			var bar = (Control)Field(region, "securityBar");
+
+			Assert.True(fixture.Pump(() => bar.Controls.Find("txtDescription", true)[0].Text == "This secured content is not addressed to you."));
+			Assert.Null(Field(Field(region, "mailViewer"), "bodyHtmlText"));
+			Assert.Contains(Deliveries(toCarol), d => d.Address == (EmailAddress)AddInFixture.Bob && d.Status == DeliveryStatusEnum.RequestDenied);
+			Close(region);
+		}
+
+		/// <summary>The mail selected in bob's explorer, and the form region the host shows for it in the reading pane.</summary>
+		private FormRegionBase ReadingPane(HostMailItem item)
+		{
+			var explorer = fixture.Session.Explorer;
+			explorer.CurrentFolder = item.Folder;
+			explorer.Select(new[] { item });
+			return fixture.Session.Application.FormRegions.Show(item, explorer).Single();
+		}
+
+		private void Close(FormRegionBase region) => fixture.Session.Application.FormRegions.Close(new[] { region });
+
+		private static string[] Attachments(object viewer) =>
+			((ToolStrip)Field(viewer, "tlsAttachments")).Items.OfType<ScAttachmentItem>().Select(i => i.AttachmentName).ToArray();
+
+		/// <summary>What the service tells alice, the sender, about the deliveries of the mail's content.</summary>
+		private System.Collections.Generic.IEnumerable<DeliveryInfo> Deliveries(HostMailItem mail)
+		{
+			var link = new object[] { mail, null };
+			typeof(ThisAddIn).Assembly.GetType("Outlook2016AddIn.Helpers.OutlookHelper").GetMethod("GetStealthLink", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, link);
+			IResult<DeliveryInfos> result = null;
+			fixture.Client(AddInFixture.Alice).StartResourceInfoGet((StealthLink)link[1], r => result = r);
+			Assert.True(fixture.Pump(() => result != null));
+			return result.Value.Items;
+		}
+
+		private static object Field(object o, string name)
+		{
+			for (var type = o.GetType(); type != null; type = type.BaseType)
+				if (type.GetField(name, Members | BindingFlags.DeclaredOnly) is FieldInfo field)
+					return field.GetValue(o);
+			throw new MissingFieldException(o.GetType().Name, name);
+		}
+	}
+}
