@@ -199,6 +199,11 @@ namespace ClientAPI
 
             public string CountryCode { get; }
             public string PhoneCode { get; }
+
+            /// <summary>
+            /// The service names a country by its code only; the add-in shows this for a country its own list lacks.
+            /// </summary>
+            public override string ToString() => CountryCode;
         }
     }
 }

@@ -114,10 +114,13 @@ namespace OutlookHost
                 var close = new Button { Text = "x", Dock = DockStyle.Right, Width = 22, FlatStyle = FlatStyle.Flat };
                 close.Click += (s, e) => pane.Visible = false;
                 title.Controls.Add(close);
-                var panel = new Panel { BorderStyle = BorderStyle.FixedSingle };
+                // The pane's size first, and one layout with the title: the control is sized once to the pane's client area.
+                var panel = new Panel { BorderStyle = BorderStyle.FixedSingle, Size = new Size(pane.Width, pane.Height) };
+                panel.SuspendLayout();
                 pane.Control.Dock = DockStyle.Fill;
                 panel.Controls.Add(pane.Control);
                 panel.Controls.Add(title);
+                panel.ResumeLayout();
                 panels[pane] = panel;
                 container.Controls.Add(panel);
                 pane.VisibleChanged += OnLayout;

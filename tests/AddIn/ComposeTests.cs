@@ -102,16 +102,16 @@ namespace Tests.AddIn
 			Assert.Equal("Choose a recall time at least five minutes from now.", RefusedSend(mail, EmailDetailsEnum.edeScheduledRecall));
 		}
 
-		/// <summary>A New Mail from alice in an inspector, with the body and the file attached, once its controller is ready.</summary>
+		/// <summary>A New Mail from alice with the body in an inspector, the file attached once its controller and details pane are there.</summary>
 		private HostMailItem Compose(string subject, string to, string file)
 		{
 			var mail = fixture.Session.Application.CreateMail(Account(AddInFixture.Alice));
 			mail.To = to;
 			mail.Subject = subject;
 			mail.HTMLBody = Body;
-			mail.Attachments.Add(file);
 			mail.Display();
 			Assert.True(fixture.Pump(() => Controller(mail) != null && Field(Controller(mail), "emailDetailsPane") != null, 10));
+			mail.Attachments.Add(file);
 			return mail;
 		}
 

@@ -101,7 +101,7 @@ namespace Outlook2016AddIn.EmailDetails
                 return;
             }
             // Obtain all attachments for composing a mail message.
-            if (mailProxy.CryptoMode == SecureModeEnum.Undefined || mailProxy.CryptoMode == SecureModeEnum.Decrypting)
+            if (mailProxy.CryptoMode == SecureModeEnum.Secured || mailProxy.CryptoMode == SecureModeEnum.Decrypting)
             {
                 this.Clear();
                 mailProxy.GetAttachments().ToList().ForEach(a => this.TryAdd(a));

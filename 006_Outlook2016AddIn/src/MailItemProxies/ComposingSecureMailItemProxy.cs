@@ -119,10 +119,10 @@ namespace Outlook2016AddIn.MailItemProxies
                 {
                     cryptoMode = value;
 
-                    // Only a change to sme_None or below clears the cached resources, so the next
-                    // ParseResources call builds them again; a change between two real modes keeps
-                    // the cache.
-                    if (cryptoMode <= SecureModeEnum.Undefined && resources != null)
+                    // A change back to composing (Secured) or below clears the cached resources, so the
+                    // next ParseResources call builds them again from the attachments the mail has then;
+                    // a change between the modes of a send keeps the cache.
+                    if (cryptoMode <= SecureModeEnum.Secured && resources != null)
                     {
                         resources = null; // Resources should be re-parced
                     }

@@ -180,7 +180,13 @@ namespace OutlookHost
             }
         }
 
-        public int Width { get => width; set => Set(ref width, value); }
+        /// <summary>A pane docked at the top or bottom is as wide as the part of the window it spans.</summary>
+        public int Width
+        {
+            get => (dockPosition == MsoCTPDockPosition.msoCTPDockPositionTop || dockPosition == MsoCTPDockPosition.msoCTPDockPositionBottom) && Control.Parent != null
+                ? Control.Parent.Width : width;
+            set => Set(ref width, value);
+        }
         public int Height { get => height; set => Set(ref height, value); }
         public MsoCTPDockPosition DockPosition { get => dockPosition; set => Set(ref dockPosition, value); }
 
