@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ClientTypes;
-using ControlsLibrary.Interfaces;
 using Microsoft.Office.Interop.Outlook;
 using Outlook2016AddIn;
-using Outlook2016AddIn.Controllers;
 using Outlook2016AddIn.EmailDetails;
 using Outlook2016AddIn.PaneControls;
 using Outlook2016AddIn.Utils;
@@ -36,17 +33,17 @@ namespace Tests.AddIn
 		{
 			fixture.Connected(AddInFixture.Alice);
 			fixture.Connected(AddInFixture.Bob);
-			var mail = Compose("secure send", AddInFixture.Bob, File("report.txt", "quarterly numbers"));
+			var mail = Compose("secure send", AddInFixture.Bob, fixture.File("report.txt", "quarterly numbers"));
 
 			var received = Send(mail, AddInFixture.Bob);
-			Assert.Null(Controller(mail));
+			Assert.Null(fixture.ComposeController(mail));
 			Assert.DoesNotContain("the secret body", received.HTMLBody);
 			Assert.True(received.AttachmentList.Single().IsHidden);
 			var link = new object[] { received, null };
 			Assert.True((bool)AddInType("Helpers.OutlookHelper").GetMethod("GetStealthLink", Members).Invoke(null, link));
 			Assert.Contains((string)(StealthLink)link[1], received.HTMLBody);
 
-			var bob = Client(AddInFixture.Bob);
+			var bob = fixture.Client(AddInFixture.Bob);
 			var structure = Download(bob, (StealthLink)link[1]).XmlDeserialize<List<RdResource>>();
 			Assert.Contains("the secret body", structure.Single(r => r.Type == ResourceTypeEnum.rrteBodyHtml).Base64);
 			Assert.Equal("quarterly numbers", Download(bob, structure.Single(r => r.DisplayText == "report.txt").Link));
@@ -55,7 +52,7 @@ namespace Tests.AddIn
 		[Fact]
 		public void UnprotectedSendLeavesTheMailAsItIs()
 		{
-			var mail = Compose("unprotected send", AddInFixture.Bob, File("plain.txt", "open numbers"));
+			var mail = Compose("unprotected send", AddInFixture.Bob, fixture.File("plain.txt", "open numbers"));
 			Bar(mail).CryptoMode = SecureModeEnum.Unprotected;
 
 			var received = Send(mail, AddInFixture.Bob);
@@ -68,7 +65,7 @@ namespace Tests.AddIn
 		public void AnEmptyFileIsRefusedOnTheAttachmentsTab()
 		{
 			fixture.Connected(AddInFixture.Alice);
-			var mail = Compose("empty file", AddInFixture.Bob, File("empty.txt", ""));
+			var mail = Compose("empty file", AddInFixture.Bob, fixture.File("empty.txt", ""));
 			Assert.Equal("The file is empty.", RefusedSend(mail, EmailDetailsEnum.edeAttachments));
 		}
 
@@ -76,7 +73,7 @@ namespace Tests.AddIn
 		public void ARestrictedFileTypeIsRefusedOnTheAttachmentsTab()
 		{
 			fixture.Connected(AddInFixture.Alice);
-			var mail = Compose("restricted type", AddInFixture.Bob, File("setup.exe", "MZ"));
+			var mail = Compose("restricted type", AddInFixture.Bob, fixture.File("setup.exe", "MZ"));
 			Assert.StartsWith("Files of this type are blocked.", RefusedSend(mail, EmailDetailsEnum.edeAttachments));
 		}
 
@@ -84,7 +81,7 @@ namespace Tests.AddIn
 		public void AnExternalUserWithoutPhoneIsRefusedOnTheExternalUsersTab()
 		{
 			fixture.Connected(AddInFixture.Alice);
-			var mail = Compose("external user", "eve@outside.example.net", File("report.txt", "quarterly numbers"));
+			var mail = Compose("external user", "eve@outside.example.net", fixture.File("report.txt", "quarterly numbers"));
 			Assert.Contains("eve@outside.example.net", RefusedSend(mail, EmailDetailsEnum.edeExternalUsers));
 		}
 
@@ -92,8 +89,8 @@ namespace Tests.AddIn
 		public void ARecallTimeTooEarlyIsRefusedOnTheScheduledRecallTab()
 		{
 			fixture.Connected(AddInFixture.Alice);
-			var mail = Compose("early recall", AddInFixture.Bob, File("report.txt", "quarterly numbers"));
-			var details = (SpEmailDetails)Field(Controller(mail), "emailDetailsPane");
+			var mail = Compose("early recall", AddInFixture.Bob, fixture.File("report.txt", "quarterly numbers"));
+			var details = (SpEmailDetails)Field(fixture.ComposeController(mail), "emailDetailsPane");
 			details.GetType().GetMethod("ShowTab", Members).Invoke(details, new object[] { EmailDetailsEnum.edeScheduledRecall });
 			var schedule = details.Controls.Find("pnlScheduleRecall", true).OfType<StbScheduleRecall>().Single();
 			((RadioButton)Field(schedule, "btnEnabled")).Checked = true;
@@ -110,7 +107,7 @@ namespace Tests.AddIn
 			mail.Subject = subject;
 			mail.HTMLBody = Body;
 			mail.Display();
-			Assert.True(fixture.Pump(() => Controller(mail) != null && Field(Controller(mail), "emailDetailsPane") != null, 10));
+			Assert.True(fixture.Pump(() => fixture.ComposeController(mail) != null && Field(fixture.ComposeController(mail), "emailDetailsPane") != null, 10));
 			mail.Attachments.Add(file);
 			return mail;
 		}
@@ -132,7 +129,7 @@ namespace Tests.AddIn
 		/// </summary>
 		private string RefusedSend(HostMailItem mail, EmailDetailsEnum tab)
 		{
-			var controller = Controller(mail);
+			var controller = fixture.ComposeController(mail);
 			var attachments = mail.AttachmentList.Select(a => a.DisplayName).ToList();
 			mail.Send();
 			Assert.True(fixture.Pump(() => Field(controller, "sendingStage").ToString() == "Undefined", 30));
@@ -147,26 +144,9 @@ namespace Tests.AddIn
 			return text;
 		}
 
-		private string File(string name, string content)
-		{
-			var path = Path.Combine(fixture.Root, Guid.NewGuid().ToString("N"), name);
-			Directory.CreateDirectory(Path.GetDirectoryName(path));
-			System.IO.File.WriteAllText(path, content);
-			return path;
-		}
-
 		private HostAccount Account(string address) => fixture.Session.Application.HostSession.FindAccount(address);
 
-		private EmailComposeController Controller(HostMailItem mail) =>
-			((IEnumerable<EmailComposeController>)typeof(ThisAddIn).GetMethod("GetWrappersList", Members)
-				.MakeGenericMethod(typeof(EmailComposeController)).Invoke(fixture.AddIn, null))
-				.FirstOrDefault(c => Field(c, "mailItem") == mail);
-
-		private ScComposingSecurityBar Bar(HostMailItem mail) => (ScComposingSecurityBar)Field(Controller(mail), "securityBar");
-
-		private IRdClient Client(string login) =>
-			((IDictionary<ClientKey, KeyValuePair<IAccountInfo, IRdClient>>)typeof(ThisAddIn).GetProperty("Clients", Members).GetValue(fixture.AddIn))
-				.Values.Single(c => c.Key.Account == (EmailAddress)login).Value;
+		private ScComposingSecurityBar Bar(HostMailItem mail) => (ScComposingSecurityBar)Field(fixture.ComposeController(mail), "securityBar");
 
 		/// <summary>The content behind the link, as the addressee downloads it from alice's mail.</summary>
 		private string Download(IRdClient client, StealthLink link)
