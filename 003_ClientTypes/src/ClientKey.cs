@@ -13,9 +13,10 @@ namespace ClientTypes
 
 	/// <summary>
 	/// Value form of a client key, for dictionaries. The account compares without case, and a
-	/// null service id equals an empty one. It equals any IClientKey with the same pair.
+	/// null service id equals an empty one. It equals any IClientKey with the same pair, and sorts
+	/// as ClientKeyExt.CompareTo orders (CommonExtensions.CalcHashCode sorts the clients' keys).
 	/// </summary>
-	public struct ClientKey : IClientKey, IEquatable<ClientKey>
+	public struct ClientKey : IClientKey, IEquatable<ClientKey>, IComparable
 	{
 		public ClientKey(EmailAddress account, string serviceId)
 		{
@@ -44,6 +45,11 @@ namespace ClientTypes
 		public override string ToString()
 		{
 			return $"{Account}:{ServiceId}";
+		}
+
+		public int CompareTo(object obj)
+		{
+			return ClientKeyExt.CompareTo(this, obj);
 		}
 	}
 

@@ -1957,22 +1957,22 @@ namespace Outlook2016AddIn
         private void OpenSupportPage()
         {
             var url = Properties.Resources.Web_Support;
-            Process.Start(url);
             Logger.Debug($"Open_Support('{url}')");
+            Process.Start(url);
         }
 
         internal void OpenUpdatePage(AppVersion version)
         {
             var url = version.IsEmpty ? "Web_Update".GetResource() : "Web_UpdateForVersion".GetResource(version);
-            Process.Start(url);
             Logger.Debug($"Open_Update('{url}')");
+            Process.Start(url);
         }
 
         private void OpenHelpPage()
         {
             var url = Properties.Resources.Web_Help;
-            Process.Start(url);
             Logger.Debug($"Open_Help('{url}')");
+            Process.Start(url);
         }
 
         private void ComposingSecureBarClick(object window, bool visible)
@@ -2356,6 +2356,7 @@ namespace Outlook2016AddIn
                 if (Clients.TryGetValue(key.GetKey(), out var oldClient))
                 {
                     DetachRdClient(oldClient);
+                    PaneManager.SearchTaskPane<SpAccounts>()?.RemoveAccountBox(oldClient.Key);
                     StateChangedUpdatables(oldClient.Key);
                 }
             }

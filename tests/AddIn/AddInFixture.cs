@@ -63,6 +63,11 @@ namespace Tests.AddIn
 			var getAccount = typeof(ThisAddIn).GetMethod("GetAccount", flags, null, new[] { typeof(EmailAddress), typeof(bool), typeof(bool) }, null);
 			if (getAccount.Invoke(addIn, new object[] { (EmailAddress)login, true, true }) is IAccountInfo connected)
 				return connected;
+			// As RegisterAndAddAccount: a client the add-in holds for the account (disconnected, or made by a refresh) goes first.
+			var clients = (System.Collections.Generic.IDictionary<ClientKey, System.Collections.Generic.KeyValuePair<IAccountInfo, IRdClient>>)
+				typeof(ThisAddIn).GetProperty("Clients", flags).GetValue(addIn);
+			if (clients.TryGetValue(new ClientKey((EmailAddress)login, "example"), out var held))
+				typeof(ThisAddIn).GetMethod("DetachRdClient", flags).Invoke(addIn, new object[] { held });
 
 			var asm = typeof(ThisAddIn).Assembly;
 			var registrationType = asm.GetType("Outlook2016AddIn.Interfaces.IRegistration");

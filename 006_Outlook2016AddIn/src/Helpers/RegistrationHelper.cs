@@ -687,7 +687,12 @@ namespace Outlook2016AddIn.Helpers
         /// </summary>
         private void OperationResult(IResult result)
         {
-            MessageHelper.TryParseError(result, out clientOperationResult, out bool accessDied);
+            if (!MessageHelper.TryParseError(result, out clientOperationResult, out bool accessDied))
+            {
+                // A success carries the service's required and recommended versions, which
+                // WithdrawClientValue reads from here.
+                clientOperationResult = result;
+            }
 
             registerStartedEvent?.Set(); 
             loginStartedEvent?.Set();

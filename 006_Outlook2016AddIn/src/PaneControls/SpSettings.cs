@@ -337,8 +337,8 @@ namespace Outlook2016AddIn.PaneControls
             // width of 400 gives 392, and a width of 120 gives 150.
             int panelWidth = ClientSize.Width - 8;
             this.tlpControlsPanel.Width = panelWidth > 150 ? panelWidth : 150;
-            var cbx = this.cbxLocalization;
-            // The table height ends 8 px below the bottom of the localization combo.
+            var cbx = this.chkCrashReportSendAuto;
+            // The table height ends 8 px below the bottom of its last row, the crash-report switch.
             this.tlpControlsPanel.Height = cbx.Top + cbx.Height + 8;
         }
 

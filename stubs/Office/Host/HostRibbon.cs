@@ -51,8 +51,6 @@ namespace OutlookHost
         }
 
         internal void Invalidate(RibbonModel model) => Invalidated?.Invoke(model);
-
-        internal IEnumerable<RibbonModel> ModelsOf(RibbonUI ui) => Models.Values.Where(m => m.UI == ui).ToList();
     }
 
     internal sealed class RibbonUI : IRibbonUI
@@ -73,9 +71,13 @@ namespace OutlookHost
         public void InvalidateControl(string ControlID) => Mark(c => !c.IsMso && c.Id == ControlID);
         public void InvalidateControlMso(string ControlID) => Mark(c => c.IsMso && c.Id == ControlID);
 
+        /// <summary>
+        /// The add-in keeps the IRibbonUI of its last onLoad and invalidates every ribbon's controls through it,
+        /// as through Office's one IRibbonUI of the add-in: the controls of all windows are marked.
+        /// </summary>
         private void Mark(Func<RibbonItem, bool> which)
         {
-            foreach (var model in host.ModelsOf(this))
+            foreach (var model in host.Models.Values.ToList())
             {
                 foreach (var item in model.AllItems.Where(which))
                     item.IsDirty = true;
