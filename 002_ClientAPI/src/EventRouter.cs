@@ -204,9 +204,31 @@ namespace ClientAPI
     {
         protected readonly RdClientImpl client;
 
+        /// <summary>
+        /// The waiting state (code, password, new password) the user was last asked about, until he answers.
+        /// </summary>
+        private eClientState? askedState;
+
         protected ClientEventRouter(RdClientImpl client) : base(client)
         {
             this.client = client;
+        }
+
+        /// <summary>
+        /// True for the update of a waiting state already asked about: the state read when a result arrives
+        /// reaches the machine again as its own update, and the user is not asked twice.
+        /// </summary>
+        protected bool IsAsked(eClientState state)
+        {
+            if (state == askedState)
+            {
+                return true;
+            }
+            if (state == eClientState.WAIT_APPROVE_CODE || state == eClientState.WAIT_AUTH_CHECK || state == eClientState.WAIT_AUTH_SET)
+            {
+                askedState = state;
+            }
+            return false;
         }
 
         /// <summary>
@@ -220,9 +242,14 @@ namespace ClientAPI
                 return null;
             }
             pending(true);
+            askedState = null;
             SetResult(RequestId.CreateResult());
             var started = StartMethod(method, value.Value);
-            pending(!started.IsError());
+            // Only a refused start clears it: the step's result may already have been dispatched on the UI thread.
+            if (started.IsError())
+            {
+                pending(false);
+            }
             return started;
         }
 

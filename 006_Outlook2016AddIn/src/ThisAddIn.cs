@@ -2570,7 +2570,7 @@ namespace Outlook2016AddIn
                 PaneManager.ClosePane(detailsIndex);
 
                 // A fresh info built from the detached entry is sent to listeners.
-                info = oldClient.GetAccountInfo(default(ClientStateEnum), null);
+                info = Clients[key].GetAccountInfo(default(ClientStateEnum), null);
                 StateChangedUpdatables(info);
             }
         }

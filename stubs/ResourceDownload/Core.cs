@@ -301,15 +301,16 @@ namespace ResourceDownload
 			return id;
 		}
 
+		/// <summary>
+		/// A logout passes through LOGGING_OUT even from READY_TO_ENTER: the add-in's reset pane logs a disconnected
+		/// client out and waits for that state before it starts the restore.
+		/// </summary>
 		internal int Logout()
 		{
 			Start("E_REQUEST_START_RESULT_LOGOUT", true, out var id);
 			changing = false;
-			if (State != "READY_TO_ENTER")
-			{
-				SetState("LOGGING_OUT");
-				SetState("READY_TO_ENTER");
-			}
+			SetState("LOGGING_OUT");
+			SetState("READY_TO_ENTER");
 			return id;
 		}
 
@@ -366,13 +367,15 @@ namespace ResourceDownload
 			{
 				Service.SetPassword(Account, passwordPlain, core.MachineName);
 			}
-			Push(new iEvent { Type = "E_RESULT_AUTH_SET", Result = result });
 			changing = false;
+			// A client that enters is ENTERED before the result arrives (the add-in's reset pane closes the
+			// connect pane on the result, which logs out a client it still sees connecting).
 			if (entering && result == "SUCCESS")
 			{
 				Enter();
 			}
-			else if (entering)
+			Push(new iEvent { Type = "E_RESULT_AUTH_SET", Result = result });
+			if (entering && result != "SUCCESS")
 			{
 				SetState("WAIT_AUTH_SET");
 			}

@@ -28,6 +28,8 @@ namespace ClientAPI.StatusMachines
 				isStatusWait = true;
 				return;
 			}
+			if (IsAsked(clientState))
+				return;
 			IResult prev = Result.IsError() ? Result : null;
 			switch (clientState)
 			{

@@ -27,6 +27,10 @@ namespace ClientAPI.StatusMachines
                 isStatusWaiting = true;
                 return;
             }
+            if (IsAsked(state))
+            {
+                return;
+            }
             switch (state)
             {
                 case eClientState.WAIT_AUTH_CHECK:

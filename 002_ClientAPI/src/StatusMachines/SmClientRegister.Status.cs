@@ -29,6 +29,10 @@ namespace ClientAPI.StatusMachines
                 isStatusWaiting = true;
                 return;
             }
+            if (IsAsked(state))
+            {
+                return;
+            }
             var prev = Result.IsError() ? Result : null;
             switch (state)
             {

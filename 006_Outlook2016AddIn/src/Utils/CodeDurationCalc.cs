@@ -31,10 +31,14 @@ namespace Outlook2016AddIn.Utils
         internal static IDisposable CreateOperationCalc([CallerMemberName] string name = null)
         {
             OperationsStatistic newCalc = null;
-            if (!operationsStatistics.ContainsKey(name))
-                operationsStatistics.Add(name, new OperationsStatistic() { Parent = parentKey });
+            // Called from the UI thread and from the client manager's start on a pool thread at once.
+            lock (operationsStatistics)
+            {
+                if (!operationsStatistics.ContainsKey(name))
+                    operationsStatistics.Add(name, new OperationsStatistic() { Parent = parentKey });
 
-            newCalc = operationsStatistics[name];
+                newCalc = operationsStatistics[name];
+            }
 
             OperationsStatistic parent = null;
             if (parentKey != null)
