@@ -156,24 +156,11 @@ namespace OutlookHost
                         item.Attachments.Add(file);
         }
 
-        /// <summary>The user closes the window: an unsaved draft asks whether to save; the item's Close handlers may keep it open.</summary>
+        /// <summary>The user closes the window: the item's Close handlers may keep it open, then an unsaved draft asks whether to save.</summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
             if (item.Inspector == inspector)
-            {
-                var mode = OlInspectorClose.olDiscard;
-                if (!item.Sent && !item.Saved)
-                {
-                    var answer = MessageBox.Show(this, "Do you want to save changes?", "Outlook", MessageBoxButtons.YesNoCancel);
-                    if (answer == DialogResult.Cancel)
-                    {
-                        e.Cancel = true;
-                        return;
-                    }
-                    mode = answer == DialogResult.Yes ? OlInspectorClose.olSave : OlInspectorClose.olDiscard;
-                }
-                e.Cancel = !inspector.TryClose(mode);
-            }
+                e.Cancel = !inspector.TryClose(OlInspectorClose.olPromptForSave);
             base.OnFormClosing(e);
         }
 

@@ -28,6 +28,7 @@ namespace OutlookHost
         private OlBodyFormat bodyFormat = OlBodyFormat.olFormatHTML;
         private HostAccount sendUsingAccount;
         private string unsavedDir;
+        private bool closing;
         private ItemEvents_10_SendEventHandler onSend;
         private ItemEvents_10_CloseEventHandler onClose;
         private ItemEvents_10_ReplyEventHandler onReply;
@@ -129,11 +130,24 @@ namespace OutlookHost
         internal void RaiseAttachmentAdded(HostAttachment attachment) => AttachmentAdd?.Invoke(attachment);
         internal void RaiseAttachmentRemoved(HostAttachment attachment) => AttachmentRemove?.Invoke(attachment);
 
-        /// <summary>Raised by the inspector when it closes; true when a handler cancelled the close.</summary>
+        /// <summary>
+        /// Raised by the inspector when it closes; true when a handler cancelled the close. A handler that closes the item itself
+        /// closes it without raising Close again.
+        /// </summary>
         internal bool RaiseClose()
         {
+            if (closing)
+                return false;
             var cancel = false;
-            onClose?.Invoke(ref cancel);
+            closing = true;
+            try
+            {
+                onClose?.Invoke(ref cancel);
+            }
+            finally
+            {
+                closing = false;
+            }
             return cancel;
         }
 

@@ -116,11 +116,23 @@ namespace OutlookHost
 
         internal void RaiseActivate() => Activated?.Invoke();
 
-        /// <summary>Closes unless the item's Close handlers cancel; olSave saves the item first. False when cancelled.</summary>
+        /// <summary>
+        /// Closes unless the item's Close handlers cancel (or have closed it themselves); olSave saves the item first, olPromptForSave
+        /// then asks about an unsaved draft, as Outlook does after the Close event. False when cancelled.
+        /// </summary>
         public bool TryClose(OlInspectorClose saveMode)
         {
             if (Item.RaiseClose())
                 return false;
+            if (Item.Inspector != this)
+                return true;
+            if (saveMode == OlInspectorClose.olPromptForSave && !Item.Sent && !Item.Saved)
+            {
+                var answer = System.Windows.Forms.MessageBox.Show("Do you want to save changes?", "Outlook", System.Windows.Forms.MessageBoxButtons.YesNoCancel);
+                if (answer == System.Windows.Forms.DialogResult.Cancel)
+                    return false;
+                saveMode = answer == System.Windows.Forms.DialogResult.Yes ? OlInspectorClose.olSave : OlInspectorClose.olDiscard;
+            }
             if (saveMode == OlInspectorClose.olSave && !Item.Sent)
                 Item.Save();
             CloseWindow();
