@@ -883,7 +883,8 @@ namespace Outlook2016AddIn.PaneControls
                 return;
             }
 
-            if (this.currentTabValue == newTabValue)
+            // The tab is kept only while its panel is shown: after ClearTabs the same tab is shown anew.
+            if (this.currentTabValue == newTabValue && this.currentPanel != null)
             {
                 return;
             }
