@@ -39,12 +39,14 @@ namespace Tests.AddIn
 			Assert.Null(fixture.ComposeController(mail));
 			Assert.DoesNotContain("the secret body", received.HTMLBody);
 			Assert.True(received.AttachmentList.Single().IsHidden);
-			var link = new object[] { received, null };
-			Assert.True((bool)AddInType("Helpers.OutlookHelper").GetMethod("GetStealthLink", Members).Invoke(null, link));
-			Assert.Contains((string)(StealthLink)link[1], received.HTMLBody);
+			var found = new object[] { received, null };
+			Assert.True((bool)AddInType("Helpers.OutlookHelper").GetMethod("GetStealthLink", Members).Invoke(null, found));
+			var link = (StealthLink)found[1];
+			Assert.Contains((string)link, received.HTMLBody);
+			Assert.Contains(Account(AddInFixture.Alice).GetFolder(OlDefaultFolders.olFolderSentMail).Items.Cast<HostMailItem>(), m => m.HTMLBody.Contains(link));
 
 			var bob = fixture.Client(AddInFixture.Bob);
-			var structure = Download(bob, (StealthLink)link[1]).XmlDeserialize<List<RdResource>>();
+			var structure = Download(bob, link).XmlDeserialize<List<RdResource>>();
 			Assert.Contains("the secret body", structure.Single(r => r.Type == ResourceTypeEnum.rrteBodyHtml).Base64);
 			Assert.Equal("quarterly numbers", Download(bob, structure.Single(r => r.DisplayText == "report.txt").Link));
 		}
@@ -59,6 +61,16 @@ namespace Tests.AddIn
 			Assert.Contains("the secret body", received.HTMLBody);
 			Assert.Equal("open numbers", System.IO.File.ReadAllText(received.AttachmentList.Single(a => !a.IsHidden).PathName));
 			Assert.DoesNotContain(received.Properties.Values.Keys, k => k.EndsWith("X-Stealth-Link"));
+		}
+
+		[Fact]
+		public void ASecuredDraftIsNotSaved()
+		{
+			var mail = Compose("secured draft", AddInFixture.Bob, fixture.File("report.txt", "quarterly numbers"));
+			mail.Save();
+			Assert.DoesNotContain(Account(AddInFixture.Alice).GetFolder(OlDefaultFolders.olFolderDrafts).Items.Cast<HostMailItem>(), m => m.Subject == mail.Subject);
+			Assert.Equal("A secured message is not saved as a draft.", Bar(mail).Controls.Find("txtInfo", true)[0].Text);
+			Discard(mail);
 		}
 
 		[Fact]
@@ -139,9 +151,15 @@ namespace Tests.AddIn
 			Assert.Equal(SecureModeEnum.Secured, Bar(mail).CryptoMode);
 			Assert.False(mail.Sent);
 			var text = Bar(mail).Controls.Find("txtInfo", true)[0].Text;
+			Discard(mail);
+			return text;
+		}
+
+		/// <summary>The composed mail's window closed without the questions a secured draft asks.</summary>
+		private void Discard(HostMailItem mail)
+		{
 			Bar(mail).CryptoMode = SecureModeEnum.Unprotected;
 			mail.Close(OlInspectorClose.olDiscard);
-			return text;
 		}
 
 		private HostAccount Account(string address) => fixture.Session.Application.HostSession.FindAccount(address);

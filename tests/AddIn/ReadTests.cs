@@ -46,22 +46,27 @@ namespace Tests.AddIn
 		public void AReplyFromTheViewerCarriesTheOriginalContent()
 		{
 			fixture.Connected(AddInFixture.Bob);
-			var received = fixture.SecureMail(AddInFixture.Bob, "reply to me", Body);
-			var region = ReadingPane(received);
-			var viewer = Field(region, "mailViewer");
-			Assert.True(fixture.Pump(() => Field(viewer, "bodyHtmlText") != null));
-
-			var header = Field(viewer, "mailHeader");
-			header.GetType().GetMethod("btnReply_Click", Members).Invoke(header, new object[] { null, EventArgs.Empty });
-			var reply = (HostMailItem)fixture.Session.Application.HostInspectors.Cast<Inspector>().Last().CurrentItem;
+			var region = ReadingPane(fixture.SecureMail(AddInFixture.Bob, "reply to me", Body));
+			var reply = Respond(region, "btnReply_Click");
 			Assert.Equal("RE: reply to me", reply.Subject);
-			Assert.True(fixture.Pump(() => reply.HTMLBody.Contains("<p>the secret body</p>")
-				&& ((ScComposingSecurityBar)Field(fixture.ComposeController(reply), "securityBar")).CryptoMode == SecureModeEnum.Secured));
+			Assert.Equal(AddInFixture.Alice, reply.To);
+			Assert.Contains("<p>the secret body</p>", reply.HTMLBody);
 			Close(region);
+			Delivered(reply, AddInFixture.Alice);
+		}
 
-			reply.Send();
-			var inbox = fixture.Session.Application.HostSession.FindAccount(AddInFixture.Alice).Inbox;
-			Assert.True(fixture.Pump(() => inbox.Items.Any(m => m.Subject == reply.Subject)));
+		/// <summary>A forward gets the original's attachments again, in place of those of the mail that stands for it.</summary>
+		[Fact]
+		public void AForwardCarriesTheOriginalAttachments()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var region = ReadingPane(fixture.SecureMail(AddInFixture.Bob, "forward me", Body, fixture.File("report.txt", "quarterly numbers"), fixture.File("notes.txt", "notes")));
+			var forward = Respond(region, "btnForward_Click");
+			Assert.Contains("<p>the secret body</p>", forward.HTMLBody);
+			Assert.Equal(new[] { "quarterly numbers", "notes" }, forward.AttachmentList.Where(a => !a.IsHidden).Select(a => System.IO.File.ReadAllText(a.PathName)));
+			Close(region);
+			forward.To = AddInFixture.Alice;
+			Delivered(forward, AddInFixture.Alice);
 		}
 
 		/// <summary>A copy of a secure mail to carol that reached bob: the service refuses him the content.</summary>
@@ -88,6 +93,28 @@ namespace Tests.AddIn
 			explorer.CurrentFolder = item.Folder;
 			explorer.Select(new[] { item });
 			return fixture.Session.Application.FormRegions.Show(item, explorer).Single();
+		}
+
+		/// <summary>
+		/// The viewer's header button, once the content is shown: the new mail in its compose inspector, once its controller
+		/// has spliced the original in and turned Secured.
+		/// </summary>
+		private HostMailItem Respond(FormRegionBase region, string button)
+		{
+			var viewer = Field(region, "mailViewer");
+			Assert.True(fixture.Pump(() => Field(viewer, "bodyHtmlText") != null && !Equals(Field(viewer, "isAttachmentChanged"), true)));
+			var header = Field(viewer, "mailHeader");
+			header.GetType().GetMethod(button, Members).Invoke(header, new object[] { null, EventArgs.Empty });
+			var response = ((HostInspector)fixture.Session.Application.HostInspectors.LastOrDefault()).Item;
+			Assert.True(fixture.Pump(() => ((ScComposingSecurityBar)Field(fixture.ComposeController(response), "securityBar")).CryptoMode == SecureModeEnum.Secured));
+			return response;
+		}
+
+		private void Delivered(HostMailItem mail, string to)
+		{
+			mail.Send();
+			var inbox = fixture.Session.Application.HostSession.FindAccount(to).Inbox;
+			Assert.True(fixture.Pump(() => inbox.Items.Any(m => m.Subject == mail.Subject)));
 		}
 
 		private void Close(FormRegionBase region) => fixture.Session.Application.FormRegions.Close(new[] { region });

@@ -14,11 +14,13 @@ namespace Outlook2016AddIn.Controllers
         {
             this.mailItem = mailItem;
             mailProxy = new ComposingSecureMailItemProxy(mailItem);
+            ((ItemEvents_10_Event)mailItem).Send += MailItem_Send;
+            ((ItemEvents_10_Event)mailItem).Close += MailItem_Close;
         }
 
         /// <summary>
-        /// Runs once until DetachEmailHandlers; Send and Close are reached through the events interface, since the item
-        /// also has methods of those names.
+        /// Runs once until DetachEmailHandlers. Send and Close stay attached from Init to ReleaseMailItem, since both have
+        /// an Unprotected branch; they are reached through the events interface, as the item also has methods of those names.
         /// </summary>
         private void AttachEmailHandlers()
         {
@@ -32,8 +34,6 @@ namespace Outlook2016AddIn.Controllers
             mailItem.Write += MailItem_Write;
             mailItem.AfterWrite += MailItem_AfterWrite;
             mailItem.PropertyChange += MailItem_PropertyChange;
-            ((ItemEvents_10_Event)mailItem).Send += MailItem_Send;
-            ((ItemEvents_10_Event)mailItem).Close += MailItem_Close;
             isHandlersAttached = true;
         }
 
@@ -49,8 +49,6 @@ namespace Outlook2016AddIn.Controllers
             mailItem.Write -= MailItem_Write;
             mailItem.AfterWrite -= MailItem_AfterWrite;
             mailItem.PropertyChange -= MailItem_PropertyChange;
-            ((ItemEvents_10_Event)mailItem).Send -= MailItem_Send;
-            ((ItemEvents_10_Event)mailItem).Close -= MailItem_Close;
             isHandlersAttached = false;
         }
 
@@ -58,6 +56,11 @@ namespace Outlook2016AddIn.Controllers
         {
             (mailProxy as System.IDisposable)?.Dispose();
             mailProxy = null;
+            if (mailItem != null)
+            {
+                ((ItemEvents_10_Event)mailItem).Send -= MailItem_Send;
+                ((ItemEvents_10_Event)mailItem).Close -= MailItem_Close;
+            }
             mailItem?.ReleaseComObject(Logger);
             mailItem = null;
         }

@@ -277,8 +277,10 @@ namespace Outlook2016AddIn.EmailDetails
 		}
 		protected override void     OnVisibleChanged(EventArgs e)
 		{
+			// Deferred on a child's handle: a control holds one pending deferred action, and the bar's own one may be
+			// the controller's switch from Decrypting to Secured, which a window being shown must not cancel.
 			if (Visible)
-				this.DeferredInvoke(() =>
+				pnlActions.DeferredInvoke(() =>
 					{
 						applyResizeRequested = true;
 						ApplyResize(true);

@@ -228,6 +228,14 @@ namespace Outlook2016AddIn.Helpers
         }
 
         /// <summary>
+        /// The text a resource read from the attachment has: a hidden one's content id, else its display name.
+        /// </summary>
+        internal static string GetDisplayText(this Attachment attachment)
+        {
+            return CheckHidden(attachment) ? GetContentId(attachment) ?? attachment.DisplayName : attachment.DisplayName;
+        }
+
+        /// <summary>
         /// The size of the attachment's file when it can be read, else the size Outlook reports.
         /// </summary>
         internal static decimal GetSize(this Attachment attachment, string path)
@@ -317,7 +325,7 @@ namespace Outlook2016AddIn.Helpers
                 Version = ThisAddIn.Version,
                 AppType = AppTypeEnum.Outlook,
                 Type = hidden ? ResourceTypeEnum.rrteHiddenContent : ResourceTypeEnum.rrteAttachmentValue,
-                DisplayText = hidden ? GetContentId(attachment) ?? attachment.DisplayName : attachment.DisplayName,
+                DisplayText = attachment.GetDisplayText(),
                 FileName = path,
                 Content = content,
                 Size = content.Length

@@ -243,11 +243,19 @@ namespace Outlook2016AddIn.MailItemProxies
         {
             try
             {
-                // The dictionary is tried first; only an index not found there is passed to
-                // Outlook, whose collection takes a one-based index.
+                // The dictionary is tried first; otherwise the mail's attachment of the resource goes, the last one that
+                // carries its text: the resource's index counts the original mail's attachments, not this mail's.
                 if (!bigAttachments.Remove(resource.Index))
                 {
-                    mailItem.Attachments.Remove(resource.Index);
+                    var attachments = mailItem.Attachments;
+                    for (var index = attachments.Count; index > 0; index--)
+                    {
+                        if (attachments[index].GetDisplayText() == resource.DisplayText)
+                        {
+                            attachments.Remove(index);
+                            break;
+                        }
+                    }
                 }
             }
             catch (Exception)

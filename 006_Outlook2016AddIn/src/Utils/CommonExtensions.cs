@@ -259,7 +259,7 @@ namespace Outlook2016AddIn.Utils
                 case DownloadStateEnum.Downloading:
                     return MessageHelper.GetResource("CmeDownloading", "", processing.Rate * 100F);
                 case DownloadStateEnum.Extracting:
-                    return MessageHelper.GetResource("CmeDecrypting");
+                    return MessageHelper.GetResource("CmeDecrypting", "");
                 case DownloadStateEnum.Attachments:
                     return MessageHelper.GetResource("CmeDownloadAttachments", (float.IsNaN(processing.Rate) ? 0F : processing.Rate) * 100F);
             }
