@@ -76,11 +76,7 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_AccountComponentNotValid => ResourceManager.GetString("Err_AccountComponentNotValid", resourceCulture);
         internal static string Err_AccountProviderError_1 => ResourceManager.GetString("Err_AccountProviderError_1", resourceCulture);
         internal static string Err_azr_InvalidUserState_1 => ResourceManager.GetString("Err_azr_InvalidUserState_1", resourceCulture);
-        internal static string Err_BruteforceBlock_1 => ResourceManager.GetString("Err_BruteforceBlock_1", resourceCulture);
         internal static string Err_CONNECT_FAIL => ResourceManager.GetString("Err_CONNECT_FAIL", resourceCulture);
-        internal static string Err_cseOTPCodeGenerate => ResourceManager.GetString("Err_cseOTPCodeGenerate", resourceCulture);
-        internal static string Err_cseOTPCodeInvalid => ResourceManager.GetString("Err_cseOTPCodeInvalid", resourceCulture);
-        internal static string Err_cseOTPCodeTooManyTries => ResourceManager.GetString("Err_cseOTPCodeTooManyTries", resourceCulture);
         internal static string Err_Destroyed => ResourceManager.GetString("Err_Destroyed", resourceCulture);
         internal static string Err_EmailHasIncorrectAccount => ResourceManager.GetString("Err_EmailHasIncorrectAccount", resourceCulture);
         internal static string Err_EmailIsInvalid => ResourceManager.GetString("Err_EmailIsInvalid", resourceCulture);
@@ -151,9 +147,6 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_RegStageRegisterAccount_EmptyPassword => ResourceManager.GetString("Err_RegStageRegisterAccount_EmptyPassword", resourceCulture);
         internal static string Err_reMissingData => ResourceManager.GetString("Err_reMissingData", resourceCulture);
         internal static string Err_rerSizeTooLarge_1 => ResourceManager.GetString("Err_rerSizeTooLarge_1", resourceCulture);
-        internal static string Err_S_ApproveCodeRestoreRetriesExceeded => ResourceManager.GetString("Err_S_ApproveCodeRestoreRetriesExceeded", resourceCulture);
-        internal static string Err_S_ApproveCodeRetriesExceeded => ResourceManager.GetString("Err_S_ApproveCodeRetriesExceeded", resourceCulture);
-        internal static string Err_S_CodeOrPasswordSetFailed => ResourceManager.GetString("Err_S_CodeOrPasswordSetFailed", resourceCulture);
         internal static string Err_ServiceBlockedAccount => ResourceManager.GetString("Err_ServiceBlockedAccount", resourceCulture);
         internal static string Err_ServiceIdCantVerifyEmail => ResourceManager.GetString("Err_ServiceIdCantVerifyEmail", resourceCulture);
         internal static string Err_ServiceIdMustNotEmpty => ResourceManager.GetString("Err_ServiceIdMustNotEmpty", resourceCulture);
