@@ -102,6 +102,16 @@ namespace OutlookHost
         private static int Main(string[] args)
         {
             System.Windows.Forms.Application.EnableVisualStyles();
+            // A handler that throws does not end Outlook: WinForms reports the exception in its dialog and goes on unless
+            // Abort (Quit) is chosen, as in an interactive session, which Mono under X11 is not (it would print and exit).
+            System.Windows.Forms.Application.SetUnhandledExceptionMode(UnhandledExceptionMode.CatchException);
+            System.Windows.Forms.Application.ThreadException += (sender, e) =>
+            {
+                Console.Error.WriteLine(e.Exception);
+                using (var dialog = new ThreadExceptionDialog(e.Exception))
+                    if (dialog.ShowDialog() == DialogResult.Abort)
+                        System.Windows.Forms.Application.Exit();
+            };
             HostSession session;
             try
             {

@@ -68,14 +68,17 @@ namespace Tests.AddIn
 			}
 		}
 
-		/// <summary>Job 13: About shows the version and the links; Support and Help hand their addresses to the system.</summary>
+		/// <summary>Job 13: About shows the version and the links; a link, Support and Help hand their addresses to the system.</summary>
 		[Fact]
 		public void AboutShowsTheVersionAndSupportAndHelpOpenTheirAddresses()
 		{
-			var text = ((RichTextBox)Field(Pane<SpAbout>("btnAbout"), "txtAbout")).Text;
+			var about = (RichTextBox)Field(Pane<SpAbout>("btnAbout"), "txtAbout");
+			var text = about.Text;
 			Assert.Contains("Version " + typeof(ThisAddIn).GetProperty("Version", Members).GetValue(null), text);
 			Assert.Contains("https://example.com/outlook2016addin/support", text);
 
+			// Mono's Process.Start refuses the address (the host reports that and goes on).
+			Assert.ThrowsAny<System.Exception>(() => typeof(RichTextBox).GetMethod("OnLinkClicked", Members).Invoke(about, new object[] { new LinkClickedEventArgs("https://example.com/outlook2016addin/feedback") }));
 			Button("btnSupport").Click();
 			Button("btnHelp").Click();
 			var log = string.Concat(Directory.GetFiles(Path.Combine(fixture.Root, "data", "Outlook2016AddIn", "log"), "20*.log").Select(f =>
@@ -85,6 +88,7 @@ namespace Tests.AddIn
 			}));
 			Assert.Contains("Open_Support('https://example.com/outlook2016addin/support')", log);
 			Assert.Contains("Open_Help('https://example.com/outlook2016addin/help')", log);
+			Assert.Contains("Open_Link('https://example.com/outlook2016addin/feedback')", log);
 		}
 
 		/// <summary>Job 14: the filter toggles show only secured mail, and their pressed state follows the folder's view.</summary>

@@ -12,6 +12,8 @@ namespace Outlook2016AddIn.PaneControls
     /// </summary>
     public class SpAbout : SpBasePane
     {
+        private static ClientTypes.ILogger logger;
+        private static ClientTypes.ILogger Logger => logger ?? (logger = new LoggerWrap(NLog.LogManager.GetLogger(nameof(SpAbout))));
         private readonly ClientTypes.AppVersion currVersion;
 
         private IContainer components;
@@ -58,6 +60,7 @@ namespace Outlook2016AddIn.PaneControls
 
         private void txtAbout_LinkClicked(object sender, LinkClickedEventArgs e)
         {
+            Logger.Debug($"Open_Link('{e.LinkText}')");
             System.Diagnostics.Process.Start(e.LinkText);
         }
 
