@@ -293,7 +293,7 @@ namespace ClientAPI {
             { "FAIL_BY_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
             { "FAIL_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
             { "FAIL_BY_SERVICE_RESOURCE_NOT_FOUND", ResultsEnum.Err_ResourceNotFound },
-            { "FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER", ResultsEnum.Err_ResourceNotFound },
+            { "FAIL_BY_SERVICE_RESOURCE_RECALLED_BY_OWNER", ResultsEnum.Err_Recalled },
             { "FAIL_BY_SERVICE_RESOURCE_LOST", ResultsEnum.Err_ResourceNotFound },
         };
 

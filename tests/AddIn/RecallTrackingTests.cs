@@ -71,7 +71,7 @@ namespace Tests.AddIn
 		}
 
 		[Fact]
-		public void AScheduledRecallShowsOnTheSendersViewAndFiresAtItsTime()
+		public void AScheduledRecallShowsOnTheSendersViewAndFiresAtItsTimeAndALaterOpenShowsTheRecall()
 		{
 			var received = Send("scheduled mail");
 			var link = Link(received);
@@ -87,6 +87,12 @@ namespace Tests.AddIn
 
 			Assert.True(fixture.Pump(() => Download(received).IsError(), 20));
 			Close(sender, null);
+			// bob opens it only now: the service's refusal reads as the recall.
+			received.Display();
+			var recipient = fixture.Session.Application.FormRegions.Show(received, received.Inspector);
+			var bar = ((Control)Field(recipient.Single(), "securityBar")).Controls.Find("txtDescription", true)[0];
+			Assert.True(fixture.Pump(() => bar.Text == "The secured content was recalled.", 20), bar.Text);
+			Close(recipient, received);
 		}
 
 		/// <summary>A secure mail from alice to bob with one attachment; the copy in bob's Inbox.</summary>

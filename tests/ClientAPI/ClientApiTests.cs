@@ -161,12 +161,12 @@ namespace Tests.ClientAPI
 				var recalled = f.Run<DateTime>(done => alice.StartRecall(now, done));
 				Assert.False(recalled.IsError(), recalled?.ToString());
 				f.WaitFor(() => destroyed.Contains(now));
-				Assert.Equal("Err_ResourceNotFound", f.Download(bob, now, "alice@example.com").ErrorCode);
+				Assert.Equal("Err_Recalled", f.Download(bob, now, "alice@example.com").ErrorCode);
 
 				Assert.False(f.Run(done => alice.StartRecall(later, DateTime.Now.AddMilliseconds(300), done)).IsError());
 				Assert.False(f.Download(bob, later, "alice@example.com").IsError());
 				f.WaitFor(() => destroyed.Contains(later));
-				Assert.Equal("Err_ResourceNotFound", f.Download(bob, later, "alice@example.com").ErrorCode);
+				Assert.Equal("Err_Recalled", f.Download(bob, later, "alice@example.com").ErrorCode);
 			}
 		}
 
