@@ -57,6 +57,16 @@ namespace Tests.ControlsLibrary
 		}
 
 		[Fact]
+		public void AFileThatNoPreviewerShowsEndsInNoPreviewAvailable()
+		{
+			using (var box = new ScPreviewBox())
+			{
+				Assert.False(box.Preview(new byte[] { 65 }, ".txt"));
+				Assert.Equal(nameof(box.MsgPreviewNoAvailable), box.ErrorState);
+			}
+		}
+
+		[Fact]
 		public void PastedPhoneNumberIsCleanedAndPicksItsCountry()
 		{
 			using (var box = new ScPhoneNumberBox())

@@ -439,6 +439,8 @@ namespace ControlsLibrary.Controls
                 return true;
             }
 
+            if (ErrorState == nameof(MsgPreviewPreparing))
+                ErrorState = nameof(MsgPreviewNoAvailable);
             return false;
         }
 
@@ -456,6 +458,8 @@ namespace ControlsLibrary.Controls
                 return true;
             }
 
+            if (ErrorState == nameof(MsgPreviewPreparing))
+                ErrorState = nameof(MsgPreviewNoAvailable);
             return false;
         }
 
