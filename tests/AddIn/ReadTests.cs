@@ -37,6 +37,9 @@ namespace Tests.AddIn
 
 			Assert.True(fixture.Pump(() => (string)Field(viewer, "bodyHtmlText") == Body));
 			Assert.True(fixture.Pump(() => Attachments(viewer).SequenceEqual(new[] { "report.txt" })));
+			// Open writes the attachment under its own name, not under the sender's path made safe.
+			var report = ((ToolStrip)Field(viewer, "tlsAttachments")).Items.OfType<ScAttachmentItem>().Single().Tag;
+			Assert.Equal("report.txt", typeof(RdResource).Assembly.GetType("Outlook2016AddIn.Utils.ResourceExt").GetMethod("GetFileName", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new[] { report }));
 			Assert.Equal(SecureMailStateEnum.smsInfo, Field(Field(region, "securityBar"), "secureMailState"));
 			Assert.True(fixture.Pump(() => Deliveries(received).Any(d => d.Address == (EmailAddress)AddInFixture.Bob && d.Status == DeliveryStatusEnum.Read)));
 			Close(region);

@@ -198,7 +198,7 @@ namespace Outlook2016AddIn.Utils
                 else
                 {
                     fExt = Path.GetExtension(FileName);
-                    fileName = Path.GetFileName(FilesHelper.GetFileSafety(FileName, '_'));
+                    fileName = FilesHelper.GetFileSafety(Path.GetFileName(FileName), '_');
                 }
 
                 // A name with no extension is treated as a saved message and given ".msg".
@@ -301,7 +301,7 @@ namespace Outlook2016AddIn.Utils
 
             if (!string.IsNullOrEmpty(resource.FileName))
             {
-                fileName = Path.GetFileName(FilesHelper.GetFileSafety(resource.FileName, '_'));
+                fileName = FilesHelper.GetFileSafety(Path.GetFileName(resource.FileName), '_');
             }
             else
             {
