@@ -2643,11 +2643,15 @@ namespace Outlook2016AddIn
             Logger.Info($"> StartUserCheck({info.AsString()}, user:{user})");
             if (Clients.TryGetValue(info.GetKey(), out var oldClient))
             {
-                oldClient.Value.StartUserCheck((EmailAddress)user,
+                var res = oldClient.Value.StartUserCheck((EmailAddress)user,
                     r => {
                         Logger.Info($"< EndUserCheck({r})");
                         userCheckResult(r);
                     });
+                // A check the client refuses to start (an address it cannot take) gets no answer
+                // of its own: it is answered here as an invalid address.
+                if (res.IsError())
+                    userCheckResult(res.Cast(UserCheckResultEnum.EmailInvalid));
             }
         }
 

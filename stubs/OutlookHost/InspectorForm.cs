@@ -101,8 +101,8 @@ namespace OutlookHost
                 fields.Controls.Add(control);
             }
             from.SelectedIndexChanged += (s, e) => Edit(() => item.SendUsingAccount = (HostAccount)from.SelectedItem);
-            to.TextChanged += (s, e) => Edit(() => item.To = to.Text);
-            cc.TextChanged += (s, e) => Edit(() => item.CC = cc.Text);
+            to.Leave += (s, e) => Edit(() => item.To = to.Text);
+            cc.Leave += (s, e) => Edit(() => item.CC = cc.Text);
             subject.TextChanged += (s, e) => Edit(() => item.Subject = subject.Text);
             body.TextChanged += (s, e) => Edit(() => item.HTMLBody = body.Text);
             attachments.DisplayMember = nameof(HostAttachment.DisplayName);
@@ -129,8 +129,10 @@ namespace OutlookHost
             showing = true;
             Text = (item.Subject.Length > 0 ? item.Subject : "Untitled") + " - Message";
             from.SelectedItem = item.SendingAccount;
-            SetText(to, item.To);
-            SetText(cc, item.CC);
+            if (!to.Focused)
+                SetText(to, item.To);
+            if (!cc.Focused)
+                SetText(cc, item.CC);
             SetText(subject, item.Subject);
             SetText(body, item.HTMLBody);
             attachments.DataSource = item.AttachmentList.Where(a => !a.IsHidden).ToList();
@@ -143,8 +145,11 @@ namespace OutlookHost
                 box.Text = text;
         }
 
+        /// <summary>As Outlook resolves the recipient lines when they are left or on Send, not on each key.</summary>
         private void Send()
         {
+            item.To = to.Text;
+            item.CC = cc.Text;
             item.Send();
         }
 

@@ -111,6 +111,20 @@ namespace Tests.AddIn
 			Assert.Equal("Choose a recall time at least five minutes from now.", RefusedSend(mail, EmailDetailsEnum.edeScheduledRecall));
 		}
 
+		[Fact]
+		public void ARefusedRecipientIsNamedAndOnceRemovedTheMailSends()
+		{
+			fixture.Connected(AddInFixture.Alice);
+			fixture.Connected(AddInFixture.Bob);
+			var mail = Compose("removed recipient", AddInFixture.Bob + "; bo", fixture.File("report.txt", "quarterly numbers"));
+			mail.Send();
+			Assert.True(fixture.Pump(() => Field(fixture.ComposeController(mail), "sendingStage").ToString() == "Undefined", 30));
+			Assert.Equal("The user bo is not valid.", Bar(mail).Controls.Find("txtInfo", true)[0].Text);
+
+			mail.To = AddInFixture.Bob;
+			Send(mail, AddInFixture.Bob);
+		}
+
 		/// <summary>A New Mail from alice with the body in an inspector, the file attached once its controller and details pane are there.</summary>
 		private HostMailItem Compose(string subject, string to, string file)
 		{

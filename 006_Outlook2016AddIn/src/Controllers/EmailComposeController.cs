@@ -1551,7 +1551,7 @@ namespace Outlook2016AddIn.Controllers
         {
             users.ToList().ForEach(user =>
             {
-                if (Recipients.FirstOrDefault(a => a == user.Login) == null)
+                if (!Recipients.Any(a => a == user.Login))
                     users.Remove(user);
             });
 

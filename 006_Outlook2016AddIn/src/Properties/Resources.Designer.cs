@@ -116,6 +116,7 @@ namespace Outlook2016AddIn.Properties
         internal static string Err_Err_ServiceNotFound => ResourceManager.GetString("Err_Err_ServiceNotFound", resourceCulture);
         internal static string Err_Err_UploadFailed => ResourceManager.GetString("Err_Err_UploadFailed", resourceCulture);
         internal static string Err_Err_UserInvalid => ResourceManager.GetString("Err_Err_UserInvalid", resourceCulture);
+        internal static string Err_Err_UserInvalid_2 => ResourceManager.GetString("Err_Err_UserInvalid_2", resourceCulture);
         internal static string Err_Err_VersionInvalid => ResourceManager.GetString("Err_Err_VersionInvalid", resourceCulture);
         internal static string Err_errInvalidClientStateForOperation => ResourceManager.GetString("Err_errInvalidClientStateForOperation", resourceCulture);
         internal static string Err_errInvalidData => ResourceManager.GetString("Err_errInvalidData", resourceCulture);
