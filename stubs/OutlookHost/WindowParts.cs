@@ -154,8 +154,11 @@ namespace OutlookHost
                 case MsoCTPDockPosition.msoCTPDockPositionBottom: panel.Dock = DockStyle.Bottom; break;
                 default: panel.Dock = DockStyle.Right; break;
             }
-            panel.Width = pane.Width;
-            panel.Height = pane.Height;
+            // A pane docked at a side has the window's height, one at the top or bottom its width: only the other size is the pane's.
+            if (panel.Dock == DockStyle.Left || panel.Dock == DockStyle.Right)
+                panel.Width = pane.Width;
+            else
+                panel.Height = pane.Height;
             panel.Visible = pane.Visible;
             panel.SendToBack();
         }
