@@ -130,7 +130,8 @@ namespace Outlook2016AddIn
             (page as IPredefinedParams<IApproveGetter>)?.SetPredefinedParam(registration);
             (page as IPredefinedParams<IPasswordGetter>)?.SetPredefinedParam(registration);
             page.Changed += Stage_Changed;
-            btnNext.Enabled = page.StageValidate(false);
+            // Next waits only for the services a page lists; the page's own check runs on Next and shows its text.
+            btnNext.Enabled = registration.IsServicesReceived || !(page is IPredefinedParams<IServiceIdsGetter>);
         }
 
         private void btnNext_Click(object sender, EventArgs e)
@@ -199,12 +200,12 @@ namespace Outlook2016AddIn
         }
 
         /// <summary>
-        /// A valid input enables Next; the quiet validation also clears an earlier error.
+        /// The quiet validation of a changed input clears an earlier error once the input is valid.
         /// </summary>
         private void Stage_Changed(object sender, EventArgs e)
         {
             if (running == null)
-                btnNext.Enabled = current.StageValidate(false);
+                current.StageValidate(false);
         }
 
         private void Registration_ServicesReceived(object sender, EventArgs<IResult> e)
@@ -222,7 +223,7 @@ namespace Outlook2016AddIn
                     current.ShowInfo(null);
                     page.SetPredefinedParam(registration);
                     if (running == null)
-                        btnNext.Enabled = current.StageValidate(false);
+                        btnNext.Enabled = true;
                 }
             });
         }
@@ -260,10 +261,11 @@ namespace Outlook2016AddIn
             // 
             // pnlButtons
             // 
+            // The panel has the form's width before the right-anchored buttons are placed on it.
+            this.pnlButtons.Dock = DockStyle.Bottom;
+            this.pnlButtons.Size = new Size(444, 48);
             this.pnlButtons.Controls.Add(this.btnNext);
             this.pnlButtons.Controls.Add(this.btnCancel);
-            this.pnlButtons.Dock = DockStyle.Bottom;
-            this.pnlButtons.Height = 48;
             this.pnlButtons.Name = "pnlButtons";
             // 
             // btnNext

@@ -32,15 +32,16 @@ namespace Tests.AddIn
 
 		/// <summary>
 		/// Jobs 2 and 3: the accounts pane refreshed from the service shows carol's box; its Register button opens the
-		/// wizard, which refuses a wrong approve code with its text and takes the texted one, then the password; carol is
-		/// connected, shown so and saved in the settings.
+		/// wizard, whose Next (enabled, inside the dialog) shows the texts of an empty and a wrong approve code and takes
+		/// the texted one, then the text of a password pair that does not match, then the password; carol is connected,
+		/// shown so and saved in the settings.
 		/// </summary>
 		[Fact]
 		public void TheWizardFromTheAccountBoxRefusesAWrongCodeThenRegisters()
 		{
 			var info = Carol();
 
-			Assert.Contains("The code or the password is wrong.", wizardTexts);
+			Assert.Equal(new[] { "Enter the code.", "The code or the password is wrong.", "The passwords do not match." }, wizardTexts);
 			Assert.Equal(RegistrationStatusEnum.On, info.RegisterState);
 			Assert.Equal("Connected", Get<Control>(Box(Accounts()), "lblConnectState").Text);
 			Assert.Equal("false", Saved().Element("IsDeleted").Value);
@@ -144,7 +145,7 @@ namespace Tests.AddIn
 
 		/// <summary>
 		/// Carol registered and connected: her box on a newly opened accounts pane (after a Refresh when she has none);
-		/// an unregistered carol goes through the wizard from the box (a wrong code first), a disconnected one logs in
+		/// an unregistered carol goes through the wizard from the box (bad inputs first), a disconnected one logs in
 		/// on the connect pane.
 		/// </summary>
 		private IAccountInfo Carol()
@@ -161,17 +162,15 @@ namespace Tests.AddIn
 			{
 				Modal(() => Click(Get(Box(accounts), "btnAction")),
 					() => Wizard("RegStageCredentials", page => { }),
+					() => Wizard("RegStageCheckingCode", page => { }),
 					() => Wizard("RegStageCheckingCode", page => Get<Control>(page, "txtCode").Text = Code() == "111111" ? "222222" : "111111"),
-					() => Wizard("RegStageCheckingCode", page =>
-					{
-						wizardTexts.Add(Get<Control>(page, "lblErrorMessage").Text);
-						Get<Control>(page, "txtCode").Text = Code();
-					}),
+					() => Wizard("RegStageCheckingCode", page => Get<Control>(page, "txtCode").Text = Code()),
 					() => Wizard("RegStageSetPassword", page =>
 					{
 						Get<Control>(page, "txtPassword").Text = password;
-						Get<Control>(page, "txtConfirmPassword").Text = password;
-					}));
+						Get<Control>(page, "txtConfirmPassword").Text = password + "x";
+					}),
+					() => Wizard("RegStageSetPassword", page => Get<Control>(page, "txtConfirmPassword").Text = password));
 				info = Get<IAccountInfo>(Box(accounts), "accountInfo");
 			}
 			else if (info.ClientState != ClientStateEnum.Connected)
@@ -183,18 +182,23 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// On a tick of the wizard that is idle on that page: fills the page and clicks Next; false to wait.
+		/// On a tick of the wizard that is idle on that page with Next enabled inside it: keeps the page's text shown
+		/// after the previous Next (not the password rule it shows up front), fills the page and clicks Next; false to wait.
 		/// </summary>
 		private static bool Wizard(string page, Action<object> fill)
 		{
 			var form = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "RegistrationForm");
 			var current = form == null ? null : Get(form, "current");
-			if (current?.GetType().Name != page || Get(form, "running") != null || page == "RegStageCredentials" && !Get<Control>(form, "btnNext").Enabled)
+			var next = form == null ? null : Get<Control>(form, "btnNext");
+			if (current?.GetType().Name != page || Get(form, "running") != null || !next.Enabled
+				|| !form.ClientRectangle.Contains(form.RectangleToClient(next.RectangleToScreen(next.ClientRectangle))))
 			{
 				return false;
 			}
+			if (Get<Control>(current, "lblErrorMessage") is Control text && text.Visible && text.Text != "" && !text.Text.StartsWith("The password needs"))
+				wizardTexts.Add(text.Text);
 			fill(current);
-			Click(Get(form, "btnNext"));
+			Click(next);
 			return true;
 		}
 

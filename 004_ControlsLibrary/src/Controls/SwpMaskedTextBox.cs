@@ -49,6 +49,8 @@ namespace ControlsLibrary.Controls
             set
             {
                 editBox.Mask = value;
+                // Mono raises the box's TextChanged inside the Mask change with the prompt characters in its Text.
+                Text = editBox.Text;
             }
         }
         

@@ -162,7 +162,7 @@ namespace Outlook2016AddIn.RegStageControls
                     errorCtrl = txtPassword;
                 }
             }
-            else if (ClientState == ClientStateEnum.esPasswordChange || ClientState == ClientStateEnum.esPasswordChange)
+            else if (ClientState == ClientStateEnum.esPasswordChange)
             {
                 if (!txtPassword.Text.CheckNewPasswordComplexity())
                 {
