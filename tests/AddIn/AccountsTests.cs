@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using ClientTypes;
+using ControlsLibrary.Controls;
 using ControlsLibrary.Interfaces;
 using Outlook2016AddIn.Controls;
 using Outlook2016AddIn.PaneControls;
@@ -141,6 +144,35 @@ namespace Tests.AddIn
 			Click(Get(accounts, "btnRefreshAccounts"));
 			Assert.True(fixture.Pump(() => Box(accounts) != null));
 			Assert.False(Get<IAccountInfo>(Box(accounts), "accountInfo").IsDeleted);
+		}
+
+		/// <summary>
+		/// Job 12: a language chosen on the settings pane re-applies the open panes' resources; the account box keeps the
+		/// layout a newly opened pane gives it, with its service tile as wide as its text.
+		/// </summary>
+		[Fact]
+		public void ALanguageChangeKeepsTheAccountBoxLayout()
+		{
+			Carol();
+			var accounts = Accounts();
+			var tile = All(Box(accounts)).OfType<ScServiceDomain>().First();
+			Assert.True(tile.Width >= tile.GetPreferredSize(Size.Empty).Width);
+			var flow = Get<Control>(accounts, "flpAccounts");
+			var layout = All(Box(accounts)).Select(c => c.Bounds).Prepend(flow.Bounds with { Width = 0 }).ToList();
+
+			fixture.Session.Application.Ribbons.Models[fixture.Session.Explorer].Find("btnSettings").Click();
+			SpSettings settings = null;
+			Assert.True(fixture.Pump(() => (settings = Pane<SpSettings>()) != null));
+			var changed = (Delegate)Get(settings, "LocalizationChanged");
+			try
+			{
+				changed.DynamicInvoke(settings, CultureInfo.GetCultureInfo("en").Create());
+				Assert.Equal(layout, All(Box(accounts)).Select(c => c.Bounds).Prepend(flow.Bounds with { Width = 0 }));
+			}
+			finally
+			{
+				changed.DynamicInvoke(settings, ((CultureInfo)null).Create());
+			}
 		}
 
 		/// <summary>

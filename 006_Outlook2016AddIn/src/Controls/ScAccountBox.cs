@@ -183,6 +183,9 @@ namespace Outlook2016AddIn.Controls
                     return;
                 }
 
+                // The account's line is laid out first: the service tiles are measured for the width it gives the table.
+                lblAccount.SetControlText(tlpStructure, accountInfo.Account);
+
                 try
                 {
                     tlpStructure.SuspendLayout();
@@ -193,8 +196,6 @@ namespace Outlook2016AddIn.Controls
                         int left = lblAccount.Margin.Left;
                         flpCompanies.UpdateUserDomains(accountInfo.ServiceId, accountInfo.GetPreferedDomains(), true,
                             left, ScaleFactor);
-
-                        lblAccount.SetControlText(tlpStructure, accountInfo.Account);
                     }
 
                     switch (accountInfo.ClientState)
