@@ -11,6 +11,7 @@ using ClientTypes;
 using ControlsLibrary.Controls;
 using ControlsLibrary.Interfaces;
 using Outlook2016AddIn.Controls;
+using Outlook2016AddIn.Helpers;
 using Outlook2016AddIn.PaneControls;
 using Outlook2016AddIn.Utils;
 using Xunit;
@@ -173,6 +174,23 @@ namespace Tests.AddIn
 			{
 				changed.DynamicInvoke(settings, ((CultureInfo)null).Create());
 			}
+		}
+
+		/// <summary>
+		/// Issue 20: carol's box re-initialized with a recommended version above the add-in's shows the update link, and the
+		/// pane's table grows to the flow panel's bottom without a resize, so the link's row is not cut off.
+		/// </summary>
+		[Fact]
+		public void ABoxThatGainsTheUpdateLinkIsNotCutOff()
+		{
+			var info = new AccountInfoHelper(Carol()) { VersionRecommended = new AppVersion("9.9.9.9") };
+			var accounts = Accounts();
+			Control table = Get<Control>(accounts, "tlpControlsPanel"), flow = Get<Control>(accounts, "flpAccounts");
+			Assert.True(fixture.Pump(() => table.Height == flow.Bottom));
+			var height = Box(accounts).Height;
+			typeof(SpAccounts).GetMethod("AddAccountBox", Members).Invoke(accounts, new object[] { info });
+			Assert.True(Get<Control>(Box(accounts), "lnkVersionUpdate").Visible && Box(accounts).Height > height);
+			Assert.True(fixture.Pump(() => table.Height == flow.Bottom && flow.Height >= Box(accounts).Bottom));
 		}
 
 		/// <summary>

@@ -159,10 +159,10 @@ namespace Outlook2016AddIn.PaneControls
                 box.Disconnect += AccountBox_Disconnect;
 
                 flpAccounts.Controls.Add(box);
-                InvalidateSize();
             }
 
             box.Init(accountInfo);
+            InvalidateSize();
         }
 
         internal void RemoveAccountBox(IAccountInfo accountInfo)
