@@ -148,12 +148,12 @@ namespace Tests.AddIn
 
 		/// <summary>
 		/// Job 12: a language chosen on the settings pane re-applies the open panes' resources; the account box keeps the
-		/// layout a newly opened pane gives it, with its service tile as wide as its text.
+		/// layout a newly opened pane gives it, with its service tile as wide as its text; the details pane keeps its account.
 		/// </summary>
 		[Fact]
 		public void ALanguageChangeKeepsTheAccountBoxLayout()
 		{
-			Carol();
+			var info = Carol();
 			var accounts = Accounts();
 			var tile = All(Box(accounts)).OfType<ScServiceDomain>().First();
 			Assert.True(tile.Width >= tile.GetPreferredSize(Size.Empty).Width);
@@ -168,6 +168,9 @@ namespace Tests.AddIn
 			{
 				changed.DynamicInvoke(settings, CultureInfo.GetCultureInfo("en").Create());
 				Assert.Equal(layout, All(Box(accounts)).Select(c => c.Bounds).Prepend(flow.Bounds with { Width = 0 }));
+				var details = Details();
+				changed.DynamicInvoke(settings, ((CultureInfo)null).Create());
+				Assert.Equal((string)info.Account, Get<Control>(details, "lblAccount").Text);
 			}
 			finally
 			{
