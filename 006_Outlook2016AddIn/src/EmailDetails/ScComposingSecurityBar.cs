@@ -191,7 +191,7 @@ namespace Outlook2016AddIn.EmailDetails
 			btnUnproteced.LinkColor = Clr_Theme_Text_Header;
 
 			txtInfo.Margin = new Padding(Delta, Delta, 0, 0);
-			txtInfo.BackColor = Clr_Theme_Background;
+			txtInfo.BackColor = BackColor;
 			txtInfo.ForeColor = Clr_Theme_Text_Primary;
 			txtInfo.MinimumSize = new Size(0, infoSize);
 
