@@ -66,9 +66,12 @@ namespace ClientAPI
 
         public bool CancelRequest(int requestId)
         {
-            // Reads workingMachines without taking lockRunOperation, while Add and Remove happen
-            // under it.
-            var machine = this.workingMachines.FirstOrDefault(sm => sm.RequestId == requestId);
+            // Reads workingMachines under lockRunOperation, where Add and Remove also happen.
+            IStatusMachine machine;
+            lock (lockRunOperation)
+            {
+                machine = this.workingMachines.FirstOrDefault(sm => sm.RequestId == requestId);
+            }
             if (machine == null)
             {
                 return false;
@@ -128,11 +131,16 @@ namespace ClientAPI
             {
                 // Release runs even if fetching or logging throws, so the native batch is always
                 // handed back.
-                releaseEvents(ref events);
+                try
+                {
+                    releaseEvents(ref events);
+                }
+                finally
+                {
+                    // The flag is cleared even when fetching, logging or release throws.
+                    Interlocked.Decrement(ref dispatchingEvents);
+                }
             }
-            // Not reached when the try block throws, leaving the flag at 1 and making later
-            // dispatches return early.
-            Interlocked.Decrement(ref dispatchingEvents);
         }
 
         /// <summary>
