@@ -85,7 +85,9 @@ namespace ClientAPI.StatusMachines
 			// The status is advanced first, then the caller is notified, and Finish is raised last
 			// so that listeners see the final state.
 			NextStatus(OperationStatusEnum.Successful);
-			operationResult?.Invoke(infos.CreateResult());
+			var result = infos.CreateResult();
+			SetFinish(result);
+			operationResult?.Invoke(result);
 			Finish?.Invoke(this, EventArgs.Empty); // raise operation finished
         }
 
