@@ -32,8 +32,8 @@ namespace ControlsLibrary
 
         internal static RectangleF DrawImage(Graphics graphics, RectangleF scaledRect, Image origin, float scale, InterpolationMode mode = InterpolationMode.HighQualityBicubic)
         {
-            var scaledImage = GetScaled(origin, scaledRect.Size, mode);
-            graphics.DrawImage(scaledImage, Point.Round(scaledRect.Location));
+            using (var scaledImage = GetScaled(origin, scaledRect.Size, mode))
+                graphics.DrawImage(scaledImage, Point.Round(scaledRect.Location));
             return scaledRect;
         }
 
@@ -471,7 +471,7 @@ namespace ControlsLibrary
                 return null;
             var item = items[index];
             if (!string.IsNullOrEmpty(comboBox.DisplayMember))
-                result = (string)item.GetType().GetProperty(comboBox.DisplayMember).GetValue(item);
+                result = item.GetType().GetProperty(comboBox.DisplayMember).GetValue(item)?.ToString();
             else
                 result = item?.ToString();
             return result;

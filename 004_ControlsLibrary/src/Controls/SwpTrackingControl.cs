@@ -1101,6 +1101,7 @@ namespace ControlsLibrary.Controls
             else
             {
                 gs.DrawImage(scaled, image2);
+                scaled.Dispose();
             }
         }
         /// <summary>

@@ -144,7 +144,7 @@ namespace Outlook2016AddIn.Utils
                 Object item = items[index];
 
                 if (!String.IsNullOrEmpty(comboBox.DisplayMember))
-                    value = (String)item.GetType().GetProperty(comboBox.DisplayMember).GetValue(item);
+                    value = item.GetType().GetProperty(comboBox.DisplayMember).GetValue(item)?.ToString();
                 else
                     value = item != null ? item.ToString() : null;
             }
