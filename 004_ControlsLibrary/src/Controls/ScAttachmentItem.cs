@@ -312,7 +312,7 @@ namespace ControlsLibrary.Controls
 			var control = (ToolStrip)Control;
 			if (control.ImageList != null)
 			{
-				var imageSize = control.ImageList.ImageSize.Scaled(ScaleFactor);
+				var imageSize = control.ImageList.ImageSize.Scaled(ScaleFactor / prevFactor);
 				control.ImageList.ImageSize = imageSize;
 				control.ImageScalingSize = imageSize;
 			}
