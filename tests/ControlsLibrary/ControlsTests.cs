@@ -85,5 +85,19 @@ namespace Tests.ControlsLibrary
 				Assert.Equal("+79123456789", box.Value);
 			}
 		}
+
+		[Fact]
+		public void NumberPastedBeforeAnyCountryIsLoadedIsKept()
+		{
+			using (var box = new ScPhoneNumberBox())
+			{
+				var numberBox = box.Controls.OfType<MaskedTextBox>().Single();
+				Clipboard.SetText("(912) 345-67-89");
+				var paste = Message.Create(numberBox.Handle, 0x0302, IntPtr.Zero, IntPtr.Zero);
+				typeof(MaskedTextBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(numberBox, new object[] { paste });
+
+				Assert.Equal("9123456789", box.Text);
+			}
+		}
 	}
 }

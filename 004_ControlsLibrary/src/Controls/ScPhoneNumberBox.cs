@@ -296,7 +296,7 @@ namespace ControlsLibrary.Controls
 
         /// <summary>
         /// NumberOffset is always set from the current ItemHeight. With an empty sequence nothing
-        /// else changes and phoneCodes stays null, which breaks a later paste that uses it.
+        /// else changes and phoneCodes stays null, so a later paste selects no country.
         /// </summary>
         public void LoadCountryPhoneCodes(
             IEnumerable<CountryPhoneCode> countries,
@@ -399,7 +399,7 @@ namespace ControlsLibrary.Controls
             // Example: "(+44) 20-7946 0958" becomes "+442079460958"; the first code in list order
             // that prefixes it selects the country.
             var pasteStr = new string(e.ClipboardText.Where(c => !chars2remove.Contains(c) && !char.IsWhiteSpace(c)).ToArray());
-            var codeIndex = Array.FindIndex(phoneCodes, a => pasteStr.StartsWith(a));
+            var codeIndex = Array.FindIndex(phoneCodes ?? new string[0], a => pasteStr.StartsWith(a));
             if (codeIndex >= 0)
             {
                 phoneCode.SelectedIndex = codeIndex;
