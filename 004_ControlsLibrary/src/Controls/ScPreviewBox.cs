@@ -253,9 +253,20 @@ namespace ControlsLibrary.Controls
             {
                 FinalReleasePreviewHandler();
 
-                // Deletion is not guarded; a file still locked by a handler makes File.Delete
-                // throw here.
-                temporaryFiles.ToList().ForEach(tf => File.Delete(tf));
+                // A file still locked by a handler cannot be deleted and is left on disk.
+                temporaryFiles.ToList().ForEach(tf =>
+                {
+                    try
+                    {
+                        File.Delete(tf);
+                    }
+                    catch (IOException)
+                    {
+                    }
+                    catch (UnauthorizedAccessException)
+                    {
+                    }
+                });
             }
 
             base.Dispose(disposing);
