@@ -96,7 +96,7 @@ namespace ControlsLibrary.Controls
 
         /// <summary>
         /// The scale is applied relative to the previous one. Original font and bounds are captured
-        /// at the first scale from 1. ItemHeight is rescaled only while unchanged from the
+        /// at the first scale from 1. ItemHeight is rescaled only while it matches the scaled
         /// original, so a manual height survives.
         /// </summary>
         protected virtual void OnScaleFactorChanged(float prevScale)
@@ -109,9 +109,9 @@ namespace ControlsLibrary.Controls
                 origBounds       = Bounds;
             }
             CommonTypes.SetScaled(this, originFont.Size, origBounds, scale);
-            if (ItemHeight == originItemHeight)
+            if (ItemHeight == (int) Math.Round(CommonTypes.Scaled(originItemHeight, prevScale)))
             {
-                ItemHeight = (int) Math.Round(CommonTypes.Scaled(ItemHeight, scale));
+                ItemHeight = (int) Math.Round(CommonTypes.Scaled(originItemHeight, ScaleFactor));
             }
         }
         public virtual IEnumerable<Control> GetScalableChilds() { return null; }
