@@ -368,6 +368,13 @@ namespace ControlsLibrary.Controls
         {
             recipientInfos = null;
             deliveryInfos = null;
+            if (receiverBoxes != null)
+            {
+                foreach (var box in receiverBoxes)
+                {
+                    RemoveMoreTimelineButton(((string)box.Address).GetLoadMoreBtn());
+                }
+            }
             receiverBoxes = null;
             if (CreateChildHandles)
             {
@@ -922,7 +929,8 @@ namespace ControlsLibrary.Controls
                         key = info.GetStatusKey();
                         text = info.GetStatusValue();
                         r = new Rectangle(position, new Size(IMAGE_SIZE, IMAGE_SIZE));
-                        DrawIcon(gs, key, text, statusImage, r);
+                        if (statusImage != null)
+                            DrawIcon(gs, key, text, statusImage, r);
                         // type and status text
                         text = TrackingExtensions.ToString(info.Type, info.Status);
                         name = info.GetStatusValue();
