@@ -324,7 +324,7 @@ namespace ControlsLibrary.Controls
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            if (e.KeyCode == (Keys.C | Keys.Control))
+            if (e.KeyData == (Keys.C | Keys.Control))
             {
                 var document = this.webBrowser.Document?.DomDocument as mshtml.IHTMLDocument2;
                 var textRange = document?.selection?.createRange() as mshtml.IHTMLTxtRange;
@@ -491,6 +491,7 @@ namespace ControlsLibrary.Controls
             {
                 foreach (HtmlElement link in document.Links)
                 {
+                    link.Click -= this.Link_Click;
                     link.Click += this.Link_Click;
                 }
             }
@@ -499,6 +500,7 @@ namespace ControlsLibrary.Controls
             {
                 foreach (HtmlElement image in document.Images)
                 {
+                    image.Click -= this.Image_Click;
                     image.Click += this.Image_Click;
                 }
             }
