@@ -16,7 +16,7 @@ namespace ControlsLibrary.Helpers
         /// {0} is the attribute name and {1} is the tag. An unquoted value stops at the first
         /// space.
         /// </summary>
-        private const string PTRN_TAG_ATTRIBUTE    = @"<{1}\b[^>]*{0}=[""|'|]?(?<attrValue>[^""|'| ]*)[^>]*>";
+        private const string PTRN_TAG_ATTRIBUTE    = @"<{1}\b[^>]*{0}=(?:""(?<attrValue>[^""]*)""|'(?<attrValue>[^']*)'|(?<attrValue>[^""|'| ]*))[^>]*>";
 
         #endregion
 
