@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace ControlsLibrary {
     public static class SetTextExt {
         private const uint WM_SETTEXT = 0x000C;
-        [DllImport("user32.dll")]
+        [DllImport("user32.dll", CharSet = CharSet.Auto)]
         internal static extern int SendMessage(IntPtr hWnd, uint wMsg, IntPtr wParam, string lParam);
 
         /// <summary>
