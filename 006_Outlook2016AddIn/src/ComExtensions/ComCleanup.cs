@@ -101,10 +101,13 @@ namespace Outlook2016AddIn.ComExtensions
                     Marshal.QueryInterface(unknown, ref typeGuid, out dunno);
                     if (dunno != IntPtr.Zero)
                     {
+                        Marshal.Release(dunno);
+                        Marshal.Release(unknown);
                         return type;
                     }
                 }
             }
+            Marshal.Release(unknown);
             return null;
         }
 
@@ -131,6 +134,7 @@ namespace Outlook2016AddIn.ComExtensions
                     Marshal.QueryInterface(unknown, ref typeGuid, out dunno);
                     if (dunno != IntPtr.Zero)
                     {
+                        Marshal.Release(dunno);
                         var info = type.GetProperty(propertyName, typeof(V));
                         if (info != null)
                         {
@@ -148,6 +152,7 @@ namespace Outlook2016AddIn.ComExtensions
                     }
                 }
             }
+            Marshal.Release(unknown);
             return value;
         }
 
