@@ -38,13 +38,12 @@ namespace Outlook2016AddIn.ComExtensions
                 {
                     if (attachment.Type == Microsoft.Office.Interop.Outlook.OlAttachmentType.olEmbeddeditem)
                     {
-                        // Embedded items try the binary property first with modify and create
-                        // flags. Only when that fails does it fall back to opening the data object
-                        // as a message.
-                        if (OpenDataBinaryProperty(imsoAttachment, 0, (uint)(MAPI_MODIFY | MAPI_CREATE), out istm) != HRESULT.S_OK)
+                        // Embedded items try the binary property first with best access. Only when
+                        // that fails does it fall back to opening the data object
+                        // as a message, which gives no stream, so null is returned.
+                        if (OpenDataBinaryProperty(imsoAttachment, 0, (uint)MAPI_BEST_ACCESS, out istm) != HRESULT.S_OK)
                         {
                             OpenDataObjectProperty(imsoAttachment, 0, (uint)MAPI_BEST_ACCESS, out im);
-                            im?.OpenProperty();
                         }
                     }
                     else
@@ -103,6 +102,7 @@ namespace Outlook2016AddIn.ComExtensions
                 if (hrInterfacePtr == HRESULT.S_OK)
                 { // convert to message
                     message = Marshal.GetObjectForIUnknown(ptrInterface) as IMessage;
+                    Marshal.Release(ptrInterface);
                 }
             }
             finally
@@ -127,6 +127,7 @@ namespace Outlook2016AddIn.ComExtensions
             {
                 // convert to stream
                 stream = Marshal.GetObjectForIUnknown(ptrInterface) as IStream;
+                Marshal.Release(ptrInterface);
             }
             return hrInterfacePtr;
         }
