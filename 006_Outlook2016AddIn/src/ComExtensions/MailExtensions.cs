@@ -26,16 +26,27 @@ namespace Outlook2016AddIn.ComExtensions
         /// <summary>
         /// These methods return HRESULTs as int, so callers must check the result against S_OK.
         /// </summary>
+        [PreserveSig]
         int GetLastError(int hResult, uint ulFlags, out IntPtr lppMAPIError);
+        [PreserveSig]
         int SaveChanges(uint ulFlags);
+        [PreserveSig]
         int GetProps(IntPtr lpPropTagArray, uint ulFlags, out uint lpcValues, out IntPtr lppPropArray);
+        [PreserveSig]
         int GetPropList(uint ulFlags, out IntPtr lppPropTagArray);
+        [PreserveSig]
         int OpenProperty(uint ulPropTag, ref Guid lpiid, uint ulInterfaceOptions, uint ulFlags, out IntPtr lppUnk);
+        [PreserveSig]
         int SetProps(uint cValues, IntPtr lpPropArray, out IntPtr lppProblems);
+        [PreserveSig]
         int DeleteProps(IntPtr lpPropTagArray, out IntPtr lppProblems);
+        [PreserveSig]
         int CopyTo(uint ciidExclude, ref Guid rgiidExclude, IntPtr lpExcludeProps, uint ulUIParam, IntPtr lpProgress, ref Guid lpInterface, IntPtr lpDestObj, uint ulFlags, out IntPtr lppProblems);
+        [PreserveSig]
         int CopyProps(IntPtr lpIncludeProps, uint ulUIParam, IntPtr lpProgress, ref Guid lpInterface, IntPtr lpDestObj, uint ulFlags, out IntPtr lppProblems);
+        [PreserveSig]
         int GetNamesFromIDs(out IntPtr lppPropTags, ref Guid lpPropSetGuid, uint ulFlags, out uint lpcPropNames, out IntPtr lpppPropNames);
+        [PreserveSig]
         int GetIDsFromNames(uint cPropNames, ref IntPtr lppPropNames, uint ulFlags, out IntPtr lppPropTags);
     }
 
@@ -95,7 +106,7 @@ namespace Outlook2016AddIn.ComExtensions
     }
 
     /// <summary>
-    /// Inherits the IMAPIProp slots, so the order of these methods follows them in the vtable.
+    /// Redeclares the IMAPIProp slots first, so the order of these methods follows them in the vtable.
     /// </summary>
     [ComImport]
     [Guid("00020307-0000-0000-C000-000000000046")]
@@ -103,6 +114,50 @@ namespace Outlook2016AddIn.ComExtensions
     [ComVisible(false)]
     internal interface IMessage : IMAPIProp
     {
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int GetLastError();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int SaveChanges(uint uFlags);
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int GetProps();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int GetPropList();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int OpenProperty();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int SetProps();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int DeleteProps();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int CopyTo();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int CopyProps();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int GetNamesFromIDs();
+
+        [return: MarshalAs(UnmanagedType.I4)]
+        [PreserveSig]
+        new int GetIDsFromNames();
+
         [return: MarshalAs(UnmanagedType.I4)]
         [PreserveSig]
         int GetAttachmentTable();
