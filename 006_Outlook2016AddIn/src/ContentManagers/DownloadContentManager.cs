@@ -867,7 +867,7 @@ namespace Outlook2016AddIn.ContentManagers
                 sender.Error = ResultsEnum.Err_ResourceNotFound.CreateError();
             }
 
-            sender.State = result.Value.Status;
+            sender.State = result.IsError() ? ResourceStatusEnum.rseFail : result.Value.Status;
 
             var argsContentDownloadComplete = EventArgsExt.Create(sender);
             ResourceDownloadComplete?.Invoke(this, argsContentDownloadComplete);
