@@ -117,7 +117,7 @@ namespace Outlook2016AddIn.ContentManagers
         /// </summary>
         /// <param name="key">Имя ресурса</param>
         /// <returns></returns>
-        RdResource IContent.GetContent(string key)
+        RdResource IContent.GetResource(string key)
         {
             return ResourceExt.FindResource(Content, key);
         }
