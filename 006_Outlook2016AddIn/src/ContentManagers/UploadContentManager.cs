@@ -223,10 +223,14 @@ namespace Outlook2016AddIn.ContentManagers {
 					return;
 
 				// Complete is raised only when the last pending request finishes; the link is the
-				// structure's if there is one, otherwise the single resource's.
+				// structure's if there is one, otherwise the single resource's, unless this or an
+				// earlier resource failed, whose error is raised instead.
 				if (!waits.Any()) {
+					var failed = contents.FirstOrDefault(r => r.Error.IsError());
 					if (result.IsError())
 						resultWrap = result.Cast(StealthLink.Empty);
+					else if (failed != null)
+						resultWrap = failed.Error.Cast(StealthLink.Empty);
 					else
 						resultWrap = structure != null
 							? structure.Link.CreateResult()
@@ -337,10 +341,11 @@ namespace Outlook2016AddIn.ContentManagers {
 			}
 
 			if (!resource.Error.IsError()) {
-				// A resource that already has a valid link is still tracked, but true is returned
-				// only if it has not finished; false tells the caller that nothing new is pending.
+				// A resource that already has a valid link is tracked, and true is returned, only
+				// if it has not finished; false tells the caller that nothing new is pending.
 				if (resource.Link.IsValid) {
-					waits.AddOrUpdate(resource.UploadRequestId, resource, (link, res) => resource);
+					if (resource.State != ResourceStatusEnum.rseStored)
+						waits.AddOrUpdate(resource.UploadRequestId, resource, (link, res) => resource);
 					return resource.State != ResourceStatusEnum.rseStored;
 				}
 				if (resource.State != ResourceStatusEnum.rseStored) {
