@@ -148,6 +148,8 @@ namespace Outlook2016AddIn.Controllers
                     var image = Resources.panel_icon_success;
                     var text = MessageHelper.GetResource("rseRecalledAlready", result.Value, null);
                     box.UpdateState(text, image);
+                    IsRecalled = true;
+                    Recall?.Invoke(this, EventArgs.Empty);
                 }
             }
         }
