@@ -142,8 +142,7 @@ namespace Outlook2016AddIn.Controls
             set
             {
                 this.imgSender.Image = value;
-                // OnSenderChanged regenerates imgSender.Image from the name and address.
-                this.OnSenderChanged();
+                this.Invalidate();
             }
         }
 
