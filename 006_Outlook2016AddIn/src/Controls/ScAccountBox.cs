@@ -52,8 +52,8 @@ namespace Outlook2016AddIn.Controls
         void IClientEventsListener.StateChanged(IAccountInfo info)
         {
             // Events for other accounts are ignored; before Init assigns an account, every event
-            // passes through.
-            if (accountInfo != null && !info.EqualTo(accountInfo)) return;
+            // is ignored.
+            if (accountInfo == null || !info.EqualTo(accountInfo)) return;
             UpdateInfo();
         }
 
@@ -115,10 +115,10 @@ namespace Outlook2016AddIn.Controls
             var delta = size.Height - lblErrorMessage.Height;
             if (lblErrorMessage.Visible)
             {
-                lblErrorMessage.Height += (int)Math.Ceiling(delta);
-                // The table grows by the label's whole new height, not by the delta, so it can
-                // keep growing with each text change.
-                tlpStructure.Height += lblErrorMessage.Height;
+                var growth = (int)Math.Ceiling(delta);
+                lblErrorMessage.Height += growth;
+                // The table grows by the same delta as the label.
+                tlpStructure.Height += growth;
             }
         }
 
@@ -152,13 +152,13 @@ namespace Outlook2016AddIn.Controls
             }
             else
             {
-                // ErrorConnect and the other states raise nothing here, even when the button is
-                // enabled.
+                // ConnectFail cancels the connection, as the button's text says; the other states raise nothing here.
                 switch (accountInfo.ClientState)
                 {
                     case ClientStateEnum.Disconnected:
                         Interlocked.CompareExchange(ref Connect, null, null)?.Invoke(sender, data);
                         break;
+                    case ClientStateEnum.ConnectFail:
                     case ClientStateEnum.Connected:
                         Interlocked.CompareExchange(ref Disconnect, null, null)?.Invoke(sender, data);
                         break;
@@ -173,6 +173,8 @@ namespace Outlook2016AddIn.Controls
 
         private void UpdateInfo()
         {
+            // Client events can arrive before Init assigns the account; there is nothing to show yet.
+            if (accountInfo == null) return;
             try
             {
                 // UpdateInfo can run on a client-event thread; marshal it to the UI thread so the
