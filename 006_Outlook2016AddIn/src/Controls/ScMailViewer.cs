@@ -571,14 +571,14 @@ namespace Outlook2016AddIn.Controls
             if (string.IsNullOrEmpty(saveFileName))
                 return;
             // Sources are tried in this order: decrypted crypto content, raw bytes, then an
-            // existing local file. File.Copy is called without overwrite, so an existing target
-            // throws IOException.
+            // existing local file. File.Copy overwrites an existing target, which the dialog has
+            // already confirmed.
             if (res.Cryptocontent != null)
                 FilesHelper.SaveToFile(res.Cryptocontent, saveFileName);
             else if (res.Content != null)
                 File.WriteAllBytes(saveFileName, res.Content);
             else if (FilesHelper.FileExistsFast(res.FileName))
-                File.Copy(res.FileName, saveFileName);
+                File.Copy(res.FileName, saveFileName, true);
 
             var args = new EventArgs<IEnumerable<StealthLink>>(new StealthLink[] { res.Link });
             Read?.Invoke(this, args);
