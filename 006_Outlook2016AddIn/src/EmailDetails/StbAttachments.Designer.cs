@@ -260,7 +260,7 @@ namespace Outlook2016AddIn.EmailDetails
                     }
                 }
                 if (result.Width < width + this.Margin.Horizontal)
-                    result = new Size(width + this.Margin.Horizontal, proposedSize.Height);
+                    result = new Size(width + this.Margin.Horizontal, result.Height);
             }
             return result;
         }
