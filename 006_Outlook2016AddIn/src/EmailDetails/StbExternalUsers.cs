@@ -105,6 +105,7 @@ namespace Outlook2016AddIn.EmailDetails
                 if (oldUser.SetResult == UserSetResultEnum.HasNoRights)
                 {
                     TryDisable(userBox);
+                    usersList.Remove(newUser);
                     continue;
                 }
 
