@@ -43,7 +43,7 @@ namespace Outlook2016AddIn.EmailDetails
             }
             set
             {
-                if (restrictions != value)
+                if (Restrictions != value)
                 {
                     restrictions = value;
                     OnRestrictionChanged();
@@ -199,7 +199,7 @@ namespace Outlook2016AddIn.EmailDetails
         }
 
         /// <summary>
-        /// Returns true only when the box state changed; an allowed action shows as Indeterminate,
+        /// Returns true only when the box state changed; a forbidden action shows as Indeterminate,
         /// not Checked, when set from code.
         /// </summary>
         private bool PublishChecked(CheckBox chkBox, bool chkChecked)
