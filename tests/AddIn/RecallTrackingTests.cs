@@ -95,6 +95,22 @@ namespace Tests.AddIn
 			Close(recipient, received);
 		}
 
+		[Fact]
+		public void ARecallDueInLessThanFiveMinutesShowsItsOwnTimeOnTheSendersScheduleTab()
+		{
+			var received = Send("soon recalled mail");
+			var alice = fixture.Connected(AddInFixture.Alice);
+			var at = DateTime.Now.AddMinutes(2);
+			typeof(ThisAddIn).GetMethod("StartRecall", Members, null, new[] { typeof(ResourceKey), typeof(DateTime), typeof(OperationResultHandler) }, null)
+				.Invoke(fixture.AddIn, new object[] { new ResourceKey(alice, Link(received)), at, null });
+			var sender = SenderView("soon recalled mail");
+			typeof(SpEmailDetails).GetMethod("ShowTab", Members).Invoke(Details(sender), new object[] { EmailDetailsEnum.edeScheduledRecall });
+			var schedule = Details(sender).Controls.Find("pnlScheduleRecall", true).OfType<StbScheduleRecall>().Single();
+			Assert.Equal(at.ToString(), ((DateTimePicker)Field(schedule, "dtpTime")).Value.ToString());
+			Assert.Equal(at.ToString(), ((DateTimePicker)Field(schedule, "dtpDate")).Value.ToString());
+			Close(sender, null);
+		}
+
 		/// <summary>A secure mail from alice to bob with one attachment; the copy in bob's Inbox.</summary>
 		private HostMailItem Send(string subject)
 		{

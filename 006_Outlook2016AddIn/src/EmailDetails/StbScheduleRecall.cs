@@ -110,8 +110,20 @@ namespace Outlook2016AddIn.EmailDetails
             // Setting Checked raises btnEnabled_CheckedChanged, which assigns SelectedDate from
             // the pickers. The picker values set afterwards then replace it.
             btnEnabled.Checked = true;
+            // A stored time already past or under five minutes ahead is still shown as it is: the
+            // minimum drops to it and stops moving, and no choice error is shown on the locked pane.
+            bool belowMin = recallDelayed < minDate;
+            if (belowMin)
+            {
+                timerMinDate.Enabled = false;
+                minDate = recallDelayed;
+                dtpDate.MinDate = minDate;
+                dtpTime.MinDate = minDate;
+            }
             dtpDate.Value = recallDelayed;
             dtpTime.Value = recallDelayed;
+            if (belowMin)
+                Error = null;
             tlpMain.Enabled = false;
         }
 
