@@ -374,6 +374,8 @@ namespace Outlook2016AddIn.EmailDetails
                     btn = CreateButton(btnKey, info);
 
                     flpButtons.Controls.Add((Control)btn);
+                    flpButtons.Visible = true;
+                    InvalidateSize();
                 }
 
                 if (btn is SwcCompanyRadioButton companyBtn)
