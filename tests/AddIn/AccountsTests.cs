@@ -197,6 +197,23 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
+		/// Saved accounts that were stored without domain entries are saved again, with their client settings, and
+		/// read back.
+		/// </summary>
+		[Fact]
+		public void SavedAccountsWithoutDomainsAreSavedAgainWithTheirSettings()
+		{
+			var stored = "<ArrayOfAccountInfoHelper><AccountInfoHelper><Account>carol@example.com</Account><ServiceId>example</ServiceId>"
+				+ "<Settings LimitResource=\"5\" PasswordMin=\"8\" PasswordMax=\"20\" /></AccountInfoHelper></ArrayOfAccountInfoHelper>";
+
+			var saved = AccountInfoHelper.XmlSerialize(AccountInfoHelper.XmlDeserialize(stored, null));
+
+			var loaded = (AccountInfoHelper)Assert.Single(AccountInfoHelper.XmlDeserialize(saved, null));
+			Assert.Equal((EmailAddress)AddInFixture.Carol, loaded.Account);
+			Assert.Equal(8, loaded.Settings?.PasswordMin);
+		}
+
+		/// <summary>
 		/// Carol registered and connected: her box on a newly opened accounts pane (after a Refresh when she has none);
 		/// an unregistered carol goes through the wizard from the box (bad inputs first), a disconnected one logs in
 		/// on the connect pane.

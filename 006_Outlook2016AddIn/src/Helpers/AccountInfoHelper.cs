@@ -68,7 +68,14 @@ namespace Outlook2016AddIn.Helpers
             ServiceMode = info.ServiceMode;
             VersionRequired = info.VersionRequired;
             VersionRecommended = info.VersionRecommended;
-            SetServiceDomains(info.UserServiceDomains);
+            if(info.UserServiceDomains != null)
+                SetServiceDomains(info.UserServiceDomains);
+            else
+                ServiceDomains = null;
+            if(info.Settings != null)
+                SetClientSettings(info.Settings);
+            else
+                Settings = null;
         }
 
         #region IComparable
