@@ -64,7 +64,7 @@ namespace Outlook2016AddIn.Helpers
 
         // Children are localized before their parent control, so the parent's resources are
         // applied last.
-        if (control.Controls.Count > 0)
+        if (control.Controls.Count > 0 || control is ILocalizable)
         {
           RecursiveApplyResources(culture, resources, control);
         }
