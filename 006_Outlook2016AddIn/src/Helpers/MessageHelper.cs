@@ -427,6 +427,14 @@ namespace Outlook2016AddIn.Helpers
             };
             Action<Task<Tuple<Action<IResult, bool>, IResult, bool>>> controller = task =>
             {
+                if (task.IsFaulted || task.IsCanceled)
+                {
+                    // Work that threw is reported as an error result; a task cancelled before it
+                    // ran is reported as cancelled.
+                    var error = task.Exception?.GetBaseException();
+                    apply(error as IResult ?? error?.CreateError(), task.IsCanceled);
+                    return;
+                }
                 var result = task.Result;
                 var action = result.Item1;
                 var someResult = result.Item2;
@@ -666,8 +674,9 @@ namespace Outlook2016AddIn.Helpers
             try
             {
                 using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourcePath))
+                using (var source = new Bitmap(stream))
                 {
-                    return new Bitmap(stream);
+                    return new Bitmap(source);
                 }
             }
             catch (Exception)
