@@ -89,6 +89,20 @@ namespace Tests.AddIn
 			Close(region);
 		}
 
+		/// <summary>The round sender icon in the viewer's header is filled opaque, whatever the hash of the sender's name.</summary>
+		[Fact]
+		public void TheSendersIconInTheHeaderIsOpaque()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var region = ReadingPane(fixture.SecureMail(AddInFixture.Bob, "sender icon", Body));
+			var icon = (PictureBox)Field(Field(Field(region, "mailViewer"), "mailHeader"), "imgSender");
+			Assert.True(fixture.Pump(() => icon.Image != null));
+			var image = (System.Drawing.Bitmap)icon.Image;
+			// Inside the circle, above the initials in its middle.
+			Assert.Equal(255, image.GetPixel(image.Width / 2, image.Height / 6).A);
+			Close(region);
+		}
+
 		/// <summary>The mail selected in bob's explorer, and the form region the host shows for it in the reading pane.</summary>
 		private FormRegionBase ReadingPane(HostMailItem item)
 		{

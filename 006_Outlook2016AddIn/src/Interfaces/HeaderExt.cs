@@ -93,9 +93,9 @@ namespace Outlook2016AddIn.Interfaces
                 sb.Append(new string(displayText.Take(2).ToArray()));
             }
 
-            // The colour is derived from the hash of the text, alpha included, so the same name
+            // The colour is derived from the hash of the text, fully opaque, so the same name
             // gives the same colour within one process run.
-            Color bgColor = Color.FromArgb(displayText.GetHashCode());
+            Color bgColor = Color.FromArgb(255, Color.FromArgb(displayText.GetHashCode()));
             Brush fontBrush = Brushes.White;
             Font fontH3Semibold = SettingsManager.Font_H3Semibold.Scaled(scaleFactor);
 
