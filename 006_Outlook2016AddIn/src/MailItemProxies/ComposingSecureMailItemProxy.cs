@@ -211,7 +211,7 @@ namespace Outlook2016AddIn.MailItemProxies
             {
                 if (ex.ErrorCode == -2147467259) // 0x80004005 (E_FAIL) Attachment larger than policy limit configured on server.
                 {
-                    return AddBigAttachment(fi);
+                    return AddBigAttachment(fi, resource.Index);
                 }
 
                 return false;
