@@ -124,7 +124,7 @@ namespace Outlook2016AddIn.OutlookWrappers
         {
             using (Logger.EnterFunction("Explorer_Close"))
             {
-                Dispose();
+                Close(this);
             }
         }
 
@@ -330,19 +330,19 @@ namespace Outlook2016AddIn.OutlookWrappers
             using (Logger.EnterFunction("Explorer_InlineResponseClose"))
             using (var spent = CodeDurationCalc.CreateOperationCalc(nameof(ExplorerWrapper) + "_InlineClose"))
             {
+                // Any controller still kept from an earlier inline response is closed first.
+                ReleaseClosedBefore();
                 var wrapper = EmailControllersManager.FindComposeController(explorer);
                 if (wrapper != null) 
                 {
-                    // closedBefore must be empty on entry. After this method it is always null
-                    // again.
+                    // closedBefore must be empty here. The controller is kept for the next
+                    // inline response.
                     if (closedBefore != null)
                     {
                         throw new ArithmeticException("closedBefore can not be initialized on InlineResponseClose event");
                     }
                     closedBefore = wrapper;
                 }
-                // A compose controller stored just above is closed straight away.
-                ReleaseClosedBefore();
 
             }
         }
