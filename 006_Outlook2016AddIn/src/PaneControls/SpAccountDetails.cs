@@ -266,6 +266,11 @@ namespace Outlook2016AddIn.PaneControls
 
         void IClientEventsListener.InfoChanged(IClientInfo info)
         {
+            if (InvokeRequired)
+            {
+                Invoke(new MethodInvoker(() => ((IClientEventsListener)this).InfoChanged(info)));
+                return;
+            }
             UpdateServiceDomains(info.GetPreferedDomains());
         }
 
