@@ -253,7 +253,7 @@ namespace Outlook2016AddIn.PaneControls
             this.phoneHint = phoneHint;
             prevError = prev;
 
-            OnCustomDesigner();
+            this.RunInvokedAction(() => OnCustomDesigner());
             
             // Stored last, after OnCustomDesigner has re-enabled the inputs and shown the hint for
             // this attempt.
@@ -286,7 +286,7 @@ namespace Outlook2016AddIn.PaneControls
             if (error.IsError())
             {
                 prevError = error;
-                OnCustomDesigner();
+                this.RunInvokedAction(() => OnCustomDesigner());
                 return;
             }
             
@@ -326,7 +326,7 @@ namespace Outlook2016AddIn.PaneControls
 
             // Null until the restore has called StartCheckApproveCode, and set back to null by
             // OperationResult.
-            ApplyApproveCode(error);
+            ApplyApproveCode?.Invoke(error);
         }
 
         private bool ValidateResetInfo()
