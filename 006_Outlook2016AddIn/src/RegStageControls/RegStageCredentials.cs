@@ -573,6 +573,7 @@ namespace Outlook2016AddIn.RegStageControls
 			// Company isn't got from builder - selecting from list.
 			if (!isCompanyDefined && isServicesReceived)
 			{
+				var prevCompany = company;
 				txtCompany.Visible = false;
 				txtCompany.Enabled = false;
 
@@ -593,8 +594,8 @@ namespace Outlook2016AddIn.RegStageControls
 
 				// Tries to keep the company chosen before the list arrived; if it is not in the
 				// new list, the next line reads whatever the combo now selects, possibly null.
-				if (company != null)
-					cbxCompany.SelectedItem = company;
+				if (prevCompany != null)
+					cbxCompany.SelectedItem = (cbxCompany.DataSource as IEnumerable<CompanyDomain>)?.FirstOrDefault(d => d.ServiceId == prevCompany.ServiceId) ?? prevCompany;
 
 				company = cbxCompany.SelectedItem as CompanyDomain;
 
