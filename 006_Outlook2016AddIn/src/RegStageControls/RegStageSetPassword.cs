@@ -309,6 +309,7 @@ namespace Outlook2016AddIn.RegStageControls
         {
             if (internalUpdate)
                 return;
+            hasError = false;
             Changed?.Invoke(this, System.EventArgs.Empty);
         }
 
