@@ -275,11 +275,14 @@ namespace Outlook2016AddIn
             private void SMReadInspectorFactory_FormRegionInitializing(object sender, Microsoft.Office.Tools.Outlook.FormRegionInitializingEventArgs e)
             {
                 // The COM item is wrapped so it is cleaned up when the using block ends. A null
-                // Resource returns without setting Cancel, so the region is still shown.
+                // Resource sets Cancel and returns, so the standard form is kept.
                 using (var mailItem = (e.OutlookItem as Microsoft.Office.Interop.Outlook.MailItem).WithComCleanup())
                 {
                     if (mailItem.Resource == null)
+                    {
+                        e.Cancel = true; // Disable the form region
                         return;
+                    }
 
                     using (var watcher = Utils.CodeDurationCalc.CreateOperationCalc("ReadInspFactory_Initializing"))
                     {

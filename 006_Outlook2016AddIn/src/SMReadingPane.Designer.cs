@@ -117,7 +117,10 @@ namespace Outlook2016AddIn
                 using (var wrap = (e.OutlookItem as Microsoft.Office.Interop.Outlook.MailItem).WithComCleanup())
                 {
                     if (wrap.Resource == null)
+                    {
+                        e.Cancel = true;
                         return;
+                    }
 
                     using (CodeDurationCalc.CreateOperationCalc("ReadPaneFactory_Initializing"))
                     {
