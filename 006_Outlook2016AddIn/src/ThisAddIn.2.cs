@@ -1288,7 +1288,7 @@ namespace Outlook2016AddIn
 
         /// <summary>
         /// Converts minutes to whole seconds. For example, 1.5 minutes gives 90 seconds, and 0.01
-        /// gives 0.6, which truncates to 0. Zero or negative minutes do not start a timer.
+        /// gives 0.6, which truncates to 0. Zero or negative minutes stop any running timer.
         /// </summary>
         private void EnableIdleWaiting()
         {
@@ -1297,6 +1297,10 @@ namespace Outlook2016AddIn
             {
                 decimal secs = mins * 60;
                 this.StartIdleWaiting((int) (secs));
+            }
+            else
+            {
+                this.StopIdleWaiting();
             }
         }
 
@@ -2615,7 +2619,7 @@ namespace Outlook2016AddIn
             {
                 if (state == ClientStateEnum.Registered)
                 {
-                    this.ReleaseClient(client);
+                    this.DetachClient(key);
                 }
             }
             else if (state == ClientStateEnum.Opened || state == ClientStateEnum.Registered)

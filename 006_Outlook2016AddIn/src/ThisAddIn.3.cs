@@ -966,8 +966,8 @@ namespace Outlook2016AddIn
     }
 
     /// <summary>
-    /// A value of zero or less turns the idle lock off, but a timer that is already running is not
-    /// stopped here. For example, 15 minutes gives 900 seconds.
+    /// A value of zero or less turns the idle lock off and stops a timer that is already running.
+    /// For example, 15 minutes gives 900 seconds.
     /// </summary>
     private void EnableIdleWaiting()
     {
@@ -976,6 +976,10 @@ namespace Outlook2016AddIn
       {
         var periodSeconds = minutes * 60;
         StartIdleWaiting((int)periodSeconds);
+      }
+      else
+      {
+        StopIdleWaiting();
       }
     }
     /// <summary>
@@ -1135,8 +1139,8 @@ namespace Outlook2016AddIn
       Logger.Info(string.Format("Settings: IdleDurationForLockInMinutes={0}", e.Value));
       Settings.Default.IdleDurationForLockInMinutes = e.Value;
       Settings.Default.Save();
-      // Restarts the idle timer with the new duration. A value of zero does not stop a timer that
-      // is already running.
+      // Restarts the idle timer with the new duration. A value of zero stops a timer that is
+      // already running.
       this.EnableIdleWaiting();
     }
     private void SettingsPane_DefaultSecurityModeChanged(object sender, EventArgs<Utils.SecureModeEnum> e)
@@ -2060,12 +2064,12 @@ namespace Outlook2016AddIn
 
       var info = pair.GetAccountInfo(state2, state);
 
-      // A client that reaches NotInit without being registered is released. Its entry stays in
-      // Clients.
+      // A client that reaches NotInit without being registered is released and its entry is
+      // removed from Clients.
       if (state2 == ClientStateEnum.NotInit && client.RegisterState != RegistrationStatusEnum.Registered)
       {
         // регистрация не выполнялась - освобождаем этого клиента
-        this.ReleaseClient(client);
+        this.DetachClient(key);
       }
       else if (state2 == ClientStateEnum.Connected && client.RegisterState == RegistrationStatusEnum.Registered)
       {

@@ -980,7 +980,7 @@ namespace Outlook2016AddIn
         #region Idle waiting
 
         /// <summary>
-        /// A value of zero or below starts no timer. For example, 2.5 minutes becomes 150 seconds.
+        /// A value of zero or below stops any running timer. For example, 2.5 minutes becomes 150 seconds.
         /// Any fraction of a second left after the multiplication is cut off by the int cast.
         /// </summary>
         private void EnableIdleWaiting()
@@ -990,6 +990,10 @@ namespace Outlook2016AddIn
             {
                 decimal sec = min * 60;
                 StartIdleWaiting((int)sec);
+            }
+            else
+            {
+                StopIdleWaiting();
             }
         }
 
@@ -1156,8 +1160,8 @@ namespace Outlook2016AddIn
 
             Properties.Settings.Default.IdleDurationForLockInMinutes = e.Value;
             Properties.Settings.Default.Save();
-            // The idle timer is restarted with the new duration. A value of zero or below starts
-            // nothing.
+            // The idle timer is restarted with the new duration. A value of zero or below stops
+            // it.
             EnableIdleWaiting();
         }
 

@@ -403,6 +403,10 @@ namespace Outlook2016AddIn
                 // which becomes 0.
                 StartIdleWaiting((int)timoutSec);
             }
+            else
+            {
+                StopIdleWaiting();
+            }
         }
 
         /// <summary>
@@ -1803,7 +1807,7 @@ namespace Outlook2016AddIn
 
         /// <summary>
         /// The new duration takes effect at once, because EnableIdleWaiting restarts the timer.
-        /// With zero or less, any running timer is left as it is.
+        /// With zero or less, any running timer is stopped.
         /// </summary>
         private void SettingsPane_IdleDurationForLockChanged(object sender, EventArgs<decimal> e)
         {

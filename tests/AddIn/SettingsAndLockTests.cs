@@ -145,6 +145,26 @@ namespace Tests.AddIn
 			Assert.All(connected, info => Assert.Equal(ClientStateEnum.Connected, State(info)));
 		}
 
+		/// <summary>Job 15: an idle duration set to zero turns the idle lock off, also the one already counting down.</summary>
+		[Fact]
+		public void AZeroIdleDurationStopsTheRunningIdleLock()
+		{
+			fixture.Connected(AddInFixture.Alice);
+			var connected = Clients().Values.Where(c => c.Value?.State == ClientStateEnum.Connected).Select(c => c.Key).ToList();
+			var settings = Pane<SpSettings>("btnSettings");
+			try
+			{
+				Raise(settings, "IdleDurationForLockChanged", 0.02m);
+				Raise(settings, "IdleDurationForLockChanged", 0m);
+				Assert.False(fixture.Pump(() => connected.Any(info => State(info) != ClientStateEnum.Connected), 4));
+			}
+			finally
+			{
+				Raise(settings, "IdleDurationForLockChanged", 30m);
+				connected.Where(info => State(info) != ClientStateEnum.Connected).ToList().ForEach(Reconnect);
+			}
+		}
+
 		/// <summary>Job 16: a new Office theme in the registry re-themes the open panes (the settings keep all their rows).</summary>
 		[Fact]
 		public void ANewOfficeThemeReThemesTheOpenPanes()
