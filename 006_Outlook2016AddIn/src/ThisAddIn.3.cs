@@ -763,7 +763,7 @@ namespace Outlook2016AddIn
 
       IAccountInfo info = company == null ?
        this.GetAccount(accountAddress, isConnected: true, isRegistered: false) :
-       this.GetAccount(company, accountAddress, connected: true, isRegistered: false);
+       this.GetAccount(company, accountAddress, connected: true, isRegistered: true);
 
       if (info == null)
       {
@@ -1352,8 +1352,8 @@ namespace Outlook2016AddIn
     }
     /// <summary>
     /// A null info starts a new registration; otherwise the existing client for that key is
-    /// released before the dialog opens, so cancelling leaves that account without an attached
-    /// client. On success, an existing AccountInfoHelper is updated in place so panes that hold it
+    /// released before the dialog opens, and cancelling attaches a new client for that account.
+    /// On success, an existing AccountInfoHelper is updated in place so panes that hold it
     /// keep their reference.
     /// </summary>
     internal bool RegisterAndAddAccount(ref IAccountInfo info)
@@ -1379,12 +1379,19 @@ namespace Outlook2016AddIn
             if (registrationForm.ShowDialog() != DialogResult.OK)
             {
               Logger.Info("RegisterAndAddAccount(..) => Cancelled");
-              return false;
+              pair = default(KeyValuePair<IAccountInfo, IRdClient>);
             }
-
-            // получим подготовленного клиента
-            pair = handler.WithdrawClientValue();
+            else
+            {
+              // получим подготовленного клиента
+              pair = handler.WithdrawClientValue();
+            }
           }
+        }
+        if (pair.Value == null)
+        {
+          this.RestoreClient(info);
+          return false;
         }
         // Reached only after an OK result, when pair holds the client taken from the handler.
         this.AddAccount(pair);
@@ -1406,6 +1413,21 @@ namespace Outlook2016AddIn
       {
         Logger.Error(ех);
         return false;
+      }
+    }
+    private void RestoreClient(IAccountInfo info)
+    {
+      if (info == null) return;
+      var key = info.GetKey();
+      KeyValuePair<IAccountInfo, IRdClient> pair;
+      if (Clients.TryGetValue(key, out pair))
+      {
+        var res = ClientsManager.CreateClient(key);
+        if (!res.IsError())
+        {
+          Clients.Remove(key);
+          this.AttachClient(Clients, key, new KeyValuePair<IAccountInfo, IRdClient>(pair.Key, res.Value));
+        }
       }
     }
     /// <summary>
