@@ -1707,7 +1707,7 @@ namespace Outlook2016AddIn
 
         /// <summary>
         /// An empty address gives null before the company is checked, and a null company throws.
-        /// Without isRegistered, an unknown account gives a placeholder carrying the company.
+        /// Without either flag, an unknown account gives a placeholder carrying the company.
         /// </summary>
         internal IAccountInfo GetAccount(string companyName, EmailAddress accountName, bool connected = false, bool isRegistered = false)
         {
@@ -1742,7 +1742,7 @@ namespace Outlook2016AddIn
                 }
             }
 
-            if (!isRegistered)
+            if (!connected && !isRegistered)
             {
                 return new AccountInfoHelper { Account = accountName, Company = companyName };
             }
@@ -1822,8 +1822,8 @@ namespace Outlook2016AddIn
 
         /// <summary>
         /// When info names an existing account, its client is released before the dialog opens. On
-        /// success the new client replaces it. If the dialog is cancelled, the old client stays
-        /// released but remains in Clients. An existing AccountInfoHelper is updated in place, so
+        /// success the new client replaces it. If the dialog is cancelled, a new client is attached
+        /// in place of the released one. An existing AccountInfoHelper is updated in place, so
         /// callers holding it see the new data. Any other info is replaced through the ref
         /// parameter.
         /// </summary>
@@ -1853,6 +1853,15 @@ namespace Outlook2016AddIn
                         if (DialogResult.OK != regForm.ShowDialog())
                         {
                             Logger.Info("RegisterAndAddAccount(..) => Cancelled");
+                            if (info != null && this.Clients.TryGetValue(info.GetKey(), out replacement))
+                            {
+                                this.Clients.Remove(info.GetKey());
+                                var rdc = this.ClientsManager.CreateClient(info.GetKey());
+                                if (!rdc.IsError())
+                                {
+                                    this.AttachClient(this.Clients, info.GetKey(), new KeyValuePair<IAccountInfo, IRdClient>(replacement.Key, rdc.Value));
+                                }
+                            }
                             return false;
                         }
 

@@ -1362,7 +1362,7 @@ namespace Outlook2016AddIn
 
             // The placeholder here sets only account and company. Its client and registration
             // states keep their defaults.
-            return registered ? null : new AccountInfoHelper { Account = accountName, Company = companyName };
+            return (connected || registered) ? null : new AccountInfoHelper { Account = accountName, Company = companyName };
         }
 
 
@@ -1421,7 +1421,8 @@ namespace Outlook2016AddIn
 
         /// <summary>
         /// If info names an existing client, that client is released before the dialog opens, so
-        /// the registration can rebuild it. A cancelled dialog returns false after that release.
+        /// the registration can rebuild it. A cancelled dialog attaches a new client for that
+        /// account and returns false.
         /// </summary>
         internal bool RegisterAndAddAccount(ref IAccountInfo info)
         {
@@ -1432,11 +1433,13 @@ namespace Outlook2016AddIn
                 {
                     registration.SetAvailableAccounts(OutlookAccounts);
 
+                    IAccountInfo releasedInfo = null;
                     if (info != null)
                     {
                         if (Clients.TryGetValue(info.GetKey(), out clientValue))
                         {
                             ReleaseClient(clientValue.Value);
+                            releasedInfo = clientValue.Key;
                         }
 
                         registration.Init(info);
@@ -1450,6 +1453,10 @@ namespace Outlook2016AddIn
                         if (DialogResult.OK != regForm.ShowDialog())
                         {
                             Logger.Info("RegisterAndAddAccount(..) => Cancelled");
+                            if (releasedInfo != null)
+                            {
+                                RestoreClient(releasedInfo);
+                            }
                             return false;
                         }
 
@@ -1479,6 +1486,18 @@ namespace Outlook2016AddIn
             {
                 Logger.Error(e);
                 return false;
+            }
+        }
+
+        private void RestoreClient(IAccountInfo info)
+        {
+            var key = info.GetKey();
+            Clients.Remove(key);
+
+            var result = ClientsManager.CreateClient(key);
+            if (!result.IsError())
+            {
+                AttachClient(Clients, key, new KeyValuePair<IAccountInfo, IRdClient>(info, result.Value));
             }
         }
 
@@ -2223,7 +2242,7 @@ namespace Outlook2016AddIn
             // broadcast.
             if ((state == ClientStateEnum.osLogoff) && (client.RegisterState != RegistrationStatusEnum.rsRegister))
             {
-                ReleaseClient(client);
+                DetachClient(key);
                 return;
             }
 
