@@ -1057,9 +1057,9 @@ namespace Outlook2016AddIn
                     : (info.ClientState < ClientStateEnum.Connected);
             }
 
-            if (ok && Clients.TryGetValue(info.GetKey(), out var oldClient))
+            if (ok && Clients.TryGetValue(info.GetKey(), out var oldClient) && oldClient.Value != null)
             {
-                // Assumes the entry has a live client. An entry left by DetachRdClient holds null
+                // An entry left by DetachRdClient holds a null client and is not logged out
                 // here.
                 oldClient.Value.Logout(operationResult);
                 return true;
@@ -2182,7 +2182,7 @@ namespace Outlook2016AddIn
                 }
             }
 
-            if (isRegistered)
+            if (connected || isRegistered)
             {
                 return null;
             }
