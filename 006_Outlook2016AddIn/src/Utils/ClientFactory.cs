@@ -23,12 +23,14 @@ namespace Outlook2016AddIn.Utils {
 						// Double-checked creation: only the thread that creates the manager calls
 						// InitSettings, and others return the value already stored.
 						lock (managerResultLock) {
-							if (managerResult == null)
-								managerResult = CreateManager().CreateResult();
+							if (managerResult == null) {
+								var createdManager = CreateManager();
+								InitSettings(createdManager);
+								managerResult = createdManager.CreateResult();
+							}
 							else
 								return managerResult.Value;
 						}
-						InitSettings(managerResult.Value);
 					}
 					catch (Exception ex) {
 						// A failure in creation or InitSettings is stored as an error result, so
