@@ -9,6 +9,7 @@ using System.Xml.Serialization;
 using ControlsLibrary.Helpers;
 using ControlsLibrary.Controls;
 using System.IO;
+using System.Globalization;
 
 
 namespace Outlook2016AddIn.Utils
@@ -273,7 +274,7 @@ namespace Outlook2016AddIn.Utils
                 {
                     Date = tmpValue.AsDateTime();
                 }
-                else if (DateTime.TryParse(value, out tmpDT))
+                else if (DateTime.TryParse(value, CultureInfo.CurrentCulture, DateTimeStyles.AssumeUniversal, out tmpDT))
                 {
                     Date = tmpDT;
                 }
@@ -345,12 +346,12 @@ namespace Outlook2016AddIn.Utils
         }
 
         /// <summary>
-        /// key is hashed here and compared by prefix with each resource key, so a full key from
-        /// GetKey will only match a resource key that is a prefix of this hash string.
+        /// A key built by GetKey is matched by its hash part; any other key is hashed here. Either
+        /// is compared by prefix with each resource key.
         /// </summary>
         public static RdResource FindResource(this IEnumerable<RdResource> resources, string key)
         {
-            string keyHash = key.GetHashCode().ToString();
+            string keyHash = RdResource.ParseIndex(key) != null ? key.Substring(0, key.IndexOf('|')) : key.GetHashCode().ToString();
 
             RdResource[] foundDataAssests = resources.Where(r =>
             {
