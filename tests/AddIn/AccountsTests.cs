@@ -52,7 +52,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Job 4: Disconnect on the details pane logs carol out; Connect opens the connect pane, which shows the wrong
+		/// Disconnect on the details pane logs carol out; Connect opens the connect pane, which shows the wrong
 		/// password's error and logs in with the right one.
 		/// </summary>
 		[Fact]
@@ -73,7 +73,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Job 6: the change pane refuses empty fields, a weak password and a mismatch with their texts; a valid change
+		/// The change pane refuses empty fields, a weak password and a mismatch with their texts; a valid change
 		/// is the password that logs in afterwards.
 		/// </summary>
 		[Fact]
@@ -99,7 +99,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Job 7: the Restore link of the connect pane opens the reset pane, which logs out, refuses a wrong texted code
+		/// The Restore link of the connect pane opens the reset pane, which logs out, refuses a wrong texted code
 		/// and restores access with the right one and a new password.
 		/// </summary>
 		[Fact]
@@ -124,7 +124,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Job 5: Delete on the details pane, confirmed, takes carol's box off the list and saves her as deleted; the
+		/// Delete on the details pane, confirmed, takes carol's box off the list and saves her as deleted; the
 		/// pane's Refresh brings the account back.
 		/// </summary>
 		[Fact]
@@ -148,7 +148,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Job 12: a language chosen on the settings pane re-applies the open panes' resources; the account box keeps the
+		/// A language chosen on the settings pane re-applies the open panes' resources; the account box keeps the
 		/// layout a newly opened pane gives it, with its service tile as wide as its text; the details pane keeps its account.
 		/// </summary>
 		[Fact]
@@ -180,7 +180,7 @@ namespace Tests.AddIn
 		}
 
 		/// <summary>
-		/// Issue 20: carol's box re-initialized with a recommended version above the add-in's shows the update link, and the
+		/// Carol's box re-initialized with a recommended version above the add-in's shows the update link, and the
 		/// pane's table grows to the flow panel's bottom without a resize, so the link's row is not cut off.
 		/// </summary>
 		[Fact]

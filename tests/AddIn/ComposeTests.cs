@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests.AddIn
 {
 	/// <summary>
-	/// Job 8: a mail composed in the host's New Mail inspector, where ThisAddIn's NewInspector handler gives it an
+	/// A mail composed in the host's New Mail inspector, where ThisAddIn's NewInspector handler gives it an
 	/// EmailComposeController with its security bar and details pane, and sent by the inspector's Send.
 	/// </summary>
 	[Collection("AddIn")]

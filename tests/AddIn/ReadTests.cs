@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.AddIn
 {
 	/// <summary>
-	/// Job 9: bob reads alice's secure mail in the reading pane, where the host shows the SMReadingPane form region and the
+	/// Bob reads alice's secure mail in the reading pane, where the host shows the SMReadingPane form region and the
 	/// region's EmailViewController downloads the content for its ScReadingSecurityBar and ScMailViewer.
 	/// </summary>
 	[Collection("AddIn")]

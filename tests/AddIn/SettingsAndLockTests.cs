@@ -36,7 +36,7 @@ namespace Tests.AddIn
 
 		public SettingsAndLockTests(AddInFixture fixture) => this.fixture = fixture;
 
-		/// <summary>Job 12: a change on SpSettings is saved, still there when the settings are read again, and used by the next compose.</summary>
+		/// <summary>A change on SpSettings is saved, still there when the settings are read again, and used by the next compose.</summary>
 		[Fact]
 		public void ASettingChangedOnThePaneIsPersistedAndUsed()
 		{
@@ -68,7 +68,7 @@ namespace Tests.AddIn
 			}
 		}
 
-		/// <summary>Job 13: About shows the version and the links; a link, Support and Help hand their addresses to the system.</summary>
+		/// <summary>About shows the version and the links; a link, Support and Help hand their addresses to the system.</summary>
 		[Fact]
 		public void AboutShowsTheVersionAndSupportAndHelpOpenTheirAddresses()
 		{
@@ -91,7 +91,7 @@ namespace Tests.AddIn
 			Assert.Contains("Open_Link('https://example.com/outlook2016addin/feedback')", log);
 		}
 
-		/// <summary>Job 14: the filter toggles show only secured mail, and their pressed state follows the folder's view.</summary>
+		/// <summary>The filter toggles show only secured mail, and their pressed state follows the folder's view.</summary>
 		[Fact]
 		public void TheFilterShowsOnlySecuredMailAndItsTogglesFollowTheView()
 		{
@@ -125,7 +125,7 @@ namespace Tests.AddIn
 			}
 		}
 
-		/// <summary>Job 15: with no input for the idle duration the connected clients are logged out; the user connects again.</summary>
+		/// <summary>With no input for the idle duration the connected clients are logged out; the user connects again.</summary>
 		[Fact]
 		public void TheIdleLockLogsTheConnectedClientsOutUntilTheUserConnectsAgain()
 		{
@@ -145,7 +145,7 @@ namespace Tests.AddIn
 			Assert.All(connected, info => Assert.Equal(ClientStateEnum.Connected, State(info)));
 		}
 
-		/// <summary>Job 15: an idle duration set to zero turns the idle lock off, also the one already counting down.</summary>
+		/// <summary>An idle duration set to zero turns the idle lock off, also the one already counting down.</summary>
 		[Fact]
 		public void AZeroIdleDurationStopsTheRunningIdleLock()
 		{
@@ -165,7 +165,7 @@ namespace Tests.AddIn
 			}
 		}
 
-		/// <summary>Job 16: a new Office theme in the registry re-themes the open panes (the settings keep all their rows).</summary>
+		/// <summary>A new Office theme in the registry re-themes the open panes (the settings keep all their rows).</summary>
 		[Fact]
 		public void ANewOfficeThemeReThemesTheOpenPanes()
 		{
@@ -191,7 +191,7 @@ namespace Tests.AddIn
 			Assert.True(fixture.Pump(() => SettingsManager.CurrentOfficeTheme == RegistryHelper.ReadOfficeTheme("16"), 10));
 		}
 
-		/// <summary>Job 16: an account added to the profile in the registry gets its box in the accounts pane, and loses it when removed.</summary>
+		/// <summary>An account added to the profile in the registry gets its box in the accounts pane, and loses it when removed.</summary>
 		[Fact]
 		public void AnAccountAddedToTheProfileIsPickedUpAndDroppedWhenRemoved()
 		{

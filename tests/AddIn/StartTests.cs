@@ -15,7 +15,7 @@ namespace Tests.AddIn
 		public StartTests(AddInFixture fixture) => this.fixture = fixture;
 
 		/// <summary>
-		/// Job 1: the host loads the add-in through the VSTO lifecycle; the first timer tick initializes it and the
+		/// The host loads the add-in through the VSTO lifecycle; the first timer tick initializes it and the
 		/// client manager (ClientAPI, loaded by name) gets ready; the explorer's ribbon names callbacks of the ribbon.
 		/// </summary>
 		[Fact]
