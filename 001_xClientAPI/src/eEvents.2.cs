@@ -1,4 +1,0 @@
-namespace xClientAPI {
-  using System.Diagnostics.CodeAnalysis;
-  using System.Runtime.CompilerServices;
-}
