@@ -107,9 +107,9 @@ namespace Outlook2016AddIn
                 outlookAccounts = RegistryHelper.ReadOutlookAccounts(version, profileName);
                 Logger.Debug("Load OutlookAccounts(" + string.Join("; ", outlookAccounts.ToArray()) + ")");
               }
-              catch (Exception ех)
+              catch (Exception ex)
               {
-                Logger.Error("Load OutlookAccounts: " + ех.ToString());
+                Logger.Error("Load OutlookAccounts: " + ex.ToString());
                 // Rethrown after logging, so callers see the failure and the field stays null,
                 // which makes the next access try the read again.
                 throw;
@@ -406,9 +406,9 @@ namespace Outlook2016AddIn
             break;
         }
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех);
+        Logger.Error(ex);
       }
     }
 
@@ -505,9 +505,9 @@ namespace Outlook2016AddIn
             break;
         }
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех.ToString());
+        Logger.Error(ex.ToString());
       }
     }
     private void Ribbon_EnabledTest(object sender, GetEnabledEventArgs e)
@@ -559,9 +559,9 @@ namespace Outlook2016AddIn
             break;
         }
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех.ToString());
+        Logger.Error(ex.ToString());
       }
     }
 
@@ -1060,9 +1060,9 @@ namespace Outlook2016AddIn
             new MailItemWrapper(mailItem);
           }
         }
-        catch (Exception ех)
+        catch (Exception ex)
         {
-          Logger.Error(ех);
+          Logger.Error(ex);
         }
       }
     }
@@ -1469,9 +1469,9 @@ namespace Outlook2016AddIn
         info = pair.Key;
         return true;
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех);
+        Logger.Error(ex);
         return false;
       }
     }
@@ -2209,9 +2209,9 @@ namespace Outlook2016AddIn
       {
         Logger.Error(memory, "OutOfMemoryException" + Environment.NewLine + this.GetInfo() + Environment.NewLine);
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех);
+        Logger.Error(ex);
       }
       finally
       {
