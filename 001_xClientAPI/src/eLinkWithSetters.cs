@@ -10,7 +10,7 @@ namespace xClientAPI {
   /// </summary>
   internal class eLinkWithSetters : eLink {
     public eLinkWithSetters(eLinkWithSetters _link) : 
-            base(((eLink)(_link))) {
+            base(_link) {
             Initialize();
     }
 
