@@ -1409,9 +1409,9 @@ namespace Outlook2016AddIn
 
         return true;
       }
-      catch (Exception ех)
+      catch (Exception ex)
       {
-        Logger.Error(ех);
+        Logger.Error(ex);
         return false;
       }
     }

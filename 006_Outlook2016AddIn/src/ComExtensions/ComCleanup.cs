@@ -97,11 +97,11 @@ namespace Outlook2016AddIn.ComExtensions
                 var typeGuid = type.GUID;
                 if (type.IsInterface && typeGuid != Guid.Empty)
                 {
-                    IntPtr dunno;
-                    Marshal.QueryInterface(unknown, ref typeGuid, out dunno);
-                    if (dunno != IntPtr.Zero)
+                    IntPtr interfacePointer;
+                    Marshal.QueryInterface(unknown, ref typeGuid, out interfacePointer);
+                    if (interfacePointer != IntPtr.Zero)
                     {
-                        Marshal.Release(dunno);
+                        Marshal.Release(interfacePointer);
                         Marshal.Release(unknown);
                         return type;
                     }
@@ -130,11 +130,11 @@ namespace Outlook2016AddIn.ComExtensions
                 var typeGuid = type.GUID;
                 if (type.IsInterface && typeGuid != Guid.Empty)
                 {
-                    IntPtr dunno;
-                    Marshal.QueryInterface(unknown, ref typeGuid, out dunno);
-                    if (dunno != IntPtr.Zero)
+                    IntPtr interfacePointer;
+                    Marshal.QueryInterface(unknown, ref typeGuid, out interfacePointer);
+                    if (interfacePointer != IntPtr.Zero)
                     {
-                        Marshal.Release(dunno);
+                        Marshal.Release(interfacePointer);
                         var info = type.GetProperty(propertyName, typeof(V));
                         if (info != null)
                         {
