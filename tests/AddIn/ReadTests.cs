@@ -15,7 +15,7 @@ using Xunit;
 namespace Tests.AddIn
 {
 	/// <summary>
-	/// Job 9: bob reads alice's secure mail in the reading pane, where the host shows the SMReadingPane form region and the
+	/// Bob reads alice's secure mail in the reading pane, where the host shows the SMReadingPane form region and the
 	/// region's EmailViewController downloads the content for its ScReadingSecurityBar and ScMailViewer.
 	/// </summary>
 	[Collection("AddIn")]
@@ -86,6 +86,20 @@ namespace Tests.AddIn
 			Assert.True(fixture.Pump(() => bar.Controls.Find("txtDescription", true)[0].Text == "This secured content is not addressed to you."));
 			Assert.Null(Field(Field(region, "mailViewer"), "bodyHtmlText"));
 			Assert.Contains(Deliveries(toCarol), d => d.Address == (EmailAddress)AddInFixture.Bob && d.Status == DeliveryStatusEnum.RequestDenied);
+			Close(region);
+		}
+
+		/// <summary>The round sender icon in the viewer's header is filled opaque, whatever the hash of the sender's name.</summary>
+		[Fact]
+		public void TheSendersIconInTheHeaderIsOpaque()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var region = ReadingPane(fixture.SecureMail(AddInFixture.Bob, "sender icon", Body));
+			var icon = (PictureBox)Field(Field(Field(region, "mailViewer"), "mailHeader"), "imgSender");
+			Assert.True(fixture.Pump(() => icon.Image != null));
+			var image = (System.Drawing.Bitmap)icon.Image;
+			// Inside the circle, above the initials in its middle.
+			Assert.Equal(255, image.GetPixel(image.Width / 2, image.Height / 6).A);
 			Close(region);
 		}
 
