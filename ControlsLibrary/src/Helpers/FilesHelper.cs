@@ -262,10 +262,10 @@ namespace ControlsLibrary.Helpers
                                 LargeIcon = tmp.LargeIcon
                             };
                 }
+                // The read stays inside the lock, since another extension's entry may be added
+                // to the cache at the same time.
+                return largeIcon ? frequentlyTypes[fileExt].LargeIcon : frequentlyTypes[fileExt].SmallIcon;
             }
-            // The read is outside the lock. The entry already exists by now, because it is added
-            // above and never removed here.
-            return largeIcon ? frequentlyTypes[fileExt].LargeIcon : frequentlyTypes[fileExt].SmallIcon;
         }
 
         private static Icon GetSystemIcon(string sFilename, bool largeIcon)
