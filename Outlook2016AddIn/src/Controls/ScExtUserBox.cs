@@ -77,8 +77,8 @@ namespace Outlook2016AddIn.Controls
 
 
 		/// <summary>
-		/// The stored check result is trusted unless it reports an empty phone and the user has
-		/// since typed a number; then the typed value is rechecked. A set result, when present,
+		/// The stored check result is trusted unless it reports a missing or incorrect phone and the
+		/// user has since typed a number; then the typed value is rechecked. A set result, when present,
 		/// takes priority over the check result as the error text.
 		/// </summary>
 		IEnumerable<ValidationResult> IValidatableObject.Validate(ValidationContext validationContext)
@@ -86,7 +86,7 @@ namespace Outlook2016AddIn.Controls
 			string error = null;
 
 			var checkResult = extUser.CheckResult;
-			if(checkResult == UserCheckResultEnum.PhoneRequired && isPhoneChanged)
+			if(checkResult.IsPhoneIncorrect() && isPhoneChanged)
 			{
 				checkResult = CheckPhoneNumber();
 			}
