@@ -246,9 +246,10 @@ namespace Outlook2016AddIn.Controls
 
             isAttachmentChanged = true;
 
-            // The sender never gets copy and print here. A recipient gets them only when there is
-            // no crypto content or its restrictions allow copying.
-            AllowCopyAndPrint = !manager.IsSender && (manager.Cryptocontent == null || manager.Cryptocontent.Restrictions.CanCopy());
+            // The sender always gets copy and print, since the restrictions are for the
+            // recipients. A recipient gets them only when there is no crypto content or its
+            // restrictions allow copying.
+            AllowCopyAndPrint = manager.IsSender || (manager.Cryptocontent == null || manager.Cryptocontent.Restrictions.CanCopy());
 
             // The lock keeps the manager swap and its handler subscriptions atomic against the
             // release in OnDisposing. Parsing is started outside the lock.
