@@ -462,11 +462,12 @@ namespace Outlook2016AddIn.Helpers
       get { return PTRN_IMG_TAG; }
     }
     /// <summary>
-    /// Returns the same pattern as ImagePattern.
+    /// Matches the non-VML fallback pictures, which name their shape in a shapes attribute
+    /// instead of an id.
     /// </summary>
     internal static string ShapePattern
     {
-      get { return PTRN_IMG_TAG; }
+      get { return PTRN_SHP_TAG; }
     }
 
     // Returns the string with pictures matched by the pattern embedded as base64
