@@ -265,8 +265,8 @@ namespace Outlook2016AddIn.Helpers
 
     /// <summary>
     /// Turns the div or img placeholders of downloaded HTML back into cid img tags and returns only
-    /// the body. classes receives one entry per class name and stays null when nothing was
-    /// replaced; without a body the input is returned whole.
+    /// the body. classes receives one entry per class name that has a CSS rule and stays null when
+    /// no placeholder was found; without a body the input is returned whole.
     /// </summary>
     internal static string ExtractBodyText(string downloadedHtmlText, out Dictionary<string, Tuple<string, string, int, int, byte[]>> classes)
     {
@@ -305,11 +305,12 @@ namespace Outlook2016AddIn.Helpers
         if (!classes.TryGetValue(className, out clas))
         {
           clas = GetStyleClass(downloadedHtmlText, className, id);
-          classes.Add(className, clas);
+          if (clas != null)
+            classes.Add(className, clas);
         }
 
-        // A class without a CSS rule has a null entry here, so this line throws for it.
-        bodyText += string.Format("<img width={0} height={1} id=\"{2}\" src=\"cid:{3}\">", clas.Item3, clas.Item4, id, CidFromClass(className, clas.Item2));
+        // A class without a CSS rule gets no entry, and its placeholder is kept as it is.
+        bodyText += clas == null ? mt.Value : string.Format("<img width={0} height={1} id=\"{2}\" src=\"cid:{3}\">", clas.Item3, clas.Item4, id, CidFromClass(className, clas.Item2));
         mt = mt.NextMatch();
       }
 
