@@ -49,6 +49,7 @@ namespace Outlook2016AddIn.PaneControls
         {
             if (info == null || !info.EqualTo(accountInfo))
                 return;
+            accountInfo = info;
 
             // State changes are shown only for this pane's account and only while it is
             // registered.
