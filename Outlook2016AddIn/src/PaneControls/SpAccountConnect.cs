@@ -366,6 +366,8 @@ namespace Outlook2016AddIn.PaneControls
             isCancelled = false;
 
             completed = null;
+            // A set-password handler from an earlier login must not take this login's password.
+            SetNewPassword = null;
             // Captured here so StartCheckPassword can send it when the server first asks.
             password = txtPassword.Text;
             pair.Value.Login(StartCheckPassword, StartSetPassword, LoginCompleted);
