@@ -474,7 +474,7 @@ namespace Outlook2016AddIn.PaneControls
                 return;
             }
 
-            var pwd = txtNewPassword.Text ?? txtPassword.Text;
+            var pwd = string.IsNullOrEmpty(txtNewPassword.Text) ? txtPassword.Text : txtNewPassword.Text;
             accountInfo.SetPassword(pwd);
             Globals.ThisAddIn.CheckSavingPassword(accountInfo, pwd);
         }
