@@ -325,6 +325,9 @@ namespace Outlook2016AddIn.PaneControls
                         ContinueConnect();
                 }
             }
+            // Logout is set only for a connected account, which TryLogout leaves alone unless forced.
+            else if (currentAction == ConnectActionsEnum.Logout)
+                Globals.ThisAddIn.TryLogout(accountInfo, true);
             else if (ValidateNewPassword())
                 ContinueConnect();
         }
