@@ -175,15 +175,14 @@ namespace ControlsLibrary.Controls
                     phoneNumber.TextMaskFormat = MaskFormat.IncludePromptAndLiterals;
                     if (phoneNumber.Text != value)
                     {
-                        // The first item that prefixes the value is selected and its prefix is
-                        // removed. Items are the padded country names, so the match depends on how
-                        // callers build the value.
+                        // The first country whose phone code prefixes the value is selected and
+                        // the code is removed.
                         var str = value ?? string.Empty;
-                        foreach (string code in phoneCode.Items)
+                        foreach (string code in phoneCodes ?? new string[0])
                         {
                             if (str.StartsWith(code))
                             {
-                                phoneCode.SelectedItem = code;
+                                phoneCode.SelectedIndex = Array.IndexOf(phoneCodes, code);
                                 str = str.Substring(code.Length);
                                 break;
                             }
