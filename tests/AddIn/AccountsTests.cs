@@ -72,6 +72,17 @@ namespace Tests.AddIn
 			Assert.True(fixture.Pump(() => Get<Control>(details, "lblState").Text == "Connected"));
 		}
 
+		/// <summary>The connect pane shown for a connected carol logs her out on its button.</summary>
+		[Fact]
+		public void TheConnectPaneOfAConnectedAccountLogsItOut()
+		{
+			var info = Carol();
+			typeof(Outlook2016AddIn.ThisAddIn).GetMethod("Connect", Members).Invoke(fixture.AddIn, new object[] { info, null });
+			var connect = Pane<SpAccountConnect>();
+			Click(Get(connect, "btnConnect"));
+			Assert.True(fixture.Pump(() => info.ClientState == ClientStateEnum.Disconnected));
+		}
+
 		/// <summary>
 		/// The change pane refuses empty fields, a weak password and a mismatch with their texts; a valid change
 		/// is the password that logs in afterwards.

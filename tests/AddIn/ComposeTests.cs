@@ -1,11 +1,15 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using ClientTypes;
+using ControlsLibrary.Controls;
+using ControlsLibrary.Interfaces;
 using Microsoft.Office.Interop.Outlook;
 using Outlook2016AddIn;
+using Outlook2016AddIn.Controls;
 using Outlook2016AddIn.EmailDetails;
 using Outlook2016AddIn.PaneControls;
 using Outlook2016AddIn.Utils;
@@ -95,6 +99,20 @@ namespace Tests.AddIn
 			fixture.Connected(AddInFixture.Alice);
 			var mail = Compose("external user", "eve@outside.example.net", fixture.File("report.txt", "quarterly numbers"));
 			Assert.Contains("eve@outside.example.net", RefusedSend(mail, EmailDetailsEnum.edeExternalUsers));
+		}
+
+		/// <summary>An external user's box whose phone the service found incorrect passes once a complete number is typed.</summary>
+		[Fact]
+		public void AnExternalUsersCorrectedPhoneIsAccepted()
+		{
+			using (var box = new ScExtUserBox())
+			{
+				((IInitablePane<User, IEnumerable<ICountryPhoneCode>>)box).Init(new User((EmailAddress)"eve@outside.example.net") { CheckResult = UserCheckResultEnum.PhoneInvalid }, null);
+				var phone = (ScPhoneNumberBox)Field(box, "txtPhone");
+				phone.CountryCodeSelectedIndex = 0;
+				phone.Text = "412345678";
+				Assert.Empty(((IValidatableObject)box).Validate(null));
+			}
 		}
 
 		[Fact]

@@ -58,6 +58,19 @@ namespace Tests.AddIn
 			Delivered(reply, AddInFixture.Alice);
 		}
 
+		/// <summary>A reply keeps the original whose body holds a placeholder without a style rule, and the placeholder.</summary>
+		[Fact]
+		public void AReplyKeepsAnOriginalWithAnUnstyledPlaceholder()
+		{
+			fixture.Connected(AddInFixture.Bob);
+			var region = ReadingPane(fixture.SecureMail(AddInFixture.Bob, "unstyled placeholder", "<html><body><p>the secret body</p><div class=\"note\" id=\"n1\">x</div></body></html>"));
+			var reply = Respond(region, "btnReply_Click");
+			Assert.Contains("<p>the secret body</p>", reply.HTMLBody);
+			Assert.Contains("<div class=\"note\" id=\"n1\">x</div>", reply.HTMLBody);
+			Close(region);
+			Delivered(reply, AddInFixture.Alice);
+		}
+
 		/// <summary>A forward gets the original's attachments again, in place of those of the mail that stands for it.</summary>
 		[Fact]
 		public void AForwardCarriesTheOriginalAttachments()
@@ -100,6 +113,19 @@ namespace Tests.AddIn
 			var image = (System.Drawing.Bitmap)icon.Image;
 			// Inside the circle, above the initials in its middle.
 			Assert.Equal(255, image.GetPixel(image.Width / 2, image.Height / 6).A);
+			Close(region);
+		}
+
+		/// <summary>The sender reads his own secure mail in Sent Items with copy and print, which restrictions take only from recipients.</summary>
+		[Fact]
+		public void TheSenderMayCopyAndPrintHisOwnSecureMail()
+		{
+			fixture.SecureMail(AddInFixture.Bob, "sender copies", Body);
+			var sent = fixture.Session.Application.HostSession.FindAccount(AddInFixture.Alice).GetFolder(OlDefaultFolders.olFolderSentMail).Items.Single(m => m.Subject == "sender copies");
+			var region = ReadingPane(sent);
+			var viewer = Field(region, "mailViewer");
+			Assert.True(fixture.Pump(() => (string)Field(viewer, "bodyHtmlText") == Body));
+			Assert.True((bool)viewer.GetType().GetProperty("AllowCopyAndPrint").GetValue(viewer));
 			Close(region);
 		}
 

@@ -87,6 +87,23 @@ namespace Tests.ControlsLibrary
 		}
 
 		[Fact]
+		public void AValueWithItsPhoneCodePicksItsCountry()
+		{
+			using (var box = new ScPhoneNumberBox())
+			{
+				box.LoadCountryPhoneCodes(new[]
+				{
+					new CountryPhoneCode { CountryCode = "GB", PhoneCode = "+44", Country = "United Kingdom" },
+					new CountryPhoneCode { CountryCode = "RU", PhoneCode = "+7", Country = "Russia", PhoneMask = "+7 (000) 000-00-00" },
+				}, null);
+				box.Value = "+79123456789";
+
+				Assert.Equal(1, box.CountryCodeSelectedIndex);
+				Assert.Equal("+79123456789", box.Value);
+			}
+		}
+
+		[Fact]
 		public void NumberPastedBeforeAnyCountryIsLoadedIsKept()
 		{
 			using (var box = new ScPhoneNumberBox())
