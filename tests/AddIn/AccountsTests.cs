@@ -72,6 +72,33 @@ namespace Tests.AddIn
 			Assert.True(fixture.Pump(() => Get<Control>(details, "lblState").Text == "Connected"));
 		}
 
+		/// <summary>
+		/// A login that asked carol for a new password, then cancelled from outside the connect pane, leaves the pane open;
+		/// on its next login a password retyped after a wrong one is checked and logs her in.
+		/// </summary>
+		[Fact]
+		public void AfterANewPasswordWasAskedARetypedPasswordIsChecked()
+		{
+			var info = Carol();
+			var details = Details();
+			Click(Get(details, "btnConnect"));
+			Assert.True(fixture.Pump(() => info.ClientState == ClientStateEnum.Disconnected));
+			Service("state.xml", x => x.Descendants("account").Single(a => (string)a.Attribute("Login") == AddInFixture.Carol).SetAttributeValue("PasswordSet", 0));
+			Service("directory.xml", x => x.Descendants("service").First().SetAttributeValue("passwordDays", 1));
+
+			var connect = Connect(Get(details, "btnConnect"));
+			Enter(connect, password);
+			Assert.True(fixture.Pump(() => Get<Control>(connect, "txtNewPassword").Visible));
+			Service("directory.xml", x => x.Descendants("service").First().SetAttributeValue("passwordDays", null));
+			typeof(Outlook2016AddIn.ThisAddIn).GetMethod("TryLogout", Members).Invoke(fixture.AddIn, new object[] { info, false, null });
+			Assert.True(fixture.Pump(() => Get<Control>(connect, "txtPassword").Enabled));
+
+			Enter(connect, "Wrong2pass");
+			Assert.True(fixture.Pump(() => Get<Control>(connect, "lblErrorMessage").Text.Contains("wrong")));
+			Enter(connect, password);
+			Assert.True(fixture.Pump(() => info.ClientState == ClientStateEnum.Connected));
+		}
+
 		/// <summary>The connect pane shown for a connected carol logs her out on its button.</summary>
 		[Fact]
 		public void TheConnectPaneOfAConnectedAccountLogsItOut()
@@ -359,6 +386,15 @@ namespace Tests.AddIn
 			Get<Control>(reset, "txtConfirmPwd").Text = newPassword;
 			Get<Control>(reset, "lblErrorMessage").Text = "";
 			Click(Get(reset, "btnReset"));
+		}
+
+		/// <summary>A data file of the service stand-in, edited.</summary>
+		private void Service(string file, Action<XDocument> edit)
+		{
+			var path = Path.Combine(fixture.Root, "data", "Outlook2016AddIn", "service", file);
+			var document = XDocument.Load(path);
+			edit(document);
+			document.Save(path);
 		}
 
 		/// <summary>Carol's entry in the accounts the add-in saved in its settings.</summary>
