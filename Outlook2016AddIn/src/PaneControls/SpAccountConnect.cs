@@ -49,6 +49,7 @@ namespace Outlook2016AddIn.PaneControls
         {
             if (info == null || !info.EqualTo(accountInfo))
                 return;
+            accountInfo = info;
 
             // State changes are shown only for this pane's account and only while it is
             // registered.
@@ -324,6 +325,9 @@ namespace Outlook2016AddIn.PaneControls
                         ContinueConnect();
                 }
             }
+            // Logout is set only for a connected account, which TryLogout leaves alone unless forced.
+            else if (currentAction == ConnectActionsEnum.Logout)
+                Globals.ThisAddIn.TryLogout(accountInfo, true);
             else if (ValidateNewPassword())
                 ContinueConnect();
         }
@@ -365,6 +369,8 @@ namespace Outlook2016AddIn.PaneControls
             isCancelled = false;
 
             completed = null;
+            // A set-password handler from an earlier login must not take this login's password.
+            SetNewPassword = null;
             // Captured here so StartCheckPassword can send it when the server first asks.
             password = txtPassword.Text;
             pair.Value.Login(StartCheckPassword, StartSetPassword, LoginCompleted);
@@ -471,7 +477,7 @@ namespace Outlook2016AddIn.PaneControls
                 return;
             }
 
-            var pwd = txtNewPassword.Text ?? txtPassword.Text;
+            var pwd = string.IsNullOrEmpty(txtNewPassword.Text) ? txtPassword.Text : txtNewPassword.Text;
             accountInfo.SetPassword(pwd);
             Globals.ThisAddIn.CheckSavingPassword(accountInfo, pwd);
         }
