@@ -66,16 +66,18 @@ namespace Tests.ControlsLibrary
 			}
 		}
 
+		private static readonly CountryPhoneCode[] Countries =
+		{
+			new CountryPhoneCode { CountryCode = "GB", PhoneCode = "+44", Country = "United Kingdom" },
+			new CountryPhoneCode { CountryCode = "RU", PhoneCode = "+7", Country = "Russia", PhoneMask = "+7 (000) 000-00-00" },
+		};
+
 		[Fact]
 		public void PastedPhoneNumberIsCleanedAndPicksItsCountry()
 		{
 			using (var box = new ScPhoneNumberBox())
 			{
-				box.LoadCountryPhoneCodes(new[]
-				{
-					new CountryPhoneCode { CountryCode = "GB", PhoneCode = "+44", Country = "United Kingdom" },
-					new CountryPhoneCode { CountryCode = "RU", PhoneCode = "+7", Country = "Russia", PhoneMask = "+7 (000) 000-00-00" },
-				}, null);
+				box.LoadCountryPhoneCodes(Countries, null);
 				var numberBox = box.Controls.OfType<MaskedTextBox>().Single();
 				Clipboard.SetText("+7 (912) 345-67-89");
 				var paste = Message.Create(numberBox.Handle, 0x0302, IntPtr.Zero, IntPtr.Zero);
@@ -91,11 +93,7 @@ namespace Tests.ControlsLibrary
 		{
 			using (var box = new ScPhoneNumberBox())
 			{
-				box.LoadCountryPhoneCodes(new[]
-				{
-					new CountryPhoneCode { CountryCode = "GB", PhoneCode = "+44", Country = "United Kingdom" },
-					new CountryPhoneCode { CountryCode = "RU", PhoneCode = "+7", Country = "Russia", PhoneMask = "+7 (000) 000-00-00" },
-				}, null);
+				box.LoadCountryPhoneCodes(Countries, null);
 				box.Value = "+79123456789";
 
 				Assert.Equal(1, box.CountryCodeSelectedIndex);
