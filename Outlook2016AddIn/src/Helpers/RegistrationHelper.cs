@@ -388,13 +388,17 @@ namespace Outlook2016AddIn.Helpers
                     ApproveCode = null;
                     // The handler field is read atomically into a local before it is invoked. A
                     // null handler gives a null result, which then goes through the IsError check
-                    // and the wait.
-                    clientOperationResult = Interlocked.CompareExchange(ref CheckApproveCode, null, null)?.Invoke(approveCodeData);
-                    if (clientOperationResult.IsError()) { return clientOperationResult; }
+                    // and the wait. The step's result may reach the callbacks on the UI thread
+                    // before the call returns, so the call's own result is kept only when it is an
+                    // error.
+                    var handler = Interlocked.CompareExchange(ref CheckApproveCode, null, null);
+                    clientOperationResult = null;
+                    var started = handler?.Invoke(approveCodeData);
+                    if (started.IsError()) { return clientOperationResult = started; }
 
-                    // Cleared before waiting; the client's next callback may store a new handler
-                    // while this method waits.
-                    CheckApproveCode = null;
+                    // Cleared before waiting, unless the client's next callback has already stored
+                    // a new handler; it may also store one while this method waits.
+                    Interlocked.CompareExchange(ref CheckApproveCode, null, handler);
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -431,10 +435,12 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    clientOperationResult = Interlocked.CompareExchange(ref CheckPassword, null, null)?.Invoke(passwordData);
-                    if (clientOperationResult.IsError()) { return clientOperationResult; }
+                    var handler = Interlocked.CompareExchange(ref CheckPassword, null, null);
+                    clientOperationResult = null;
+                    var started = handler?.Invoke(passwordData);
+                    if (started.IsError()) { return clientOperationResult = started; }
 
-                    CheckPassword = null;
+                    Interlocked.CompareExchange(ref CheckPassword, null, handler);
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -470,10 +476,12 @@ namespace Outlook2016AddIn.Helpers
                     // The password is cleared right after wrapping, as with the approve code.
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    clientOperationResult = Interlocked.CompareExchange(ref SetPassword, null, null)?.Invoke(passwordData);
-                    if (clientOperationResult.IsError()) { return clientOperationResult; }
+                    var handler = Interlocked.CompareExchange(ref SetPassword, null, null);
+                    clientOperationResult = null;
+                    var started = handler?.Invoke(passwordData);
+                    if (started.IsError()) { return clientOperationResult = started; }
 
-                    SetPassword = null;
+                    Interlocked.CompareExchange(ref SetPassword, null, handler);
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -541,10 +549,12 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    clientOperationResult = Interlocked.CompareExchange(ref CheckPassword, null, null)?.Invoke(passwordData);
-                    if (clientOperationResult.IsError()) { return clientOperationResult; }
+                    var handler = Interlocked.CompareExchange(ref CheckPassword, null, null);
+                    clientOperationResult = null;
+                    var started = handler?.Invoke(passwordData);
+                    if (started.IsError()) { return clientOperationResult = started; }
 
-                    CheckPassword = null;
+                    Interlocked.CompareExchange(ref CheckPassword, null, handler);
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -579,10 +589,12 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    clientOperationResult = Interlocked.CompareExchange(ref SetPassword, null, null)?.Invoke(passwordData);
-                    if (clientOperationResult.IsError()) { return clientOperationResult; }
+                    var handler = Interlocked.CompareExchange(ref SetPassword, null, null);
+                    clientOperationResult = null;
+                    var started = handler?.Invoke(passwordData);
+                    if (started.IsError()) { return clientOperationResult = started; }
 
-                    SetPassword = null;
+                    Interlocked.CompareExchange(ref SetPassword, null, handler);
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
