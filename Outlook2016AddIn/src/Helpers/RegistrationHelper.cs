@@ -386,19 +386,10 @@ namespace Outlook2016AddIn.Helpers
                     // code entered by the user is not kept in this object after it is sent.
                     var approveCodeData = TypesExt.CreateResult(ApproveCode);
                     ApproveCode = null;
-                    // The handler field is read atomically into a local before it is invoked. A
-                    // null handler gives a null result, which then goes through the IsError check
-                    // and the wait. The step's result may reach the callbacks on the UI thread
-                    // before the call returns, so the call's own result is kept only when it is an
-                    // error.
-                    var handler = Interlocked.CompareExchange(ref CheckApproveCode, null, null);
-                    clientOperationResult = null;
-                    var started = handler?.Invoke(approveCodeData);
-                    if (started.IsError()) { return clientOperationResult = started; }
-
-                    // Cleared before waiting, unless the client's next callback has already stored
-                    // a new handler; it may also store one while this method waits.
-                    Interlocked.CompareExchange(ref CheckApproveCode, null, handler);
+                    // A null handler gives a null result, which then goes through the IsError
+                    // check and the wait.
+                    var started = Apply(ref CheckApproveCode, apply => apply(approveCodeData));
+                    if (started.IsError()) { return started; }
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -435,12 +426,8 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    var handler = Interlocked.CompareExchange(ref CheckPassword, null, null);
-                    clientOperationResult = null;
-                    var started = handler?.Invoke(passwordData);
-                    if (started.IsError()) { return clientOperationResult = started; }
-
-                    Interlocked.CompareExchange(ref CheckPassword, null, handler);
+                    var started = Apply(ref CheckPassword, apply => apply(passwordData));
+                    if (started.IsError()) { return started; }
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -476,12 +463,8 @@ namespace Outlook2016AddIn.Helpers
                     // The password is cleared right after wrapping, as with the approve code.
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    var handler = Interlocked.CompareExchange(ref SetPassword, null, null);
-                    clientOperationResult = null;
-                    var started = handler?.Invoke(passwordData);
-                    if (started.IsError()) { return clientOperationResult = started; }
-
-                    Interlocked.CompareExchange(ref SetPassword, null, handler);
+                    var started = Apply(ref SetPassword, apply => apply(passwordData));
+                    if (started.IsError()) { return started; }
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -549,12 +532,8 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    var handler = Interlocked.CompareExchange(ref CheckPassword, null, null);
-                    clientOperationResult = null;
-                    var started = handler?.Invoke(passwordData);
-                    if (started.IsError()) { return clientOperationResult = started; }
-
-                    Interlocked.CompareExchange(ref CheckPassword, null, handler);
+                    var started = Apply(ref CheckPassword, apply => apply(passwordData));
+                    if (started.IsError()) { return started; }
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -589,12 +568,8 @@ namespace Outlook2016AddIn.Helpers
                 {
                     var passwordData = TypesExt.CreateResult(Password);
                     Password = null;
-                    var handler = Interlocked.CompareExchange(ref SetPassword, null, null);
-                    clientOperationResult = null;
-                    var started = handler?.Invoke(passwordData);
-                    if (started.IsError()) { return clientOperationResult = started; }
-
-                    Interlocked.CompareExchange(ref SetPassword, null, handler);
+                    var started = Apply(ref SetPassword, apply => apply(passwordData));
+                    if (started.IsError()) { return started; }
                     if (!evt.WaitOne(DefaultTimeout))
                     {
                         clientOperationResult = TypesExt.ErrByTimeout;
@@ -613,6 +588,23 @@ namespace Outlook2016AddIn.Helpers
             return TypesExt.CreateResult(setPasswordResult);
         }
 
+        /// <summary>
+        /// Sends the user's value through the handler the client's last callback stored. The
+        /// handler field is read atomically into a local before it is invoked. The step's result
+        /// may reach the callbacks on the UI thread before the call returns, so the call's own
+        /// result is kept only when it is an error. The handler is cleared before the stage waits,
+        /// unless the client's next callback has already stored a new one; it may also store one
+        /// while the stage waits.
+        /// </summary>
+        private IResult Apply<T>(ref T handler, Func<T, IResult> invoke) where T : class
+        {
+            var current = Interlocked.CompareExchange(ref handler, null, null);
+            clientOperationResult = null;
+            var started = current == null ? null : invoke(current);
+            if (started.IsError()) { return clientOperationResult = started; }
+            Interlocked.CompareExchange(ref handler, null, current);
+            return null;
+        }
         private IResult StartCheckApproveCode(string phoneHint, ApplyApproveCodeHandler checkApproveCode, IResult prev = null) 
         {
             // An Err_InvalidParams warning from the service is raised to an Err_InvalidCode error, so
